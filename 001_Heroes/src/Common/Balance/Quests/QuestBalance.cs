@@ -1,0 +1,50 @@
+using log4net;
+
+namespace Heroes.Common.Balance.Quests
+{
+	/// <summary>
+	/// quest balance data object
+	/// </summary>
+	public class QuestBalance : GenericBalanceHolder<Quest>
+	{
+		public static readonly ILog log = LogManager.GetLogger(typeof(QuestBalance));
+
+		/// <summary>
+		/// Every quest is initialized with the context before the first Process pass.
+		/// </summary>
+		public void InitializeStates(IQuestExecutionContext context)
+		{
+			foreach (var quest in Data)
+			{
+				quest.Initialize(context);
+			}
+			Process(context);
+		}
+
+		public void Process(IQuestExecutionContext context)
+		{
+			string s = "";
+			// Passes repeat until no quest reports a change, since one quest changing can let
+			// another close or activate. Capped at 1000 passes. s keeps the Edid of the last quest
+			// that changed, for the error log.
+			for (int i = 0; i < 1000; ++i)
+			{
+				bool flag = false;
+				foreach (var quest in Data)
+				{
+					if (quest.Process(context))
+					{
+						s = quest.GetEdid();
+						flag = true;
+					}
+				}
+
+				//closed some quest - try again to close or activate other quests
+				if (!flag)
+					return;
+			}
+
+			log.Error(string.Format("too much quest processing iterations, may be dead loop? check quest: {0}", s));
+		}
+	}
+}

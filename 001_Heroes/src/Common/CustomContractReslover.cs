@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using Heroes.Common.Newtonsoft.Json;
+using Heroes.Common.Newtonsoft.Json.Serialization;
+using System.Linq.Expressions;
+using System.Reflection;
+using Heroes.Common.NetworkFramework;
+
+namespace Heroes.Common {
+    public class CustomContractReslover : DefaultContractResolver {
+        protected override List<MemberInfo> GetSerializableMembers(Type objectType) {
+            var derMembers = base.GetSerializableMembers(objectType);
+            var result = new List<MemberInfo>();
+            foreach (var member in derMembers) {
+                var jproperty = Newtonsoft.Json.Serialization.JsonTypeReflector.GetAttribute<JsonPropertyAttribute>((object)member);
+                if (jproperty != null) {
+                    result.Add(member);
+                }
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using Heroes.Common.Balance.GameEvents;
+using Heroes.Common.Balance.Quests;
+using Heroes.Common.Game.QuestConditions.QuestMessages;
+using Heroes.Common.Newtonsoft.Json;
+using Heroes.Common.Tools.MessageBox;
+
+namespace Heroes.Common.Game.ScoreCounters
+{
+	public class EarnExp : ScoreCounter
+	{
+		protected override ISubscription DoActivate()
+		{
+			return Subscribe<ExpEarned>(OnEvent);
+		}
+
+		private void OnEvent(IQuestExecutionContext context, ExpEarned msg)
+		{
+			// Zero or negative amounts are ignored; only gains add score.
+			int score = msg.Exp;
+			if (score > 0)
+			{
+				AddScore(context, score);
+			}
+		}
+	}
+}

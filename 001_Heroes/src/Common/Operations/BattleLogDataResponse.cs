@@ -1,0 +1,17 @@
+using Heroes.Common.Game;
+using Heroes.Common.Game.Battle;
+using Heroes.Common.Newtonsoft.Json;
+
+namespace Heroes.Common.Operations
+{
+    public class BattleLogDataResponse : IOperation
+    {
+        public int Code { get { return 24; } }
+
+        [JsonProperty]
+        public BattleLogEntry LogEntry { get; set; }
+
+        [JsonProperty]
+        public BattleLogData LogData { get; set; }
+    }
+}

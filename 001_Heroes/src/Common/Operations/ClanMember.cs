@@ -1,0 +1,13 @@
+using Heroes.Common.NetworkFramework;
+using Heroes.Common.Newtonsoft.Json;
+
+namespace Heroes.Common.Operations
+{
+    public struct ClanMember
+    {
+        [JsonProperty]
+        public long UserId { get; set; }
+        [JsonProperty]
+        public ClanMemberData Data { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using Heroes.Common.NetworkFramework;
+using Heroes.Common.Newtonsoft.Json;
+
+namespace Heroes.Common.Operations
+{
+    public class FindClanRequest : IOperation
+    {
+    	public int Code {get{return 102;}}
+    	
+	    [JsonProperty]
+	    public string Name { get; set; }
+	    
+	    [JsonProperty]
+	    public long Id { get; set; }
+	}
+}

@@ -1,0 +1,18 @@
+using Heroes.Common.NetworkFramework;
+using Heroes.Common.Newtonsoft.Json;
+
+namespace Heroes.Common.Operations
+{
+	public class ClanIsFullException : TempErrorException {}
+
+
+    public class JoinClanRequest : IOperation
+    {
+    	public int Code {get{return 103;}}
+    	
+    	[JsonProperty]
+        public long ClanId { get; set; }
+        [JsonProperty]
+        public string Message { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+using Heroes.Common.Newtonsoft.Json;
+
+namespace Heroes.Common.Operations
+{
+    public class LeaveClanRequest : IOperation
+    {
+    	public int Code {get{return 104;}}
+    }
+}

@@ -1,0 +1,15 @@
+using Heroes.Common.NetworkFramework;
+using Heroes.Common.Newtonsoft.Json;
+
+namespace Heroes.Common.Operations
+{
+    public class ReplyJoinRequest : IOperation
+    {
+    	public int Code { get { return 110; } }
+
+        [JsonProperty]
+        public bool Accept { get; set; }
+        [JsonProperty]
+        public long RequestId { get; set; }
+    }
+}

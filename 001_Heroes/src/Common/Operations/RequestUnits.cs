@@ -1,0 +1,14 @@
+using Heroes.Common.NetworkFramework;
+using Heroes.Common.Game;
+using Heroes.Common.Newtonsoft.Json;
+
+namespace Heroes.Common.Operations
+{
+    public class RequestUnits : IOperation
+	{
+		public int Code {get{return 107;}}
+        
+		[JsonProperty]
+		public string Text;
+	}
+}

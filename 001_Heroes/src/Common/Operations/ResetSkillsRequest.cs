@@ -1,0 +1,15 @@
+using Heroes.Common.Game;
+using Heroes.Common.Newtonsoft.Json;
+
+namespace Heroes.Common.Operations
+{
+    public class ResetSkillsRequest : ISharedOperation
+    {
+        public int Code { get { return 46; } }
+
+        public OperationResult Execute(IGameContext context)
+        {
+            return new OperationResult { Code = ErrorCode.Ok };
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Heroes.Common.Newtonsoft.Json;
+
+namespace Heroes.Common.Operations
+{
+    public class SubscribeGamblingGameRequest : IOperation
+    {
+        public int Code { get { return 171; } }
+    }
+}

@@ -1,0 +1,22 @@
+using Heroes.Common.Game;
+using Heroes.Common.Newtonsoft.Json;
+
+namespace Heroes.Common.Operations
+{
+	/// <summary>
+	/// Operation code 36. Sends the token together with the notification settings.
+	/// </summary>
+	public class UpdatePushTokenRequest : IOperation
+	{
+		public int Code
+		{
+			get { return 36; }
+		}
+
+		[JsonProperty]
+		public string PushToken { get; set; }
+
+		[JsonProperty]
+		public PrivateProfile.PushNotificationSettingsDict PushSettings { get; set; }
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+public sealed class MethodImplAttribute : Attribute
+{
+	public MethodImplAttribute(MethodImplOptions methodImplOptions)
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class NewAchievementsCountNotifier : MonoBehaviour
+{
+    public NewAchievementsCountNotifier()
+    {
+    }
+}
