@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Heroes.Client.NetworkClient;
-using Heroes.Client.NetworkClient.RequestQueue;
 using Heroes.Common;
 using Heroes.Common.Game;
 using Heroes.Common.NetworkFramework;

@@ -1,4 +1,4 @@
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 /// <summary>
 /// Newtonsoft.Json fills these properties through JsonProperty, matching the JSON keys by name.

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Heroes.Common.Newtonsoft.Json;
-using Heroes.Common.Newtonsoft.Json.Bson;
-using Heroes.Common.Newtonsoft.Json.Serialization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Bson;
+using Newtonsoft.Json.Serialization;
 using MathLib;
 using Heroes.Common.Balance;
 
@@ -25,7 +25,7 @@ namespace Heroes.Common {
         }
 
         public static void ToBson<T>(T obj, Stream stream, JsonSerializerSettings settings) {
-            using (var writer = new BsonWriter(stream)) {
+            using (var writer = new BsonDataWriter(stream)) {
                 writer.CloseOutput = false;
                 JsonSerializer serializer = JsonSerializer.Create(settings);
                 serializer.Serialize(writer, obj, typeof(object));
@@ -45,7 +45,7 @@ namespace Heroes.Common {
         }
 
         public static object FromBson(Stream stream, Type type, JsonSerializerSettings settings) {
-            using (var reader = new BsonReader(stream)) {
+            using (var reader = new BsonDataReader(stream)) {
                 var serializer = JsonSerializer.Create(settings);
                 return serializer.Deserialize(reader, type);
             }
@@ -105,7 +105,7 @@ namespace Heroes.Common {
                 DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate,
                 NullValueHandling = NullValueHandling.Ignore,
                 TypeNameHandling = TypeNameHandling.Auto,
-                TypeNameAssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple,
+                TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
                 ContractResolver = new CustomContractReslover(),
                 Converters = converters
             };
@@ -139,7 +139,8 @@ namespace Heroes.Common {
                 DefaultDatabaseJsonSerializerSettings.Converters.Add(new DecimalSerializer());
             }
 
-            // Ensure Aot usage
+            // Ensure Aot usage (the AOT helper is in Unity's fork of Json.NET only)
+#if AOT
             Newtonsoft.Json.Utilities.AotHelper.EnsureList<Balance.Quests.QuestState>();
             Newtonsoft.Json.Utilities.AotHelper.EnsureDictionary<string, int>();
             Newtonsoft.Json.Utilities.AotHelper.EnsureDictionary<ArmySlotType, int>();
@@ -153,6 +154,7 @@ namespace Heroes.Common {
             Newtonsoft.Json.Utilities.AotHelper.EnsureDictionary<int, int>();
             Newtonsoft.Json.Utilities.AotHelper.EnsureDictionary<int, bool>();
             Newtonsoft.Json.Utilities.AotHelper.EnsureDictionary<long, Game.ItemStorage>();
+#endif
         }
 
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(BsonHelper));

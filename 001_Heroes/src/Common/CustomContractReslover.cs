@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Heroes.Common.Newtonsoft.Json;
-using Heroes.Common.Newtonsoft.Json.Serialization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using System.Linq.Expressions;
 using System.Reflection;
 using Heroes.Common.NetworkFramework;
@@ -12,7 +12,7 @@ namespace Heroes.Common {
             var derMembers = base.GetSerializableMembers(objectType);
             var result = new List<MemberInfo>();
             foreach (var member in derMembers) {
-                var jproperty = Newtonsoft.Json.Serialization.JsonTypeReflector.GetAttribute<JsonPropertyAttribute>((object)member);
+                var jproperty = member.GetCustomAttribute<JsonPropertyAttribute>(true);
                 if (jproperty != null) {
                     result.Add(member);
                 }

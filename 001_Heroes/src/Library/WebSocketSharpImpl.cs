@@ -29,32 +29,32 @@ namespace Heroes.Library {
 			_socket.OnError += (serner, e) => OnError(e.Message);
 			// Routes library log output into log4net. TRACE goes to Debug, since ILog has no trace
 			// level.
-			_socket.Log.SetOutput(logData =>
+			_socket.Log.Output = (logData, path) =>
 			{
 				switch (logData.Level)
 				{
-					case LogLevel.FATAL:
+					case LogLevel.Fatal:
 						log.Fatal(logData.ToString());
 						break;
-					case LogLevel.ERROR:
+					case LogLevel.Error:
 						log.Error(logData.ToString());
 						break;
-					case LogLevel.WARN:
+					case LogLevel.Warn:
 						log.Warn(logData.ToString());
 						break;
-					case LogLevel.INFO:
+					case LogLevel.Info:
 						log.Info(logData.ToString());
 						break;
-					case LogLevel.DEBUG:
+					case LogLevel.Debug:
 						log.Debug(logData.ToString());
 						break;
-					case LogLevel.TRACE:
+					case LogLevel.Trace:
 						log.Debug(logData.ToString());
 						break;
 				}
-			});
+			};
 			// Only ERROR and FATAL library messages reach the sink above.
-			_socket.Log.Level = LogLevel.ERROR;
+			_socket.Log.Level = LogLevel.Error;
 			// Returns at once; OnOpened or OnError reports the outcome.
 			_socket.ConnectAsync();
 
@@ -68,7 +68,7 @@ namespace Heroes.Library {
 
 	    public void Dispose()
 	    {
-			_socket.Dispose();
+			((IDisposable)_socket).Dispose();
 		}
 
 		public void Send(byte[] message)

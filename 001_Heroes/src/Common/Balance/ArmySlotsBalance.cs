@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
-using Heroes.Common.MathLib;
-using Heroes.Common.Newtonsoft.Json;
+using MathLib;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Balance
 {

@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
-using Heroes.Common.MathLib;
+using MathLib;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
-using Heroes.Common.Shared;
 using System.Linq;
-using Heroes.Common.Extensions;
 using Priority_Queue;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Balance
 {

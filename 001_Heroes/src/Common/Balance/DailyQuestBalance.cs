@@ -3,7 +3,7 @@ namespace Heroes.Common.Balance
     using System;
     using System.Collections.Generic;
 
-    using Heroes.Common.Newtonsoft.Json;
+    using Newtonsoft.Json;
     using Heroes.Common.Game;
 
     /// <summary>

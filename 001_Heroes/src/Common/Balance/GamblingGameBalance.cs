@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Balance
 {

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Heroes.Common.MathLib;
+using MathLib;
 using System.Xml.Linq;
-using Heroes.Common.Extensions;
 using Heroes.Common.Game;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Balance
 {

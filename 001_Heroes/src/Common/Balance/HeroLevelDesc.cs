@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Balance
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Balance
 {

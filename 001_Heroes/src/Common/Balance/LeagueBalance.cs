@@ -2,8 +2,8 @@ using System;
 using Heroes.Common.Game;
 using System.Collections.Generic;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
-using Heroes.Common.Newtonsoft.Json.Converters;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 namespace Heroes.Common.Balance
 {

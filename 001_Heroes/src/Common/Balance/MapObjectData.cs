@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
 
 namespace Heroes.Common.Balance

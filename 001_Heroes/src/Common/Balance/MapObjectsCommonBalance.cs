@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Balance
 {

@@ -1,5 +1,5 @@
 using System.IO;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
 
 namespace Heroes.Common.Balance

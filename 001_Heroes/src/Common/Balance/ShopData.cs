@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Heroes.Common.Game;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using MathLib;
 
 namespace Heroes.Common.Balance

@@ -1,7 +1,7 @@
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Game.Hero;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Balance
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using Heroes.Common.Game;
 using Heroes.Common.Balance.Skills;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Balance
 {

@@ -2,8 +2,7 @@ using System.Runtime.Serialization;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Game.Hero;
-using Heroes.Common.Game.Hero.Skill;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Balance
 {

@@ -1,8 +1,7 @@
 using Heroes.Common;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Game;
-using Heroes.Common.Block;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Balance
 {

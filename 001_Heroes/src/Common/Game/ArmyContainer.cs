@@ -4,7 +4,7 @@ using Heroes.Common.Balance;
 using System.Linq;
 using System.Runtime.Serialization;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using MathLib;
 
 namespace Heroes.Common.Game

@@ -1,5 +1,5 @@
 using System.Runtime.Serialization;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Balance;
 
 namespace Heroes.Common.Game

@@ -1,6 +1,6 @@
 using Heroes.Common.Balance;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Game
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Heroes.Common.Balance;
 using Heroes.Common.Balance.Quests;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
 

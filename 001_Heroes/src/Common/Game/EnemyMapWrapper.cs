@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Heroes.Common.Game.Map;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Balance;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Game
 {

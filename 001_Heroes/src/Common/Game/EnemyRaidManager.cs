@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
 using MathLib;
 using log4net;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
 

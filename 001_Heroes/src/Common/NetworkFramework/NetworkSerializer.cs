@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System.Globalization;
 
 namespace Heroes.Common.NetworkFramework

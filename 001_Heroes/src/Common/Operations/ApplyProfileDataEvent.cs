@@ -1,7 +1,6 @@
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Game;
 using System.Collections.Generic;
-using Heroes.Common.Game.ApiNotifications;
 
 namespace Heroes.Common.Operations
 {

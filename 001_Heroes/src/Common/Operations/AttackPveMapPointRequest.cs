@@ -4,7 +4,7 @@ using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Game.Map;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Operations
 {

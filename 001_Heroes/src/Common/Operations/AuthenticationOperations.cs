@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle.BattleType;

@@ -1,6 +1,6 @@
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Operations
 {

@@ -1,5 +1,5 @@
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Operations
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
-using Heroes.Common.Balance.Clans;
+using Newtonsoft.Json;
 using Heroes.Common.Game;
-using Heroes.Common.Game.ApiNotifications;
 
 namespace Heroes.Common.Operations
 {

@@ -1,5 +1,5 @@
 using System;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
 using Heroes.Common.Balance;

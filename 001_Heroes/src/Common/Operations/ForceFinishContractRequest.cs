@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
 using Heroes.Common.Balance;

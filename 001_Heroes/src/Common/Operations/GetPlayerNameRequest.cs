@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Heroes.Common;
 using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Operations
 {

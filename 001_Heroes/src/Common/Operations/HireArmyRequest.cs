@@ -1,8 +1,7 @@
 using System;
 using Heroes.Common.Game;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Localization;
 using System.Linq;
 using Heroes.Common.Balance;
 using Heroes.Common.NetworkFramework;
@@ -37,7 +36,7 @@ namespace Heroes.Common.Operations
                 _id = id;
             }
 
-            public override string ToLocalizedText(Heroes.Common.Localization.Localization locale)
+            public override string ToLocalizedText(Localization locale)
             {
                 var ubd = Balance.Balance.UnitsBalance.GetData(_id);
                 return locale.GetTextForce(string.Format("Premium{0}IsNotAvailableException", ubd.UnitType.ToString())).

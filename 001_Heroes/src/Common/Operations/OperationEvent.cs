@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Game;
 using log4net;
 
@@ -29,9 +29,9 @@ namespace Heroes.Common.Operations
                 string dataString = "";
                 if (bytes != null && OperationCode != AuthKeyOperationCode)
                 {
-                    using (Heroes.Common.Newtonsoft.Json.Bson.BsonReader reader = new Heroes.Common.Newtonsoft.Json.Bson.BsonReader(new System.IO.MemoryStream(bytes)))
+                    using (Newtonsoft.Json.Bson.BsonDataReader reader = new Newtonsoft.Json.Bson.BsonDataReader(new System.IO.MemoryStream(bytes)))
                     {
-                        dataString = Heroes.Common.Newtonsoft.Json.Linq.JToken.ReadFrom(reader).ToString();
+                        dataString = Newtonsoft.Json.Linq.JToken.ReadFrom(reader).ToString();
                     }
                 }
                 System.Text.StringBuilder playerIdsString = new System.Text.StringBuilder();

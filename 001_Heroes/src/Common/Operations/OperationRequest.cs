@@ -1,8 +1,8 @@
 using System;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json.Bson;
-using Heroes.Common.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Bson;
+using Newtonsoft.Json.Linq;
 using System.IO;
 using log4net;
 using Heroes.Common.Game;
@@ -36,7 +36,7 @@ namespace Heroes.Common.Operations
                 string dataString = "";
                 if (bytes != null && OperationCode != AuthenticateOperationCode)
                 {
-                    using (BsonReader reader = new BsonReader(new MemoryStream(bytes)))
+                    using (BsonDataReader reader = new BsonDataReader(new MemoryStream(bytes)))
                     {
                         dataString = JToken.ReadFrom(reader).ToString();
                     }

@@ -1,7 +1,7 @@
 using System;
-using Heroes.Common.Newtonsoft.Json;
-using Heroes.Common.Newtonsoft.Json.Bson;
-using Heroes.Common.Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Bson;
+using Newtonsoft.Json.Linq;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
 using Heroes.Common.NetworkFramework;
@@ -82,7 +82,7 @@ namespace Heroes.Common.Operations
                 string dataString = "";
                 if (bytes != null)
                 {
-                    using (BsonReader reader = new BsonReader(new MemoryStream(bytes)))
+                    using (BsonDataReader reader = new BsonDataReader(new MemoryStream(bytes)))
                     {
                         dataString = JToken.ReadFrom(reader).ToString();
                     }

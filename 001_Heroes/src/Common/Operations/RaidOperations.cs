@@ -2,7 +2,7 @@ using System;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Game.Battle.BattleType;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Balance;
 using Heroes.Common.Balance.Quests;

@@ -1,7 +1,7 @@
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System;
 
 namespace Heroes.Common.Operations

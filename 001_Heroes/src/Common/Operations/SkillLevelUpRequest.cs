@@ -3,7 +3,7 @@ using Heroes.Common.Game;
 using Heroes.Common.Balance.Skills;
 using Heroes.Common.Balance;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System.Collections.Generic;
 
 namespace Heroes.Common.Operations

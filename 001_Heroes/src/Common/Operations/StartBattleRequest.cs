@@ -1,13 +1,11 @@
 using System.Collections.Generic;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Game;
-using Heroes.Common.Shared.QuestMessages;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Game.Map;
 using Heroes.Common.Balance;
 using Heroes.Common.Game.QuestConditions;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Game.Config;
 
 namespace Heroes.Common.Operations
 {

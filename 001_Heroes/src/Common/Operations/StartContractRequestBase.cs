@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;

@@ -2,7 +2,7 @@ using System;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Balance;
 
 namespace Heroes.Common.Operations

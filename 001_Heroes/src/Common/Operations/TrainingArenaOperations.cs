@@ -1,5 +1,5 @@
 using System;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Game.Battle.BattleType;
 using Heroes.Common.Balance;
 using Heroes.Common.Game;

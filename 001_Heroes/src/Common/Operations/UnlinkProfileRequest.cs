@@ -1,4 +1,4 @@
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
 
 namespace Heroes.Common.Operations

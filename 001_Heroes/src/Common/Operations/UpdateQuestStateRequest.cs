@@ -1,6 +1,6 @@
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle.BattleType;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Balance;
 using Heroes.Common.Balance.Quests;

@@ -1,5 +1,5 @@
 using Heroes.Common.Balance;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Server.Db {
     class BalanceDataDbRecord {

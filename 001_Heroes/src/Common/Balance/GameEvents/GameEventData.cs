@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game;
-using Heroes.Common.Newtonsoft.Json;
-using Heroes.Common.Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Heroes.Common.Balance.GameEvents
 {
@@ -25,7 +25,7 @@ namespace Heroes.Common.Balance.GameEvents
 		/// <summary>
 		/// Read with IsoDateTimeConverter, so startDate is an ISO 8601 string in the data.
 		/// </summary>
-		[JsonProperty("startDate")][JsonConverter(typeof(Common.Newtonsoft.Json.Converters.IsoDateTimeConverter))] public DateTime StartDate{ get; set; }
+		[JsonProperty("startDate")][JsonConverter(typeof(Newtonsoft.Json.Converters.IsoDateTimeConverter))] public DateTime StartDate{ get; set; }
 		[JsonProperty("duration")] public TimeSpan Duration { get; set; }
 		[JsonProperty("repeatDuration")] public TimeSpan RepeatDuration { get; set; }
 

@@ -1,6 +1,6 @@
 using System;
 using Heroes.Common.Game;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using log4net;
 
 namespace Heroes.Common.Balance.GameEvents

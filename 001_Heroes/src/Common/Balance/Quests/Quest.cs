@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 using Heroes.Common.Game;
 using Heroes.Common.Game.QuestConditions;
 using Heroes.Common;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
 
 namespace Heroes.Common.Balance.Quests

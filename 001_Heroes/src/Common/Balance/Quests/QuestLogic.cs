@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Tools.MessageBox;
 
 namespace Heroes.Common.Balance.Quests

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Heroes.Common.Game;
-using Heroes.Common.Newtonsoft.Json;
-using Heroes.Common.Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Heroes.Common.Balance.Quests
 {

@@ -6,8 +6,6 @@ using Heroes.Common.Operations;
 using Heroes.Common.Balance;
 using log4net;
 using System.Diagnostics;
-using Heroes.Common.Logs;
-using Heroes.Common.Datamodel;
 
 namespace Heroes.Common.Game.Battle
 {

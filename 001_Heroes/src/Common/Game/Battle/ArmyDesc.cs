@@ -3,7 +3,6 @@ using System.Linq;
 using MathLib;
 
 using Heroes.Common.Balance;
-using Heroes.Common.Game.DataComponents;
 
 namespace Heroes.Common.Game.Battle
 {

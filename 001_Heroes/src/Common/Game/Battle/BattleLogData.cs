@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Heroes.Common.Operations;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Game.Battle
 {
@@ -10,17 +10,17 @@ namespace Heroes.Common.Game.Battle
   /// </summary>
   public class BattleLogData
   {
-    [Heroes.Common.Newtonsoft.Json.JsonProperty]
+    [Newtonsoft.Json.JsonProperty]
     public BattleParamsEvent BattleParamsEvent { get; set; }
 
-    [Heroes.Common.Newtonsoft.Json.JsonProperty]
+    [Newtonsoft.Json.JsonProperty]
     public List<BattlePlayerJoinedEvent> PlayerJoinEvents { get; set; }
 
-    [Heroes.Common.Newtonsoft.Json.JsonProperty]
+    [Newtonsoft.Json.JsonProperty]
     public BattleStartedEvent StartEvent { get; set; }
-    [Heroes.Common.Newtonsoft.Json.JsonProperty]
+    [Newtonsoft.Json.JsonProperty]
     public List<BattleCmdBase> BattleCmds { get; set; }
-    [Heroes.Common.Newtonsoft.Json.JsonProperty]
+    [Newtonsoft.Json.JsonProperty]
     public List<BattleCmdServerSideCmd> ServerSideCmds { get; set; }
   }
 }

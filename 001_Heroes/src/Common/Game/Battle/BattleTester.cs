@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Heroes.Common.Balance;
 using Heroes.Common.Game.Battle.BattleType;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Utils;
 
 namespace Heroes.Common.Game.Battle {
     /// <summary>

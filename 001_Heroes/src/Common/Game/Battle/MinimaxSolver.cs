@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MathLib;
 using Heroes.Common.Operations;
-using Heroes.Common.Battle;
 using Heroes.Common.Balance;
 
 namespace Heroes.Common.Game.Battle

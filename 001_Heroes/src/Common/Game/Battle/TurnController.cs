@@ -2,7 +2,6 @@ using Heroes.Common.Balance;
 using Heroes.Common.Game.Battle.BattleType;
 using Heroes.Common.Operations;
 using MathLib;
-using Utils;
 
 namespace Heroes.Common.Game.Battle {
     /// <summary>

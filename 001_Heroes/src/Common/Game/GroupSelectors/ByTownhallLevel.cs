@@ -7,7 +7,7 @@ using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game.Map;
 using Heroes.Common.Operations;
 
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Game.GroupSelectors
 {

@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 
 using Heroes.Common;
 using Heroes.Common.Balance.Skills;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Balance;
 
 

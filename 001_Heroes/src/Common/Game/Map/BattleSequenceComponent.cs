@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Heroes.Common.Balance;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System;
 using Component = Heroes.Common.NetworkFramework.Component;
 using Time = Heroes.Common.NetworkFramework.Time;

@@ -1,6 +1,6 @@
 using log4net;
 using Heroes.Common.Balance;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Game.Map
 {

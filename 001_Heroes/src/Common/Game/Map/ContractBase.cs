@@ -1,8 +1,7 @@
 using System;
-using Heroes.Common.DataModel;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Component = Heroes.Common.NetworkFramework.Component;
 using Time = Heroes.Common.NetworkFramework.Time;
 

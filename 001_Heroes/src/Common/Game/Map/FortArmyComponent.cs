@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Heroes.Common.Balance;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Component = Heroes.Common.NetworkFramework.Component;
 using Time = Heroes.Common.NetworkFramework.Time;
 

@@ -1,6 +1,5 @@
-using Heroes.Common.Diplomacy;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Component = Heroes.Common.NetworkFramework.Component;
 using Time = Heroes.Common.NetworkFramework.Time;
 

@@ -1,6 +1,6 @@
 using System;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Component = Heroes.Common.NetworkFramework.Component;
 using Time = Heroes.Common.NetworkFramework.Time;
 

@@ -1,6 +1,6 @@
 using log4net;
 using Heroes.Common.Balance;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
 
 namespace Heroes.Common.Game.Map

@@ -4,7 +4,7 @@ using log4net;
 
 using Heroes.Common.Balance;
 using Heroes.Common.Balance.Skills;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
 
 namespace Heroes.Common.Game.Map

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Heroes.Common.Balance;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Game.Map
 {

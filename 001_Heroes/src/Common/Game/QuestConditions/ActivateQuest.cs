@@ -1,5 +1,5 @@
 using Heroes.Common.Balance.Quests;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Game.QuestConditions
 {

@@ -2,7 +2,7 @@ using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Game.Map;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Game.QuestConditions
 {

@@ -2,7 +2,7 @@ using System;
 using Heroes.Common.Balance;
 using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Heroes.Common.Game.QuestLogic
 {

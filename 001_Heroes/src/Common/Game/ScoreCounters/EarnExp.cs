@@ -1,7 +1,7 @@
 using Heroes.Common.Balance.GameEvents;
 using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game.QuestConditions.QuestMessages;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Tools.MessageBox;
 
 namespace Heroes.Common.Game.ScoreCounters

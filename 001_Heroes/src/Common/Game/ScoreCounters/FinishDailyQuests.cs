@@ -3,7 +3,7 @@ using Heroes.Common.Balance;
 using Heroes.Common.Balance.GameEvents;
 using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game.QuestConditions.QuestMessages;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Operations;
 using Heroes.Common.Tools.MessageBox;
 

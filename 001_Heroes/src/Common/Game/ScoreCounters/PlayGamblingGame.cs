@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Heroes.Common.Balance.GameEvents;
 using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game.QuestConditions.QuestMessages;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Operations;
 using Heroes.Common.Tools.MessageBox;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Heroes.Common.Balance;
 using Heroes.Common.Game.Map;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Operations;
 
 namespace Heroes.Common.Game.Battle.BattleType

@@ -1,7 +1,7 @@
 using System;
 using Heroes.Common.Balance;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Operations;
 
 namespace Heroes.Common.Game.Battle.BattleType

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Heroes.Common.Balance;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Operations;
 using Heroes.Common.NetworkFramework;
 

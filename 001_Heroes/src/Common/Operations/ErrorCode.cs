@@ -1,0 +1,8 @@
+namespace Heroes.Common.Operations
+{
+    public enum ErrorCode
+    {
+        Ok = 0,
+        Error = 1
+    }
+}
