@@ -305,7 +305,7 @@ namespace Heroes.Client.NetworkClient
                 var request = new FindEnemyRaidRequest { RevengeId = revengeId };
                 // The request is executed locally first and is sent only if that succeeds.
                 var result = request.Execute(this);
-                if (result.Code == OperationErrorCode.OK)
+                if (result.Code == ErrorCode.Ok)
                 {
                     Protocol.SendBsonOperation(request, (OperationResponse operationResponse) =>
                     {
@@ -361,7 +361,7 @@ namespace Heroes.Client.NetworkClient
             Protocol.SendBsonOperation(operation);
 
             var result = operation.Execute(this);
-            if (result.Code != OperationErrorCode.OK)
+            if (result.Code != ErrorCode.Ok)
             {
                 log.Error("Error code: " + result.Code + ", message: " + result.Message);
             }
@@ -383,7 +383,7 @@ namespace Heroes.Client.NetworkClient
             Protocol.SendBsonOperation(operation);
 
             var result = operation.Execute(this);
-            if (result.Code != OperationErrorCode.OK)
+            if (result.Code != ErrorCode.Ok)
             {
                 log.Error("Error code: " + result.Code + ", message: " + result.Message);
             }
@@ -900,7 +900,7 @@ namespace Heroes.Client.NetworkClient
             _commonLogic.InvalidateBattleLogsAndRatings();
 
             _battleLogic = new BattleLogic(this);
-            _battleLogic.Init(playerArmy.GetArmyContainer(), (BattleResults results) => {
+            _battleLogic.Init(playerArmy.GetArmyContainer() as ArmySquad, (BattleResults results) => {
                 onResults(results);
                 DisposeBattleLogic();
             });

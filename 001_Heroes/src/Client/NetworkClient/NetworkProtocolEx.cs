@@ -26,7 +26,7 @@ namespace Heroes.Client.NetworkClient {
 
         public OperationResult ExecuteSharedOperation<TOperation>(TOperation request) where TOperation : ISharedOperation {
             OperationResult result = request.Execute(_connection);
-            if (result.Code == OperationResultCode.Successs) {
+            if (result.Code == ErrorCode.Ok) {
                 SendBsonOperation(request);
             } else {
                 log.Error("Error code: " + result.Code + ", message: " + result.Message);

@@ -133,7 +133,7 @@ namespace Heroes.Common.Balance
             // The unit type is checked before anything is spent or granted.
             if (!string.IsNullOrEmpty(UnitTypeToActivate))
             {
-                if (UnitsBalance.GetData(UnitTypeToActivate) == null)
+                if (Balance.UnitsBalance.GetData(UnitTypeToActivate) == null)
                 {
                     throw new Exception(string.Format("unknown UnitTypeToActivate: {0}", UnitTypeToActivate));
                 }

@@ -1,4 +1,5 @@
 using Heroes.Common.Game;
+using Heroes.Common.NetworkFramework;
 using Newtonsoft.Json;
 
 namespace Heroes.Common.Operations

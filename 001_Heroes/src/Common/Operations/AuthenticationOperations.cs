@@ -102,6 +102,6 @@ namespace Heroes.Common.Operations
         [JsonProperty]
         public PrivateProfile PrivateProfile { get; set; }
         [JsonProperty]
-        public BattleType ActiveBattle { get; set; }
+        public Game.Battle.BattleType.BattleType ActiveBattle { get; set; }
     }
 }

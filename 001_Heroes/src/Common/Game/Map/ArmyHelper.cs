@@ -346,7 +346,7 @@ namespace Heroes.Common.Game.Map
 		public static float Transform(float value, float bs, float max)
 		{
 			float ratio = value / max;
-			return (float)((Math.Pow(bs, 1.0 - (double)ratio) - (double)bs) / (1.0 - (double)bs)) * max;
+			return (float)((System.Math.Pow(bs, 1.0 - (double)ratio) - (double)bs) / (1.0 - (double)bs)) * max;
 		}
 		public static decimal ComputeExpMultiplier(PrivateProfile privateProfile)
 		{

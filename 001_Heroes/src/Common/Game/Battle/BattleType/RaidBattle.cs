@@ -166,7 +166,7 @@ namespace Heroes.Common.Game.Battle.BattleType
                 // without touching the stored army.
                 ArmyHelper.ClearPeasants(beforeClone);
                 ArmyHelper.ClearPeasants(afterClone);
-                var capacity = armyComponent.GetArmyCapacity();
+                var capacity = ((IArmy)armyComponent).GetArmyCapacity();
                 var weaponsSize = ComputeWeaponsSize(beforeClone);
                 // Room left for units after weapons. Example: capacity 100 and weapons 20 give 80;
                 // units 60 before and 20 after give 40 lost and a ratio of 0.5. A room of zero or

@@ -1,0 +1,6 @@
+using Heroes.Common.Game.Battle;
+
+namespace Heroes.Common.Game
+{
+	public delegate void BattleResultsDelegate(BattleResults results);
+}

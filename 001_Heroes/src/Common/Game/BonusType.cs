@@ -1,0 +1,6 @@
+namespace Heroes.Common.Game
+{
+	public enum BonusType
+	{
+	}
+}

@@ -1,0 +1,10 @@
+using Heroes.Common.Game.Map;
+
+namespace Heroes.Common.Game
+{
+	public interface IArmyContainer
+	{
+		BuildQueueElem GetCellData(int cellId);
+		void SetCellData(int cellId, BuildQueueElem elem);
+	}
+}

@@ -1,0 +1,11 @@
+namespace Heroes.Common.Game.Map
+{
+	public enum ArmyType
+	{
+		Raid,
+		Fort,
+		Online,
+		Hero,
+		Defence
+	}
+}

@@ -1,0 +1,8 @@
+namespace Heroes.Common.Game.Map
+{
+	public interface ICancelContract
+	{
+		void Cancel();
+		ItemStorage GetOriginalPrice();
+	}
+}

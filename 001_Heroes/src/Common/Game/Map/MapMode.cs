@@ -1,0 +1,7 @@
+namespace Heroes.Common.Game.Map
+{
+	public enum MapMode
+	{
+		MyMap
+	}
+}

@@ -1,0 +1,12 @@
+namespace Heroes.Common.Game
+{
+	/// <summary>
+	/// Kinds of hero skill points. The values index Hero's point array, so they run from zero.
+	/// </summary>
+	public enum SkillType
+	{
+		Capacity = 0,
+		Secondary = 1,
+		Passive = 2
+	}
+}
