@@ -42,6 +42,8 @@ namespace Heroes.Common.Operations
         AttackPveMapPointRequest = 26,
         StartBattleRequest = 27,
         UnlinkProfileRequest = 28,
+        BattleCmdBase = 30,
+        ApplyBattleResultsRequest = 34,
         UpdatePushTokenRequest = 36,
         AcceptGiftRequest = 37,
         ValidateTextRequest = 38,
