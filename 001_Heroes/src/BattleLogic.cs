@@ -4,6 +4,7 @@ using Heroes.Client.NetworkClient;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Operations;
+using BattleTypeId = Heroes.Common.Game.BattleType;
 
 public class BattleLogic : IDisposable
 {

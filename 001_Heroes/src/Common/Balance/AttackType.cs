@@ -26,6 +26,7 @@ namespace Heroes.Common.Balance
 		/// <summary>
 		/// All kinds of attack
 		/// </summary>
-		Any = Melee | Ranged | Flying
+		Any = Melee | Ranged | Flying,
+		Placeholder = 8
 	}
 }

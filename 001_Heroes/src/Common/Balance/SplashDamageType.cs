@@ -12,6 +12,7 @@ namespace Heroes.Common.Balance
 		ArbalesterStyle = 1,
 		MortarStyle = 2,
 		DragonStyle = 3,
-		KnightStyle = 4
+		KnightStyle = 4,
+		Cell = 5
 	}
 }

@@ -193,7 +193,7 @@ namespace Heroes.Common.Game.Battle
       // resurrected.
       if (destCell.Hp == 0 && destCell.Unit != null)
       {
-        for (int i = 0; i < skill.Effects.Count; i++)
+        for (int i = 0; i < skill.Effects.Length; i++)
         {
           var e = skill.Effects [i];
           if (e.SpecialModifer == SpecialModifer.Resurrection)
@@ -224,7 +224,7 @@ namespace Heroes.Common.Game.Battle
           return false;
       }
 
-      for (int i = 0; i < skill.Effects.Count; i++)
+      for (int i = 0; i < skill.Effects.Length; i++)
       {
         var e = skill.Effects [i];
         if (e.SpecialModifer == SpecialModifer.Resurrection)

@@ -8,14 +8,14 @@ namespace Heroes.Common.Game.Battle
   /// <summary>
   /// One localized log line for one player: a text id plus placeholder replacements.
   /// </summary>
-  public class BattleLogEntry
+  public class BattleLogLine
   {
     public long PlayerId { get; set; }
     public String TextId { get; set; }
 
     public List<KeyValuePair<string, String>> Replaces { get; private set; }
 
-    public BattleLogEntry()
+    public BattleLogLine()
     {
       Replaces = new List<KeyValuePair<string, string>>();
     }
@@ -39,9 +39,9 @@ namespace Heroes.Common.Game.Battle
       CurrentMoveNumber = log.CurrentMoveNumber;
     }
 
-    public BattleLogEntry Add (long playerId, String textId)
+    public BattleLogLine Add (long playerId, String textId)
     {
-      return new BattleLogEntry () { PlayerId = playerId, TextId = textId};
+      return new BattleLogLine () { PlayerId = playerId, TextId = textId};
     }
 
   }

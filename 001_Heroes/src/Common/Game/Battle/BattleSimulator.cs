@@ -226,7 +226,7 @@ namespace Heroes.Common.Game.Battle
       {
         var foundAiPlayerList = (op as BattleCmdNetworkState);
         var foundAiPlayer = _aiControllers.Find(ctrl => ctrl.PlayerLogic.Player.PlayerId == playerId);
-        if (foundAiPlayerList.PlayerState != foundAiPlayerList.PlayerState)
+        if ((foundAiPlayer != null) != (foundAiPlayerList.PlayerState == BattleCmdNetworkState.State.Ai))
           throw new Exception("BattleCmdNetworkState state mismatch");
       }
       _battleController.ProcessCmd (playerId, op);

@@ -2,6 +2,7 @@ using Heroes.Common.Balance.GameEvents;
 using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Game.QuestConditions.QuestMessages;
+using BattleResults = Heroes.Common.Game.QuestConditions.QuestMessages.BattleResults;
 using Newtonsoft.Json;
 using Heroes.Common.Tools.MessageBox;
 
