@@ -11,6 +11,7 @@ using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
 using Heroes.Common.Tools;
 using MathLib;
+using Math = System.Math;
 using log4net;
 
 namespace Heroes.Common.Game.Battle

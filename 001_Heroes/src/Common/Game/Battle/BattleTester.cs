@@ -33,7 +33,7 @@ namespace Heroes.Common.Game.Battle {
             var genattackerArmy = GenerateSquad(false, withWeapons);
             var genDefenderArmy = GenerateSquad(withFort, withWeapons);
 
-            _battleSimulator = new BattleSimulator(null, maxIter, null);
+            _battleSimulator = new BattleSimulator(new PveBattle(), maxIter, null);
 
             var attacker = new BattlePlayer((long)1, false, 0);
             attacker.OriginalArmy = genattackerArmy.Squad;
@@ -49,6 +49,7 @@ namespace Heroes.Common.Game.Battle {
             _battleSimulator.RegisterPlayer(defender);
             _battleSimulator.EnableAi(defender.PlayerId, true);
 
+            _battleSimulator.PriorityPlayer = attacker;
             _battleSimulator.PrepareAndStart(() => { });
 
             return _battleSimulator.BattleController.Log;

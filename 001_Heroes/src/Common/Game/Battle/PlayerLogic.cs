@@ -6,6 +6,7 @@ using Heroes.Common.Balance;
 using Heroes.Common.Game.Map;
 using Heroes.Common.Operations;
 using MathLib;
+using Math = System.Math;
 
 namespace Heroes.Common.Game.Battle {
     /// <summary>
