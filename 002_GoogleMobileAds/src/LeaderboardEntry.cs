@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Heroes.Common;
 using Heroes.Common.Game;
-using See.GameStructs;
 using Heroes.Common.Operations;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Heroes.Client.NetworkClient.RequestQueue;
 using Heroes.Common;
-using See.GameStructs;
 using Heroes.Common.Game;
 using Heroes.Common.Operations;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Oblevo.ResultManager;
 using UnityEngine;
 using UnityEngine.UI;
 using Heroes.Common.Game.Map;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using Heroes.Common.Tools;
 using log4net;
-using MyWorkshop;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

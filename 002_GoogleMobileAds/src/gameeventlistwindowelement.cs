@@ -1,6 +1,5 @@
 using System;
 using Heroes.Common;
-using See.GameStructs;
 using Heroes.Common.Operations;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,0 +1,22 @@
+// Stand-in for Unity IAP (UnityEngine.Purchasing): Product, one product of the store.
+namespace UnityEngine.Purchasing
+{
+    public class Product
+    {
+        internal Product(ProductDefinition definition)
+        {
+            this.definition = definition;
+            metadata = new ProductMetadata();
+            availableToPurchase = true;
+        }
+
+        public ProductDefinition definition { get; private set; }
+
+        public ProductMetadata metadata { get; private set; }
+
+        public bool availableToPurchase { get; private set; }
+
+        // Null until a purchase is paid (only ever in tests, see UnityPurchasing.TestPurchasesPaid).
+        public string receipt { get; internal set; }
+    }
+}
