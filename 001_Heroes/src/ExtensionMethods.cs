@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Heroes.Common.NetworkFramework;
+using System.Runtime.CompilerServices;
 
 public static class ExtensionMethods
 {

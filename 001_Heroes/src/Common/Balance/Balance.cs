@@ -146,7 +146,7 @@ namespace Heroes.Common.Balance
             _msgBox.Publish(context, msg);
         }
 
-        public MessageBox.ISubscription Subscribe<TMessage>(System.Action<IQuestExecutionContext, TMessage> onMsg)
+        public Heroes.Common.Tools.MessageBox.ISubscription Subscribe<TMessage>(System.Action<IQuestExecutionContext, TMessage> onMsg)
         {
             return _msgBox.Subscribe(onMsg);
         }

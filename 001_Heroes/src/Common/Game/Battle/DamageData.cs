@@ -29,7 +29,7 @@ namespace Heroes.Common.Game.Battle {
             }
 
             if (DestCell.PlayerLogic.BattleController.QuestMessages != null && DestCell.Unit != null) {
-                var message = new QuestMessages.HpChanged() {
+                var message = new QuestConditions.QuestMessages.HpChanged() {
                     SrcPlayerId = grp.SrcCell.PlayerLogic.Player.PlayerId,
                     DestPlayerId = DestCell.PlayerLogic.Player.PlayerId,
                     SrcUnit = grp.SrcCell.Unit.BalanceData,

@@ -12,7 +12,7 @@ namespace Heroes.Common.Game.ScoreCounters
 		[JsonProperty("itemType")]
 		public Item ItemType { get; set; }
 		
-		protected override ISubscription DoActivate()
+		protected override Heroes.Common.Tools.MessageBox.ISubscription DoActivate()
 		{
 			return Subscribe<ItemsChanged>(OnEvent);
 		}

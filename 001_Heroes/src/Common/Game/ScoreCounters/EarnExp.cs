@@ -8,7 +8,7 @@ namespace Heroes.Common.Game.ScoreCounters
 {
 	public class EarnExp : ScoreCounter
 	{
-		protected override ISubscription DoActivate()
+		protected override Heroes.Common.Tools.MessageBox.ISubscription DoActivate()
 		{
 			return Subscribe<ExpEarned>(OnEvent);
 		}

@@ -11,7 +11,7 @@ namespace Heroes.Common.Game.ScoreCounters
 {
 	public class FinishDailyQuests : ScoreCounter
 	{
-		protected override ISubscription DoActivate()
+		protected override Heroes.Common.Tools.MessageBox.ISubscription DoActivate()
 		{
 			return Subscribe<DailyQuestFinished>(OnEvent);
 		}

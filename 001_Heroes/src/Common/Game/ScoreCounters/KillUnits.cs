@@ -15,7 +15,7 @@ namespace Heroes.Common.Game.ScoreCounters
 		[JsonProperty("destUnitFilter")]
 		public UnitFilter DestUnitFilter { get; set; }
 
-		protected override ISubscription DoActivate()
+		protected override Heroes.Common.Tools.MessageBox.ISubscription DoActivate()
 		{
 			return Subscribe<HpChanged>(OnEvent);
 		}

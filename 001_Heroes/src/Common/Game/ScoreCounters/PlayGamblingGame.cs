@@ -16,7 +16,7 @@ namespace Heroes.Common.Game.ScoreCounters
 		[JsonProperty("loseScore")]
 		public int LoseScore { get; set; }
 
-		protected override ISubscription DoActivate()
+		protected override Heroes.Common.Tools.MessageBox.ISubscription DoActivate()
 		{
 			return Subscribe<GamblingGamePlayed>(OnEvent);
 		}
@@ -34,7 +34,7 @@ namespace Heroes.Common.Game.ScoreCounters
 			base.FillTextVariables(variables);
 			// This key is added with a null value, on top of the variables supplied by the base
 			// class.
-			variables.Add(new KeyValuePair<string, object>(GameEventData.ForceShowGamblingGameButtonVariable, null));
+			variables.Add(new KeyValuePair<string, object>(Operations.GameEventData.ForceShowGamblingGameButtonVariable, null));
 		}
 	}
 }

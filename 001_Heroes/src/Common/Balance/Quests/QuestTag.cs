@@ -1,0 +1,33 @@
+namespace Heroes.Common.Balance.Quests
+{
+	/// <summary>
+	/// Kind of quest. Balance data names it ("tag": "Daily"), so the names must stay as they are.
+	/// </summary>
+	public enum QuestTag
+	{
+		/// <summary>
+		/// an ordinary quest
+		/// </summary>
+		Default = 0,
+		/// <summary>
+		/// a level of an achievement; its siblings share the edid up to the last underscore
+		/// </summary>
+		Achievement = 1,
+		/// <summary>
+		/// a quest the player does not see, such as one that activates a sale
+		/// </summary>
+		System = 2,
+		/// <summary>
+		/// a quest of a daily quest slot; only the server activates it
+		/// </summary>
+		Daily = 3,
+		/// <summary>
+		/// a quest of the tutorial (the client shows these apart)
+		/// </summary>
+		Tutorial = 4,
+		/// <summary>
+		/// a quest of a game event (the client shows these apart)
+		/// </summary>
+		Event = 5
+	}
+}

@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+
+namespace Heroes.Common.Operations
+{
+    public class LeaveChatRoomRequest : IOperation
+    {
+        public int Code { get { return 121; } }
+
+        [JsonProperty]
+        public string RoomId { get; set; }
+    }
+}
