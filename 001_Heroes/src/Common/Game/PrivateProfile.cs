@@ -4,6 +4,7 @@ using System.Linq;
 using Heroes.Common.Balance;
 using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game.Map;
+using Heroes.Common.Game.QuestConditions.QuestMessages;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
 using Newtonsoft.Json;
@@ -85,6 +86,7 @@ namespace Heroes.Common.Game
 
 		private ItemStorage _capacity = new ItemStorage();
 		private Time _currentThinkTime;
+		private QuestExecutionContext _questContext;
 
 		[JsonProperty("vipStatusDeactivationTime")]
 		public int VipStatusDeactivationTime { get; set; }
@@ -176,6 +178,7 @@ namespace Heroes.Common.Game
 			ProfileId = id;
 			_currentThinkTime = time;
 			_capacity = new ItemStorage();
+			_questContext = new QuestExecutionContext(this, null);
 
 			_dailyQuestManager.Initialize(this);
 			_pveMapsStates.Initialize(this);
@@ -221,6 +224,7 @@ namespace Heroes.Common.Game
 			}
 			_items.LimitToCapacity(_capacity);
 			LogStatistics(stat, false);
+			Publish(new ItemsChanged { Items = items, StatisticsCause = cause });
 		}
 
 		/// <summary>
@@ -260,6 +264,7 @@ namespace Heroes.Common.Game
 					builder.Append(pair.Key.ToString(), -pair.Value);
 			}
 			LogStatistics(builder, false);
+			Publish(new ItemsChanged { Items = items.Clone().Multiply(-1), StatisticsCause = builder.Get("cs") as string });
 			return true;
 		}
 
@@ -267,6 +272,7 @@ namespace Heroes.Common.Game
 		{
 			int level = _hero.Level;
 			_hero.AddExp(exp);
+			Publish(new ExpEarned { Exp = exp });
 			if (_hero.Level > level && SystemContext != null)
 				SystemContext.OnHeroLevelUp(_hero.Level);
 		}
@@ -278,6 +284,15 @@ namespace Heroes.Common.Game
 		{
 			_hero.Reset();
 			_hero.SetupDefaultSkills();
+		}
+
+		/// <summary>
+		/// Tells the quests and score counters listening on the balance's message box.
+		/// </summary>
+		private void Publish<TMessage>(TMessage msg)
+		{
+			if (_questContext != null && Balance.Balance.Instance != null)
+				Balance.Balance.Instance.Publish(_questContext, msg);
 		}
 
 		/// <summary>
