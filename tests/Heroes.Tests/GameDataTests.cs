@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Linq;
+using Heroes.Common;
+using Heroes.Common.Balance;
+using Heroes.Common.Game;
+using Heroes.Common.Game.Map;
+using Heroes.Common.NetworkFramework;
+using Xunit;
+
+namespace Heroes.Tests
+{
+    /// <summary>
+    /// The shipped game data (001_Heroes/data), loaded as the server loads it, makes a new
+    /// player's profile.
+    /// </summary>
+    public class GameDataTests
+    {
+        public GameDataTests()
+        {
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Heroes.sln")))
+                dir = Path.GetDirectoryName(dir);
+            BsonHelper.RegisterTypes(true);
+            Balance.Initialize(new ServerBalanceStorage(Path.Combine(dir, "001_Heroes", "data")), true);
+        }
+
+        [Fact]
+        public void TheShippedDataMakesANewPlayersCastleAndTerritory()
+        {
+            // A new profile as the code implies: the default maps, the hero with the default
+            // skills and the start army, the start resources.
+            var p = new PrivateProfile();
+            p.MapManager.InitNew();
+            p.ResetHero();
+            p.Add("start", Balance.CommonBalance.StartResources);
+            p.GetArmyComponent<RaidArmyComponent>().ArmyContainer = new ArmySquad(Balance.CommonBalance.StartHeroArmy);
+            p.Initialize(null, 1, Time.FromSeconds(1700000000), MapMode.MyMap);
+            p.Update(Time.FromSeconds(1700000060));
+
+            Assert.NotNull(p.MapManager.HomeTown);
+            Assert.NotNull(p.MapManager.Fort);
+            Assert.NotNull(p.MapManager.Arena);
+            Assert.NotNull(p.MapManager.ClanCastle);
+            Assert.True(p.Capacity.GetItemCount(CurrencyItem.Gold) > 0);
+            Assert.Equal(500, p.Items.GetItemCount(CurrencyItem.Gold));
+            Assert.NotNull(p.DonatedArmy);
+            Assert.True(((IArmy)p.GetArmyComponent<RaidArmyComponent>()).GetArmyCapacity() > 0);
+            Assert.Equal(2, p.GetArmy<RaidArmyComponent>().GetUnitsCount());
+            Assert.Equal("wall_1", ((Unit)p.GetArmy<FortArmyComponent>().GetCellData(0).Item).Edid);
+            Assert.NotNull(p.MapManager.CastleMap.NetManager.NetObjects.Single(o => o.GetComponent<ResourceProductionComponent>() != null).GetComponent<BoostComponent>());
+            Assert.NotNull(p.GetArmyComponent<BattleSequenceComponent>());
+
+            var research = p.GetAvailableUnitsUpgrades().Values.First(u => u.Unlocked && u.MaxLevel > u.UnitBalanceData.Level);
+            Assert.NotNull(p.MapManager.NetManagerIndex.FindObject(research.UpgNetId));
+
+            Assert.NotNull(p.PveMapsStates.GetPveMapState(0).BalanceData);
+            Assert.Equal(PointState.Available, p.PveMapsStates.GetPveMapState(0).GetPointState(1001));
+            Assert.NotNull(p.MapManager.TerritoryMap.NetManager.NetObjects.Single(o => o.GetComponent<PredefinedArmyComponent>() != null)
+                .GetComponent<PredefinedArmyComponent>().Army);
+        }
+    }
+}
