@@ -18,24 +18,14 @@ namespace Heroes.Tests
     {
         public GameDataTests()
         {
-            string dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "Heroes.sln")))
-                dir = Path.GetDirectoryName(dir);
-            BsonHelper.RegisterTypes(true);
-            Balance.Initialize(new ServerBalanceStorage(Path.Combine(dir, "001_Heroes", "data")), true);
+            Game.LoadData();
         }
 
         [Fact]
         public void TheShippedDataMakesANewPlayersCastleAndTerritory()
         {
-            // A new profile as the code implies: the default maps, the hero with the default
-            // skills and the start army, the start resources.
-            var p = new PrivateProfile();
-            p.MapManager.InitNew();
-            p.ResetHero();
-            p.Add("start", Balance.CommonBalance.StartResources);
-            p.GetArmyComponent<RaidArmyComponent>().ArmyContainer = new ArmySquad(Balance.CommonBalance.StartHeroArmy);
-            p.Initialize(null, 1, Time.FromSeconds(1700000000), MapMode.MyMap);
+            // A new profile as the server stand-in makes it.
+            var p = new Heroes.GameServer.Player(1, "p", Time.FromSeconds(1700000000)).Profile;
             p.Update(Time.FromSeconds(1700000060));
 
             Assert.NotNull(p.MapManager.HomeTown);

@@ -1,12 +1,13 @@
 namespace Heroes.Common.Game
 {
 	/// <summary>
-	/// Kinds of hero skill points. The values index Hero's point array, so they run from zero.
+	/// Kinds of hero skill points. The values index Hero's point array, so they run from zero;
+	/// the points a level brings (Passive) are the ones secondary skills cost.
 	/// </summary>
 	public enum SkillType
 	{
 		Capacity = 0,
 		Secondary = 1,
-		Passive = 2
+		Passive = Secondary
 	}
 }

@@ -1,0 +1,123 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Heroes.Client.NetworkClient;
+using Heroes.Common;
+using Heroes.Common.Balance;
+using Heroes.Common.Operations;
+using Heroes.GameServer;
+using Heroes.Library;
+
+namespace Heroes.Tests
+{
+    /// <summary>
+    /// The shipped game data, and the server stand-in with clients signed in to it as the game's
+    /// client signs in.
+    /// </summary>
+    public sealed class Game : IDisposable
+    {
+        public static string DataFolder
+        {
+            get
+            {
+                string dir = AppContext.BaseDirectory;
+                while (!File.Exists(Path.Combine(dir, "Heroes.sln")))
+                    dir = Path.GetDirectoryName(dir);
+                return Path.Combine(dir, "001_Heroes", "data");
+            }
+        }
+
+        /// <summary>
+        /// Balance is one static for the process: every test that needs it loads it again.
+        /// </summary>
+        public static void LoadData()
+        {
+            BsonHelper.RegisterTypes(true);
+            Balance.Initialize(new ServerBalanceStorage(DataFolder), true);
+        }
+
+        public GameServer.GameServer Server { get; } = new GameServer.GameServer();
+
+        public Game()
+        {
+            LoadData();
+            WebSocketSharpImpl.Init();
+            Server.Start(0);
+        }
+
+        public Client SignIn(string login)
+        {
+            var client = new Client(this, login);
+            client.Pump(() => client.Connection.IsReady);
+            return client;
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+        }
+
+        public sealed class Client
+        {
+            private readonly Stopwatch _clock = Stopwatch.StartNew();
+            private decimal _skipped;
+            private readonly Game _game;
+
+            public NetworkConnection Connection { get; }
+            public TempErrorException LastError { get; private set; }
+
+            public Client(Game game, string login)
+            {
+                _game = game;
+                Connection = new NetworkConnection("1.0.0", new Uri(game.Server.Address), AuthServiceProvider.Local, login, "", "en", "", e => LastError = e);
+                Connection.Connect(() => { });
+            }
+
+            public Player OnServer
+            {
+                get { return _game.Server.FindPlayer(Connection.PublicProfile.Id); }
+            }
+
+            /// <summary>
+            /// Runs the client's frames until the condition holds; false after five seconds.
+            /// </summary>
+            public bool Pump(Func<bool> until)
+            {
+                var limit = Stopwatch.StartNew();
+                while (limit.ElapsedMilliseconds < 5000)
+                {
+                    Connection.Update(Now);
+                    if (until())
+                        return true;
+                    Thread.Sleep(5);
+                }
+                return false;
+            }
+
+            /// <summary>
+            /// Lets game time pass at once, as if the client had waited.
+            /// </summary>
+            public void Wait(int seconds)
+            {
+                _skipped += seconds;
+                Connection.Update(Now);
+            }
+
+            /// <summary>
+            /// Runs a shared operation as the client does, and waits for the server's copy.
+            /// </summary>
+            public OperationResult Execute<T>(T operation, Func<Player, bool> onServer) where T : ISharedOperation
+            {
+                var result = Connection.Protocol.ExecuteSharedOperation(operation);
+                Pump(() => { lock (_game.Server.SyncRoot) return onServer(OnServer); });
+                return result;
+            }
+
+            private decimal Now
+            {
+                get { return 1 + _skipped + (decimal)_clock.Elapsed.TotalSeconds; }
+            }
+        }
+    }
+}
