@@ -114,6 +114,16 @@ namespace Heroes.Tests
                 return result;
             }
 
+            /// <summary>
+            /// A request with an answer: once it is back, the server has handled all sent before.
+            /// </summary>
+            public void Sync()
+            {
+                bool answered = false;
+                Connection.Protocol.SendBsonOperation(new ValidateTextRequest(), response => answered = true);
+                Pump(() => answered);
+            }
+
             private decimal Now
             {
                 get { return 1 + _skipped + (decimal)_clock.Elapsed.TotalSeconds; }

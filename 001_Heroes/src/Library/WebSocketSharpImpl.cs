@@ -56,7 +56,9 @@ namespace Heroes.Library {
 			// Only ERROR and FATAL library messages reach the sink above.
 			_socket.Log.Level = LogLevel.Error;
 			// Returns at once; OnOpened or OnError reports the outcome.
-			_socket.ConnectAsync();
+			// (The package's ConnectAsync needs delegate BeginInvoke, which .NET does not have.)
+			var socket = _socket;
+			System.Threading.Tasks.Task.Run(() => socket.Connect());
 
 		}
 
