@@ -159,7 +159,13 @@ namespace Heroes.GameServer
             }
             if (op is UpdateQuestStateRequest)
             {
+                // The quests run on the server's copy too; closing one (taking its reward) is the
+                // player's step.
+                var update = (UpdateQuestStateRequest)op;
                 Balance.QuestBalance.Process(player.GetQuestExecutionContext());
+                var quest = Balance.QuestBalance.GetData(update.Id);
+                if (quest != null && update.State == Heroes.Common.Balance.Quests.QuestState.Closed)
+                    quest.Close(player.GetQuestExecutionContext());
                 return null;
             }
             if (op is UpdatePushTokenRequest)

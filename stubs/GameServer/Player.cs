@@ -22,6 +22,7 @@ namespace Heroes.GameServer
             Profile = NewProfile();
             Profile.Initialize(this, id, now, MapMode.MyMap);
             _questContext = new QuestExecutionContext(Profile, null);
+            Heroes.Common.Balance.Balance.QuestBalance.InitializeStates(_questContext);
         }
 
         public PublicProfile Public { get; private set; }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Heroes.Client.NetworkClient;
+using Heroes.Common;
 using Heroes.Common.Balance;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
@@ -126,9 +127,9 @@ namespace Heroes.Tests
             Assert.True(Premium(Mine) < premium);
 
             int gold = Gold(Mine);
-            _me.Execute(new StartUpgradeRequest { Id = Building(Mine, "gold_mine").NetId }, server => true);
+            _me.Execute(new StartUpgradeRequest { Id = Building(Mine, "gold_mine").NetId }, server => Gold(server.Profile) == gold - 100);
             _me.Execute(new CancelContractRequest { Id = Building(Mine, "gold_mine").NetId, ComponentType = typeof(UpgradeBuildingComponent) },
-                server => Building(server.Profile, "gold_mine").GetComponent<UpgradeBuildingComponent>() == null);
+                server => Gold(server.Profile) == gold - 50);
             Assert.Null(Building(Mine, "gold_mine").GetComponent<UpgradeBuildingComponent>());
             Assert.Equal(gold - 50, Gold(Mine));
             Assert.Equal(gold - 50, Gold(_me.OnServer.Profile));
@@ -157,6 +158,142 @@ namespace Heroes.Tests
             _me.Sync();
             Assert.Null(Building(_me.OnServer.Profile, "gold_mine").GetComponent<UpgradeBuildingComponent>());
             Assert.Equal(500, Gold(_me.OnServer.Profile));
+        }
+
+        [Fact]
+        public void HireArmyInstantlyForPremium()
+        {
+            var camp = Mine.GetArmyComponent<RaidArmyComponent>();
+            var newArmy = (ArmySquad)camp.ArmyContainer.Clone();
+            newArmy.SetCellData(6, new BuildQueueElem { Item = new Unit("swordsman_1"), Count = 1 });
+            _me.Execute(new HireArmyRequest { ArmyComponent = camp.NetObject.NetId, NewArmy = newArmy, Instant = true },
+                server => server.Profile.GetArmy<RaidArmyComponent>().GetUnitsCount() == 3);
+            Assert.Equal(3, Mine.GetArmy<RaidArmyComponent>().GetUnitsCount());
+        }
+
+        [Fact]
+        public void ResearchAUnit()
+        {
+            _me.Execute(new StartUnitUpgradeRequest { Id = Building(Mine, "barracks").NetId, UnitType = "swordsman" },
+                server => server.Profile.MapManager.NetManagerIndex.FindComponents<UpgradeUnitComponent>().Count == 1);
+            _me.Wait(301);
+            _me.Sync();
+            Assert.Equal(2, Mine.GetUnitUpgradeLevel("swordsman"));
+            Assert.Equal(2, _me.OnServer.Profile.GetUnitUpgradeLevel("swordsman"));
+        }
+
+        [Fact]
+        public void LevelAndResetHeroSkills()
+        {
+            Cheats.Enabled = true;
+            try
+            {
+                _me.Execute(new CheatRequest { HeroLevelToAdd = 1, ResourcesToCheat = new ItemStorage(CurrencyItem.Premium, 1) },
+                    server => server.Profile.Hero.Level == 2);
+            }
+            finally
+            {
+                Cheats.Enabled = false;
+            }
+            var armySize = Balance.SkillBalance.GetData("hero_army_size");
+            int level = Mine.Hero.GetSkillLevel(armySize);
+
+            _me.Execute(new SkillLevelUpRequest { Ids = new SkillLevelUpRequest.MyDict { { armySize.GetId(), 1 } } },
+                server => server.Profile.Hero.GetSkillLevel(armySize) == level + 1);
+            Assert.Equal(level + 1, Mine.Hero.GetSkillLevel(armySize));
+
+            int premium = Premium(Mine);
+            _me.Execute(new SkillLevelUpRequest { Ids = new SkillLevelUpRequest.MyDict { { armySize.GetId(), -1 } } },
+                server => server.Profile.Hero.GetSkillLevel(armySize) == level);
+            Assert.Equal(premium - 5, Premium(Mine));
+            Assert.Equal(premium - 5, Premium(_me.OnServer.Profile));
+        }
+
+        [Fact]
+        public void BuyFromTheShopExchangePremiumAndViewASale()
+        {
+            int gold = Gold(Mine);
+            int premium = Premium(Mine);
+            _me.Execute(new ExchangePremiumRequest { PremiumToSell = 1, ResourceTypeToBuy = CurrencyItem.Gold, ResourceCountToBuy = 200 },
+                server => Premium(server.Profile) == premium - 1);
+            Assert.Equal(gold + 200, Gold(_me.OnServer.Profile));
+
+            // The pack's 500 gold fill the storages up to their capacity.
+            _me.Execute(new BuyShopItemRequest { BalanceId = 401 }, server => Premium(server.Profile) == premium - 11);
+            Assert.Equal(Mine.Capacity.GetItemCount(CurrencyItem.Gold), Gold(Mine));
+            Assert.Equal(Gold(Mine), Gold(_me.OnServer.Profile));
+
+            _me.Execute(new SaleWasViewedRequest { SaleId = 402 }, server => server.Profile.ShopItems.ContainsKey(402));
+            Assert.Equal(_me.OnServer.Profile.ShopItems[402].NextShowTime, Mine.ShopItems[402].NextShowTime);
+        }
+
+        [Fact]
+        public void TakeAQuestReward()
+        {
+            var quest = Balance.QuestBalance.GetData(501);
+            var mine = Building(Mine, "gold_mine");
+            _me.Execute(new StartUpgradeRequest { Id = mine.NetId }, server => true);
+            _me.Wait(121);
+            _me.Pump(() => quest.GetState(_me.Connection.QuestExecutionContext) == Heroes.Common.Balance.Quests.QuestState.Finished);
+
+            int gold = Gold(Mine);
+            quest.Close(_me.Connection.QuestExecutionContext);
+            Assert.Equal(gold + 200, Gold(Mine));
+            _me.Sync();
+            Assert.Equal(Heroes.Common.Balance.Quests.QuestState.Closed, quest.GetState(_me.OnServer.GetQuestExecutionContext()));
+            Assert.Equal(Gold(Mine), Gold(_me.OnServer.Profile));
+        }
+
+        [Fact]
+        public void SetTheArenaBetAndTakeAMapObject()
+        {
+            _me.Execute(new SetOnlineBattlesBetRequest { BetTier = 1 }, server => server.Profile.OnlineBattlesBetTier == 1);
+            Assert.Equal(1, Mine.OnlineBattlesBetTier);
+
+            var village = Mine.MapManager.TerritoryMap.NetManager.NetObjects.Single(o => o.GetComponent<PredefinedArmyComponent>() != null);
+            Assert.Equal(ErrorCode.Ok, _me.Execute(new TakeMapObjectRequest { Id = village.NetId }, server => true).Code);
+            _me.Sync();
+        }
+
+        [Fact]
+        public void LeaveAndRestoreABattleSequence()
+        {
+            var beacon = Building(Mine, "beacon_of_darkness");
+            _me.Execute(new StartBattleRequest { Id = beacon.NetId }, server => server.Profile.GetArmy<RaidArmyComponent>().IsEmpty());
+            Assert.True(Mine.GetArmy<RaidArmyComponent>().IsEmpty());
+
+            int premium = Premium(Mine);
+            _me.Execute(new RestoreArmyRequest { Id = beacon.NetId }, server => Premium(server.Profile) == premium - 5);
+            _me.Execute(new ExitFromBattleRequest { Id = beacon.NetId }, server => !server.Profile.GetArmy<RaidArmyComponent>().IsEmpty());
+            Assert.Equal(2, Mine.GetArmy<RaidArmyComponent>().GetUnitsCount());
+        }
+
+        [Fact]
+        public void ValidateAndChangeTheName()
+        {
+            bool answered = false;
+            _me.Connection.Protocol.SendBsonOperation(new ValidateTextRequest { Type = TextRestrictions.PlayerName, Text = "" }, response =>
+            {
+                answered = true;
+                response.Extract();
+            });
+            _me.Pump(() => answered);
+            Assert.IsType<TextLengthNotValidException>(_me.LastError);
+
+            bool changed = false;
+            _me.Connection.ChangeMyName("Sir Hero", () => changed = true);
+            _me.Pump(() => changed);
+            Assert.Equal("Sir Hero", _me.Connection.PublicProfile.PlayerName);
+            Assert.Equal("Sir Hero", _me.OnServer.Public.PlayerName);
+        }
+
+        [Fact]
+        public void UpdatePushSettings()
+        {
+            Mine.PushNotificationSettings[851] = true;
+            _me.Connection.Protocol.SendBsonOperation(new UpdatePushTokenRequest { PushSettings = Mine.PushNotificationSettings });
+            _me.Sync();
+            Assert.True(_me.OnServer.Profile.PushNotificationSettings[851]);
         }
     }
 }
