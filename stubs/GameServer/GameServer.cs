@@ -17,7 +17,7 @@ using WebSocketSharp.Server;
 
 namespace Heroes.GameServer
 {
-    public class GameServer : IDisposable
+    public partial class GameServer : IDisposable
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(GameServer));
 
@@ -178,6 +178,9 @@ namespace Heroes.GameServer
                 }
                 return null;
             }
+            object answer;
+            if (AnswerBattle(session, player, request, op, out answer) || AnswerSocial(session, player, request, op, out answer))
+                return answer;
             // The requests that nothing here serves yet are acknowledged empty.
             return null;
         }

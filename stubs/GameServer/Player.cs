@@ -10,7 +10,7 @@ using log4net;
 
 namespace Heroes.GameServer
 {
-    public class Player : IGameContext, ISystemContext
+    public partial class Player : IGameContext, ISystemContext
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(Player));
 
