@@ -192,7 +192,7 @@ namespace Heroes.GameServer
             if (!_accounts.TryGetValue(account, out player))
             {
                 long id = _players.Count + 1;
-                player = new Player(id, "Player " + id, Time.Now);
+                player = new Player(id, "Player " + id, Time.Now) { Server = this };
                 _players.Add(player);
                 _accounts.Add(account, player);
             }

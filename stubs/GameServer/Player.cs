@@ -1,6 +1,5 @@
 // Game server stand-in: one player as the server keeps them, with the server's own copy of the
 // profile, the game context the shared operations run in and the system context of that profile.
-using System;
 using Heroes.Common.Balance.GameEvents;
 using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game;
@@ -69,16 +68,6 @@ namespace Heroes.GameServer
         }
 
         public int EnemyRaidSearchAttempts { get; set; }
-
-        public void StartBattle(IArmy playerArmy, BattleResultsDelegate onResults)
-        {
-            throw new NotSupportedException("battles are not served yet");
-        }
-
-        public void StartPveBattle(int mapId, int battleId, IArmy playerArmy, ArmySquad enemyArmy, ItemStorage grabbableLoot, ItemStorage rewardLoot, int exp, BattleResultsDelegate onResults)
-        {
-            throw new NotSupportedException("battles are not served yet");
-        }
         #endregion
 
         #region ISystemContext

@@ -116,13 +116,15 @@ namespace Heroes.Tests
             var defender = Player(Defender, "0:wall_1", "1:wall_1", "5:swordsman_1", "10:archer_1", "11:berserker_1");
             defender.GrabbableLoot = new ItemStorage(CurrencyItem.Gold, 500);
             sim.RegisterPlayer(attacker);
-            sim.EnableAi(Attacker, true);
             sim.RegisterPlayer(defender);
-            sim.EnableAi(Defender, true);
             sim.PriorityPlayer = attacker;
             bool finished = false;
+            sim.PrepareToStart(() => finished = true);
 
-            sim.PrepareAndStart(() => finished = true);
+            // The battle starts by itself once every side is loaded: the AI is at once.
+            sim.EnableAi(Attacker, true);
+            Assert.Equal(BattleControllerState.WAITING_FOR_PLAYERS, sim.BattleController.State);
+            sim.EnableAi(Defender, true);
 
             Assert.True(finished);
             Assert.Equal(BattleControllerState.FINISHED, sim.BattleController.State);

@@ -119,7 +119,7 @@ namespace Heroes.Common.Game.Battle
     /// </summary>
     private bool EnsureStarted()
     {
-      if (_battleController.State != BattleControllerState.PENDING)
+      if (_battleController.State != BattleControllerState.WAITING_FOR_PLAYERS || _log.StartEvent == null)
         return true;
       foreach (var player in BattleController.Players)
       {

@@ -1,0 +1,52 @@
+// Game server stand-in: the battles a player's shared operations start on the server.
+using Heroes.Common.Game;
+using Heroes.Common.Game.Battle;
+using Heroes.Common.Game.Battle.BattleType;
+using Heroes.Common.Game.Map;
+
+namespace Heroes.GameServer
+{
+    public partial class Player
+    {
+        public GameServer Server { get; set; }
+
+        /// <summary>
+        /// The battle the player is in, or the last one until its results are applied.
+        /// </summary>
+        public ServerBattle Battle { get; set; }
+
+        /// <summary>
+        /// The player's side of a battle, from the server's copy of the profile.
+        /// </summary>
+        public BattlePlayer ToBattlePlayer(IArmy army)
+        {
+            return new BattlePlayer(Public.Id, Profile.VipStatusDeactivationTime > Profile.CurrentThinkTime.Seconds, Profile.Counters.LeagueLevel)
+            {
+                ExpMultiplier = ArmyHelper.ComputeExpMultiplier(Profile),
+                OriginalArmy = (ArmySquad)army.GetArmyContainer().Clone(),
+                Hero = Profile.Hero.Clone(),
+                AvailableUnits = new System.Collections.Generic.List<Unit>(),
+            };
+        }
+
+        public void StartBattle(IArmy playerArmy, BattleResultsDelegate onResults)
+        {
+            throw new System.NotSupportedException("raids are not served yet");
+        }
+
+        /// <summary>
+        /// The point's army is played by the server's AI.
+        /// </summary>
+        public void StartPveBattle(int mapId, int battleId, IArmy playerArmy, ArmySquad enemyArmy, ItemStorage grabbableLoot, ItemStorage rewardLoot, int exp, BattleResultsDelegate onResults)
+        {
+            var enemy = new BattlePlayer(ServerBattle.AiPlayerId, false, 0)
+            {
+                OriginalArmy = enemyArmy,
+                AvailableUnits = new System.Collections.Generic.List<Unit>(),
+                GrabbableLoot = grabbableLoot,
+                RewardLoot = rewardLoot,
+            };
+            new ServerBattle(Server, new PveBattle { MapId = mapId, BattleId = battleId }).Start(this, ToBattlePlayer(playerArmy), enemy, onResults);
+        }
+    }
+}

@@ -1,0 +1,84 @@
+// Game server stand-in: one battle, run by the project's own BattleSimulator. Its events go to the
+// players in it; the players' commands come back through OnCommand. It starts once the human
+// player has loaded it.
+using System;
+using System.Collections.Generic;
+using Heroes.Common.Game;
+using Heroes.Common.Game.Battle;
+using Heroes.Common.Operations;
+
+namespace Heroes.GameServer
+{
+    public class ServerBattle : BattleSimulatorCallback
+    {
+        /// <summary>
+        /// The id of a side that only the AI plays.
+        /// </summary>
+        public const long AiPlayerId = 0;
+
+        private static readonly MathLib.Random _seeds = new MathLib.Random();
+
+        private readonly GameServer _server;
+        private readonly List<Player> _humans = new List<Player>();
+        private readonly Dictionary<long, BattleResultsDelegate> _onResults = new Dictionary<long, BattleResultsDelegate>();
+
+        public ServerBattle(GameServer server, Heroes.Common.Game.Battle.BattleType.BattleType type)
+        {
+            _server = server;
+            Type = type;
+            Simulator = new BattleSimulator(type, _seeds.Next(int.MaxValue), this);
+        }
+
+        public Heroes.Common.Game.Battle.BattleType.BattleType Type { get; private set; }
+
+        public BattleSimulator Simulator { get; private set; }
+
+        public bool Finished { get; private set; }
+
+        /// <summary>
+        /// The player attacks the enemy side; an enemy with no player of its own is the AI's.
+        /// </summary>
+        public void Start(Player attacker, BattlePlayer attackerSide, BattlePlayer enemySide, BattleResultsDelegate onResults)
+        {
+            _humans.Add(attacker);
+            _onResults[attacker.Public.Id] = onResults;
+            attacker.Battle = this;
+            Simulator.RegisterPlayer(attackerSide);
+            Simulator.RegisterPlayer(enemySide);
+            Simulator.PriorityPlayer = attackerSide;
+            Simulator.PrepareToStart(() => Finished = true);
+            Simulator.EnableAi(enemySide.PlayerId, true);
+        }
+
+        public void OnCommand(Player player, BattleCmdBase cmd)
+        {
+            Simulator.OnBattleCmd(player.Public.Id, cmd);
+        }
+
+        /// <summary>
+        /// The results go into the server's copy of the profile as the client applies them to its
+        /// own: the battle type's rules, then what the operation that started it does with them.
+        /// </summary>
+        public void ApplyResults(Player player)
+        {
+            if (!Finished)
+                throw new Exception("the battle is not finished");
+            BattleResults results = Simulator.BattleController.GetBattleResults();
+            Type.ApplyBattleResults(player.Public.Id, player.Profile, results, true);
+            BattleResultsDelegate onResults;
+            if (_onResults.TryGetValue(player.Public.Id, out onResults) && onResults != null)
+                onResults(results);
+            player.Battle = null;
+        }
+
+        public void BroadcastBsonEvent(IOperation e, IEnumerable<long> playerIds)
+        {
+            foreach (long id in playerIds)
+            {
+                Player player = _humans.Find(p => p.Public.Id == id);
+                if (player != null && player.Session != null)
+                    player.Session.SendEvent(e);
+            }
+        }
+    }
+}
