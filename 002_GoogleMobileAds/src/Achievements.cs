@@ -1,5 +1,4 @@
 using Heroes.Common.Balance.Quests;
-using Heroes.Common.Bridge;
 using Heroes.Common.NetworkFramework;
 
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Heroes.Common.Balance;
 using Heroes.Common.Balance.Quests;
-using Heroes.Common.Bridge;
 using Heroes.Common.NetworkFramework;
 
 public class AchievementsHelper

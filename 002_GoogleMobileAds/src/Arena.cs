@@ -1,5 +1,4 @@
 using Heroes.Common.Game.Map;
-using Heroes.UnityEngine;
 using UnityEngine;
 
 [ExecuteInEditMode]

@@ -1,5 +1,6 @@
 using System.Linq;
 using Heroes.Common;
+using Heroes.Common.Balance;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
 using UnityEngine;
@@ -80,11 +81,11 @@ public class ArmyCell : MonoBehaviour
                 {
                     // Squad panels pass slot balance data for this cell index to the icon.
                     var data = Balance.ArmySlotsBalance.GetData(_cellId);
-                    gameObject.SetUnitIcon(unit, GameUtils.UnitIconType.Small, slotData: data, isEnemy: isEnemy);
+                    gameObject.SetUnitIcon(unit, GameUtils.UnitIconType.Small, slot: data, enemy: isEnemy);
                 }
                 else
                 {
-                    gameObject.SetUnitIcon(unit, GameUtils.UnitIconType.Small, isEnemy: isEnemy);
+                    gameObject.SetUnitIcon(unit, GameUtils.UnitIconType.Small, enemy: isEnemy);
                 }
             }
             else

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Heroes.Common.Game;
-using Heroes.Common.Maths;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Game.Networking;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Balance;
 
@@ -27,7 +25,7 @@ public abstract class ArmyPanel : MonoBehaviour
 	protected abstract GameObject CreateCellGraphics(int cell, BuildQueueElem cellData);
 
 
-	private ArmySlotType _slotTypeFilter = ArmySlotType.All;
+	private ArmySlotType _slotTypeFilter = ArmySlotType.Any;
 
 	private bool _strictMapping = true;
 
@@ -205,7 +203,7 @@ public abstract class ArmyPanel : MonoBehaviour
 
 		Unit unit = cellData.Item as Unit;
 		// Units whose slot type shares no bit with the filter get no cell and no mapping entry.
-		if (unit != null && SlotTypeFilter != ArmySlotType.All)
+		if (unit != null && SlotTypeFilter != ArmySlotType.Any)
 		{
 			if ((unit.BalanceData.SlotType & SlotTypeFilter) == 0)
 			{
@@ -329,7 +327,7 @@ public abstract class ArmyPanel : MonoBehaviour
 			return;
 		}
 
-		if (!ArmyHelper.CanMoveUnit(srcCell.ParentArmyPanel.ArmyInterface, srcCell.CellId, destCell.ParentArmyPanel.ArmyInterface, destCell.CellId ))
+		if (!ArmyHelper.CanMoveUnit(srcCell.ParentArmyPanel.ArmyInterface, srcCell.CellId, destCell.ParentArmyPanel.ArmyInterface, destCell.CellId, destCell.ParentArmyPanel.ArmyInterface.GetSlotCapacity()))
 		{
 			return;
 		}
@@ -340,7 +338,7 @@ public abstract class ArmyPanel : MonoBehaviour
 				return;
 
 		}
-		ArmyHelper.MoveUnit(srcCell.ArmyContainer, srcCell.CellId, destCell.ArmyContainer, destCell.CellId);
+		ArmyHelper.MoveUnit(srcCell.ArmyContainer, srcCell.CellId, destCell.ArmyContainer, destCell.CellId, destCell.ParentArmyPanel.ArmyInterface.GetSlotCapacity());
 
 		if (destCell.ParentArmyPanel.OnArmyChanged != null)
 		{

@@ -14,7 +14,7 @@ public class ArmyReservePanelFixed : ArmyPanel
 		// Must be set before base.DoInit so filled slots are packed into the scene cells.
 		StrictMapping = false;
 		string icon = "slot_tower_empty";
-		if (SlotTypeFilter == ArmySlotType.Squad)
+		if (SlotTypeFilter == ArmySlotType.Small)
 		{
 			icon = "slot_unit_empty";
 		}

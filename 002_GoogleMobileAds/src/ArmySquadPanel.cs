@@ -40,7 +40,7 @@ public class ArmySquadPanel : ArmyPanel
 	{
 		if (ArmyInterface != null)
 		{
-			UpdateSlotsAvailabilityByType(ArmySlotType.Squad);
+			UpdateSlotsAvailabilityByType(ArmySlotType.Small);
 		}
 	}
 
@@ -67,7 +67,7 @@ public class ArmySquadPanel : ArmyPanel
 				{
 					canMove = ArmyHelper.CanMoveUnit(
 						activeCell.ParentArmyPanel.ArmyInterface, activeCell.CellId,
-						armyCell.ParentArmyPanel.ArmyInterface, armyCell.CellId);
+						armyCell.ParentArmyPanel.ArmyInterface, armyCell.CellId, armyCell.ParentArmyPanel.ArmyInterface.GetSlotCapacity());
 				}
 				armyCell.IsLocked = !canMove;
 			}

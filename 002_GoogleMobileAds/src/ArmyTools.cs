@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Maths;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Balance;
 using Heroes.Common;

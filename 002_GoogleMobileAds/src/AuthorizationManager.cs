@@ -1,7 +1,5 @@
 using System;
-using Common.Utils;
 using Heroes.Common.Operations;
-using Heroes.Common.Operations.Client;
 using Heroes.Common.Tools;
 using log4net;
 using UnityEngine;
@@ -143,10 +141,10 @@ public class AuthorizationManager
         {
             foreach (var net in networks)
             {
-                if (net.NetworkLinkState == SocialNetwork.LinkState.Waiting)
+                if (net.NetworkLinkState == SocialNetwork.LinkState.ShouldBeLinked)
                 {
                     net.Link();
-                    if (net.NetworkLinkState != SocialNetwork.LinkState.Waiting)
+                    if (net.NetworkLinkState != SocialNetwork.LinkState.ShouldBeLinked)
                         break;
                 }
             }

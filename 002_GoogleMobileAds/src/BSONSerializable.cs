@@ -1,5 +1,5 @@
 using Heroes.Common;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

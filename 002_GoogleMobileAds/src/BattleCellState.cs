@@ -144,7 +144,7 @@ public class BattleCellState : MonoBehaviour
 
 		// Only a magician's first skill is checked as the spell.
 		UnitSkill uSkill = null;
-		if (srcCell.Unit.BalanceData.UnitType == UnitType.Magician)
+		if (srcCell.Unit.BalanceData.UnitType == UnitType.Spell)
 		{
 			if (srcCell.Unit.BalanceData.Skills.Length > 0)
 			{
@@ -199,7 +199,7 @@ public class BattleCellState : MonoBehaviour
 		BattleController battleContr = srcCell.PlayerLogic.BattleController;
 
 		UnitSkill uSkill = null;
-		if (srcCell.Unit.BalanceData.UnitType == UnitType.Magician)
+		if (srcCell.Unit.BalanceData.UnitType == UnitType.Spell)
 		{
 			if (srcCell.Unit.BalanceData.Skills.Length > 0)
 			{

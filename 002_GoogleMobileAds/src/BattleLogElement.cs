@@ -189,7 +189,7 @@ public class BattleLogElement : MonoBehaviour
 		{
 			enemyId = _entry.Defender.PlayerId;
 		}
-		GameManager.NetworkConnection.RequestPlayerName(enemyId, GetPlayerNameRequest.PlayerInfoLevel.Short, (enemy) =>
+		GameManager.NetworkConnection.RequestPlayerName(enemyId, GetPlayerNameRequest.PlayerInfoLevel.Basic, (enemy) =>
 		{
 			GameManager.WindowManager.Create<InputBox>("SystemWindows/InputBox", (wnd) =>
 			{

@@ -1,11 +1,7 @@
 using Heroes;
 using Heroes.Common;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Balance.JsonTypes;
-using Heroes.Client.AssemblyContents;
-using Heroes.Client.Common;
 using Heroes.Common.Operations;
-using Heroes.Client.AssemblyContents.Windows;
 using UnityEngine;
 
 public class BattleReplayChatElement : ChatElement {

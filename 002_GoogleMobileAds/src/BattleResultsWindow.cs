@@ -3,9 +3,7 @@ using Heroes.Common.Balance;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Game.Battle.BattleType;
-using Heroes.Common.Serializable;
 using UnityEngine;
-using Loca = GameEngine.Localization;
 
 public class BattleResultsWindow : Window
 {
@@ -13,7 +11,7 @@ public class BattleResultsWindow : Window
     {
     }
 
-    public void Init(BattleType battleType, BattleResults results)
+    public void Init(Heroes.Common.Game.Battle.BattleType.BattleType battleType, BattleResults results)
     {
         var attacker = results.Attacker;
         var defender = results.Defender;
@@ -31,13 +29,13 @@ public class BattleResultsWindow : Window
         {
             Utils.SetVisibleRec(gameObject, "Win", true);
             Utils.SetVisibleRec(gameObject, "Lose", false);
-            Utils.SetText(gameObject, "Title", Loca.GetTextForce("result_win"));
+            Utils.SetText(gameObject, "Title", GameEngine.Localization.GetTextForce("result_win"));
         }
         else
         {
             Utils.SetVisibleRec(gameObject, "Win", false);
             Utils.SetVisibleRec(gameObject, "Lose", true);
-            Utils.SetText(gameObject, "Title", Loca.GetTextForce("result_lose"));
+            Utils.SetText(gameObject, "Title", GameEngine.Localization.GetTextForce("result_lose"));
         }
 
         // Default change is the sum of grabbed and reward loot, kept for battle types other than
@@ -121,7 +119,7 @@ public class BattleResultsWindow : Window
         if (!leagueBonus.IsZero())
         {
             var leaguePanel = Utils.SetVisible(gameObject, "LeaguePanel", true);
-            Utils.SetText(gameObject, "LeagueText", Loca.GetTextForce("has_league_bonus_desc").Replace("%league%", Loca.GetTextForce(string.Format("league_{0}_title", attacker.LeagueLevel))));
+            Utils.SetText(gameObject, "LeagueText", GameEngine.Localization.GetTextForce("has_league_bonus_desc").Replace("%league%", GameEngine.Localization.GetTextForce(string.Format("league_{0}_title", attacker.LeagueLevel))));
 
             Utils.SetItemStorage(leaguePanel, null, leagueBonus);
             hasPanels = true;

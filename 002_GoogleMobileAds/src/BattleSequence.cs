@@ -1,10 +1,8 @@
 using UnityEngine;
 using Heroes.Common;
 using Heroes.Common.Balance;
-using Heroes.Common.AI;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
-using Heroes.UnityEngine;
 
 [ExecuteInEditMode]
 public class BattleSequence : MapObjectComponent, ISelectable

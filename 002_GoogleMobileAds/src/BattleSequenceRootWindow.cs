@@ -47,7 +47,7 @@ public class BattleSequenceRootWindow : Window
             {
                 // Idle with a nonzero battle id means the level window was closed mid-battle, so
                 // the root closes too rather than showing stale level panels.
-                if(newState == Window.WindowState.Idle && _netComponent.CurrentBattleId != 0)
+                if(newState == WindowState.Idle && _netComponent.CurrentBattleId != 0)
                 {
                     this.Stop();
                 }

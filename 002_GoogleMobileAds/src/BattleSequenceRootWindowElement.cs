@@ -1,3 +1,4 @@
+using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Heroes.Common.Balance;
-using Heroes.Common.Datasheets;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
 using Heroes.Common.NetworkFramework;
@@ -102,7 +101,7 @@ public class BattleSequenceWindow : Window
     int storedArmyCount = 0;
     if (this._netComponent.InitialArmy != null)
     {
-      initialArmyCount = this._netComponent.InitialArmy.GetAvailableUnitsForBattle();
+      initialArmyCount = ArmyHelper.GetAvailableUnitsForBattle(this._netComponent.InitialArmy);
     }
     else
     {
@@ -112,7 +111,7 @@ public class BattleSequenceWindow : Window
 
     if (this._netComponent.StoredArmy != null)
     {
-      storedArmyCount = this._netComponent.StoredArmy.GetAvailableUnitsForBattle();
+      storedArmyCount = ArmyHelper.GetAvailableUnitsForBattle(this._netComponent.StoredArmy);
         Utils.SetInteractable(this.gameObject, "RetrieveArmyButton", true);
     }
     else
@@ -127,4 +126,8 @@ public class BattleSequenceWindow : Window
 
     Utils.SetInteractable(this.gameObject, "RestoreArmyButton", storedArmyCount != initialArmyCount);
   }
+
+  private Transform _queueParent;
+  private GameObject _queueElementPrefab;
+  private BattleSequenceComponent _netComponent;
 }

@@ -1,5 +1,6 @@
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
+using Heroes.Common.Operations;
 using UnityEngine;
 using UnityEngine.UI;
 

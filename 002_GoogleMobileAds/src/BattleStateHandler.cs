@@ -5,7 +5,7 @@ using Heroes.Common.Game.Map;
 
 public class BattleStateHandler : IBattleStateHandler
 {
-    Map _lastViewedMap;
+    Heroes.Common.Game.Map.Map _lastViewedMap;
     BattleWindow _wnd;
     System.Action _finishTransitionFn;
 

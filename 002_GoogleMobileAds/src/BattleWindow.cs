@@ -1,6 +1,5 @@
 using Heroes.Client;
 using Heroes.Client.NetworkClient;
-using Heroes.Client.NetworkClient.RequestQueue;
 using Heroes.Common;
 using Heroes.Common.Balance;
 using Heroes.Common.Balance.Quests;
@@ -279,7 +278,7 @@ public class BattleWindow : Window, IBattleCallback
 		}
 		foreach (KeyValuePair<PlayerLogic, ArmySquadPanel> armyPanel in _armyPanels)
 		{
-			using (List<ArmyCell>.Enumerator enumerator3 = armyPanel.Value.Cells.GetEnumerator())
+			using (IEnumerator<ArmyCell> enumerator3 = armyPanel.Value.Cells.GetEnumerator())
 			{
 				while (enumerator3.MoveNext())
 				{
@@ -326,7 +325,7 @@ public class BattleWindow : Window, IBattleCallback
 									sortedUnits.Sort((Unit left, Unit right) => GameUtils.SortOrder(left.BalanceData, right.BalanceData));
 									// Regular slots use the unit chooser and other slot types use
 									// the weapon chooser.
-									PopupWindow.Show(battleCellState.transform, battleCellState.BattleCell.SlotBalance.Type == ArmySlotType.Slot ? "PopupWindows/ChooseUnitPopupWindow" : "PopupWindows/ChooseWeaponPopupWindow", "BC", "T", delegate(PopupWindow wnd)
+									PopupWindow.Show(battleCellState.transform, battleCellState.BattleCell.SlotBalance.Type == ArmySlotType.Small ? "PopupWindows/ChooseUnitPopupWindow" : "PopupWindows/ChooseWeaponPopupWindow", "BC", "T", delegate(PopupWindow wnd)
 									{
 										RegisterChild(wnd);
 										PrivateProfile profile = GameManager.NetworkConnection.PrivateProfile;
@@ -432,11 +431,11 @@ public class BattleWindow : Window, IBattleCallback
 								// weapon control and must not have been used this turn.
 								if (battleCellState.BattleCell.Cooldown == 0)
 								{
-									if (battleCellState.BattleCell.Unit.BalanceData.SlotType == ArmySlotType.Weapon && !battleCellState.BattleCell.PlayerLogic.CanControlWeapons)
+									if (battleCellState.BattleCell.Unit.BalanceData.SlotType == ArmySlotType.Big && !battleCellState.BattleCell.PlayerLogic.CanControlWeapons)
 									{
 										GameManager.PopupMessages.ShowMessage(PopupMessageType.Error, GameEngine.Localization.GetTextForce("popup_message_cant_control_weapons"), 2f);
 									}
-									else if (battleCellState.BattleCell.Unit.BalanceData.SlotType == ArmySlotType.Weapon && battleCellState.BattleCell.PlayerLogic.CanControlWeapons && battleCellState.BattleCell.PlayerLogic.IsWeaponsUsedThisTurn)
+									else if (battleCellState.BattleCell.Unit.BalanceData.SlotType == ArmySlotType.Big && battleCellState.BattleCell.PlayerLogic.CanControlWeapons && battleCellState.BattleCell.PlayerLogic.IsWeaponsUsedThisTurn)
 									{
 										GameManager.PopupMessages.ShowMessage(PopupMessageType.Error, GameEngine.Localization.GetTextForce("popup_message_weapons_already_used"), 2f);
 									}
@@ -671,13 +670,13 @@ public class BattleWindow : Window, IBattleCallback
 		{
 			bool showToggle = false;
 			Quest data = Balance.QuestBalance.GetData("tutorial_automove");
-			if (data != null && (data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Completed || data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Finished))
+			if (data != null && (data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Closed || data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Finished))
 			{
 				showToggle = true;
 			}
 			// The toggle appears only after the auto-move quest is done, outside replays, and in
 			// online or adventure map battles or with cheats.
-			componentImpl.gameObject.SetVisible(!_battleLogic.IsReplayMode && showToggle && (_battleLogic.BattleController.BattleType.Type == BattleTypeId.OnlineBattle || _battleLogic.BattleController.BattleType.Type == BattleTypeId.AdvMap || Cheats.Enabled));
+			componentImpl.gameObject.SetVisible(!_battleLogic.IsReplayMode && showToggle && (_battleLogic.BattleController.BattleType.Type == BattleTypeId.Online || _battleLogic.BattleController.BattleType.Type == BattleTypeId.Pve || Cheats.Enabled));
 			componentImpl.gameObject.SetToggleActive(false);
 			componentImpl.gameObject.ApplyClickAction(delegate(bool isOn)
 			{
@@ -706,7 +705,7 @@ public class BattleWindow : Window, IBattleCallback
 		base.gameObject.PlayAnimation("Intro");
 		foreach (KeyValuePair<PlayerLogic, ArmySquadPanel> armyPanel in _armyPanels)
 		{
-			using (List<ArmyCell>.Enumerator enumerator = armyPanel.Value.Cells.GetEnumerator())
+			using (IEnumerator<ArmyCell> enumerator = armyPanel.Value.Cells.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -722,13 +721,13 @@ public class BattleWindow : Window, IBattleCallback
 		bool hasWalls = false;
 		foreach (KeyValuePair<PlayerLogic, ArmySquadPanel> armyPanel2 in _armyPanels)
 		{
-			using (List<ArmyCell>.Enumerator enumerator = armyPanel2.Value.Cells.GetEnumerator())
+			using (IEnumerator<ArmyCell> enumerator = armyPanel2.Value.Cells.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					ArmyCell current = enumerator.Current;
 					BattleCellState component = current.gameObject.GetComponent<BattleCellState>();
-					if (component.BattleCell.SlotBalance.Type == ArmySlotType.Wall && component.BattleCell.Hp > 0)
+					if (component.BattleCell.SlotBalance.Type == ArmySlotType.Fortification && component.BattleCell.Hp > 0)
 					{
 						hasWalls = true;
 					}
@@ -744,7 +743,7 @@ public class BattleWindow : Window, IBattleCallback
 			allStarted = true;
 			foreach (KeyValuePair<PlayerLogic, ArmySquadPanel> armyPanel3 in _armyPanels)
 			{
-				using (List<ArmyCell>.Enumerator enumerator = armyPanel3.Value.Cells.GetEnumerator())
+				using (IEnumerator<ArmyCell> enumerator = armyPanel3.Value.Cells.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
@@ -759,7 +758,7 @@ public class BattleWindow : Window, IBattleCallback
 						// 0.05 = 0.35 s.
 						float num = Time.time - starTime;
 						float num2 = 0f;
-						if (component3.BattleCell.SlotBalance.Type == ArmySlotType.Weapon)
+						if (component3.BattleCell.SlotBalance.Type == ArmySlotType.Big)
 						{
 							num2 = ((!(component3.BattleCell.SlotBalance.Edid == "left_0")) ? 0.02f : 0f);
 						}
@@ -897,7 +896,7 @@ public class BattleWindow : Window, IBattleCallback
 	{
 		if (!_battleLogic.IsReplayMode)
 		{
-			if (arg.PlayerState == BattleCmdNetworkState.State.ReplayedOrConnectedWithAi)
+			if (arg.PlayerState == BattleCmdNetworkState.State.Ai)
 			{
 				GameManager.PopupMessages.ShowMessage(PopupMessageType.Notification, GameEngine.Localization.GetTextForce("popup_message_ai_connected"), 2f);
 			}
@@ -934,7 +933,7 @@ public class BattleWindow : Window, IBattleCallback
 	{
 		foreach (ArmyCell cell in squadToHideWalls.Cells)
 		{
-			if (Balance.ArmySlotsBalance.GetData(cell.CellId).Type == ArmySlotType.Wall)
+			if (Balance.ArmySlotsBalance.GetData(cell.CellId).Type == ArmySlotType.Fortification)
 			{
 				cell.gameObject.SetActive(false);
 			}
@@ -1018,7 +1017,7 @@ public class BattleWindow : Window, IBattleCallback
 			for (int i = 0; i < _activeCellState.BattleCell.Unit.BalanceData.Skills.Length; i++)
 			{
 				Heroes.Common.Balance.UnitSkill unitSkill = _activeCellState.BattleCell.Unit.BalanceData.Skills[i];
-				if (unitSkill.Targets == Heroes.Common.Balance.Targets.MyUnit || unitSkill.Targets == Heroes.Common.Balance.Targets.MyUnits || unitSkill.Targets == Heroes.Common.Balance.Targets.WaitingAlly)
+				if (unitSkill.Targets == Heroes.Common.Balance.Targets.CastOnAllies)
 				{
 					base.gameObject.SetVisible("UseUnitAbility", true);
 					base.gameObject.ApplyClickAction("UseUnitAbility", delegate
@@ -1233,7 +1232,7 @@ public class BattleWindow : Window, IBattleCallback
 					TryShowAdditionalBattleTutorial();
 					// Only one auto-move request is sent at a time; the screen stays locked until
 					// the server replies.
-					if (!GameManager.TutorialManager.IsTutorialVisible && _battleLogic.BattleController.State == BattleControllerState.WaitingForMove && _battleLogic.BattleController.ActivePlayer == _battleLogic.MyPlayerLogic && _autoMoveActive && !_autoMoveInProcess && !_battleLogic.HasPendingEvents && !_battleLogic.BattleController.IsInProcessing && !IsPhaseAnimPlaying())
+					if (!GameManager.TutorialManager.IsTutorialVisible && _battleLogic.BattleController.State == BattleControllerState.WORKING && _battleLogic.BattleController.ActivePlayer == _battleLogic.MyPlayerLogic && _autoMoveActive && !_autoMoveInProcess && !_battleLogic.HasPendingEvents && !_battleLogic.BattleController.IsInProcessing && !IsPhaseAnimPlaying())
 					{
 						_autoMoveInProcess = true;
 						GameManager.Instance.LockScreen();
@@ -1372,7 +1371,7 @@ public class BattleWindow : Window, IBattleCallback
 	{
 		foreach (KeyValuePair<PlayerLogic, ArmySquadPanel> armyPanel in _armyPanels)
 		{
-			using (List<ArmyCell>.Enumerator enumerator = armyPanel.Value.Cells.GetEnumerator())
+			using (IEnumerator<ArmyCell> enumerator = armyPanel.Value.Cells.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -1421,7 +1420,7 @@ public class BattleWindow : Window, IBattleCallback
 			BattleCell[] cells = _battleLogic.MyPlayerLogic.Cells;
 			foreach (BattleCell battleCell in cells)
 			{
-				if (battleCell.Hp <= 0 || !(battleCell.Unit != null) || battleCell.Unit.BalanceData.UnitType != UnitType.Range)
+				if (battleCell.Hp <= 0 || !(battleCell.Unit != null) || battleCell.Unit.BalanceData.AttackType != AttackType.Ranged)
 				{
 					continue;
 				}
@@ -1465,7 +1464,7 @@ public class BattleWindow : Window, IBattleCallback
 	private void CheckFinish()
 	{
 		// Runs once; the state change keeps the results window from opening again on later frames.
-		if (_battleState != BattleState.Finished && _battleLogic.BattleController.State == BattleControllerState.Finished)
+		if (_battleState != BattleState.Finished && _battleLogic.BattleController.State == BattleControllerState.FINISHED)
 		{
 			_battleState = BattleState.Finished;
 			if (_battleLogic.IsReplayMode)
@@ -1684,12 +1683,12 @@ public class BattleWindow : Window, IBattleCallback
 		{
 			effect = "AddHpEffect";
 		}
-		ShowTextEffect(cell, "ChangeHpParent", effect, "ChangeHp", ((value < 0) ? "-" : ((value <= 0) ? string.Empty : "+")) + Math.Abs(value));
+		ShowTextEffect(cell, "ChangeHpParent", effect, "ChangeHp", ((value < 0) ? "-" : ((value <= 0) ? string.Empty : "+")) + System.Math.Abs(value));
 	}
 
 	private void ShowChangeEnergyEffect(ArmyCell cell, int value)
 	{
-		ShowTextEffect(cell, "ChangeHpParent", "ChangeEnergyEffect", "ChangeHp", ((value < 0) ? "-" : ((value <= 0) ? string.Empty : "+")) + Math.Abs(value));
+		ShowTextEffect(cell, "ChangeHpParent", "ChangeEnergyEffect", "ChangeHp", ((value < 0) ? "-" : ((value <= 0) ? string.Empty : "+")) + System.Math.Abs(value));
 	}
 
 	private IEnumerator AnimateDamage(float timeToWait, DamageGroup damageGroup, DamageData damageData)
@@ -1751,7 +1750,7 @@ public class BattleWindow : Window, IBattleCallback
 			destArmyCell.gameObject.PlayAnimation(animName);
 			// Only the first hit of a group (Order 0) plays the attack sound, except for two-line
 			// splash, where every hit plays it.
-			if (damageData.Order == 0f || damageGroup.SrcCell.Unit.BalanceData.SplashDamageType == SplashDamageType.TwoLines)
+			if (damageData.Order == 0f || damageGroup.SrcCell.Unit.BalanceData.SplashDamageType == SplashDamageType.KnightStyle)
 			{
 				if (audioClip != null)
 				{

@@ -1,7 +1,6 @@
 using Heroes.Common.Game.Map;
 using Heroes.Common.Game;
 using UnityEngine;
-using Heroes.Common.Datasheets;
 
 
 /// <summary>

@@ -135,7 +135,7 @@ public class BuyExtraSlotWindow : Window
             Utils.SetItemStorage(this.gameObject, "ForceFinishButton", forceFinishPrice);
 
             // Once the contract finishes on its own, both buttons are disabled.
-            if(this._contractToForceFinish.GetForceFinishTimeLeft().TotalSeconds <= 0)
+            if(this._contractToForceFinish.GetForceFinishTimeLeft().Seconds <= 0)
             {
                 Utils.SetInteractable(this.gameObject, "ForceFinishButton", false);
                 Utils.SetInteractable(this.gameObject, "BuyExtraSlotButton", false);

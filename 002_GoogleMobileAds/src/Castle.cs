@@ -1,6 +1,5 @@
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
-using Heroes.UnityEngine;
 using UnityEngine;
 
 public class Castle : MapObjectComponent, ISelectable

@@ -2,11 +2,7 @@ using System;
 using Heroes;
 using Heroes.Common;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Balance.JsonTypes;
 using Heroes.Common.Operations;
-using Heroes.Client.AssemblyContents;
-using Heroes.Client.Common;
-using Heroes.Client.AssemblyContents.Windows;
 using UnityEngine;
 
 /// <summary>

@@ -4,7 +4,6 @@ using Heroes.Common.Balance;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
 using Heroes.Common.NetworkFramework;
-using Heroes.UnityEngine;
 using UnityEngine;
 using Time = Heroes.Common.NetworkFramework.Time;
 
@@ -176,8 +175,8 @@ public class ClanCastle : MapObjectComponent, ISelectable
                         {
                             var maximumDonatedUnits = GameManager.NetworkConnection.PrivateProfile.MapManager.ClanCastle
                                 .GetComponent<TypeLevelComponent>().BalanceData.DonateRequestSize;
-                            var donatedUnits = GameManager.NetworkConnection.PrivateProfile.DonatedArmy
-                                .GetArmySize();
+                            var donatedUnits = ArmyHelper.GetArmySize(GameManager.NetworkConnection.PrivateProfile.DonatedArmy
+                                );
 
                             // The fill is donated divided by maximum. For example, 15 of 20 gives
                             // 0.75, and a maximum of 0 would make a non-finite fill.

@@ -1,17 +1,13 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using GameEngine;
+using static GameEngine;
 using UnityEngine;
 using UnityEngine.UI;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Balance;
 using Heroes.Common.Game;
-using Heroes.Common.Game.SinglePlayer;
 using Heroes.Common.Operations;
-using Heroes.Common.Operations.Parameters;
-using Heroes.Common.Data.Database;
-using Logger = Heroes.Common.NetworkFramework.Logger;
 
 /// <summary>
 /// Window listing the player's own clan: member rows, clan header and summed rating. Call Init only
@@ -203,7 +199,7 @@ public class ClanWindow : Window
 
 		foreach(var clanMember in clanLogic.ClanData.Users)
 		{
-			GameManager.NetworkConnection.RequestPlayerName(clanMember.UserId, GetPlayerNameRequest.PlayerInfoLevel.Medium, info =>
+			GameManager.NetworkConnection.RequestPlayerName(clanMember.UserId, GetPlayerNameRequest.PlayerInfoLevel.Basic, info =>
 			{
 				if(!info.ExcludeFromRaidSearch)
 					scoreSum += info.Score;
@@ -213,7 +209,7 @@ public class ClanWindow : Window
 				{
 					Utils.SetText(transform.ForceFindRec("TotalRating").gameObject, "Count", scoreSum.ToString());
 				}
-			}, refreshCache: false);
+			}, force: false);
 		}
 	}
 

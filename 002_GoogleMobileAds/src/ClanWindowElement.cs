@@ -4,8 +4,7 @@ using UnityEngine.UI;
 using Heroes.Common.Game;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
-using GameEngine;
-using Utils = GameEngine.Utils;
+using static GameEngine;
 
 /// <summary>
 /// One roster row. Setting ClanMember redraws the role, donation counts and the strike marker.
@@ -62,7 +61,7 @@ public class ClanWindowElement : MonoBehaviour
 		{
 			// The member's name is fetched before the popup opens, so the confirm texts can fill
 			// in %name%.
-			GameManager.NetworkConnection.RequestPlayerName(clanMember.UserId, GetPlayerNameRequest.PlayerInfoLevel.Medium, info =>
+			GameManager.NetworkConnection.RequestPlayerName(clanMember.UserId, GetPlayerNameRequest.PlayerInfoLevel.Basic, info =>
 			{
 				PopupWindow.Show(moreButton.transform, wnd =>
 				{
@@ -147,7 +146,7 @@ public class ClanWindowElement : MonoBehaviour
 					});
 					Utils.SetInteractable(kickButton, clanLogic.CanKickClanMember(_clanMember));
 				});
-			}, refreshCache: false);
+			}, force: false);
 		});
 	}
 

@@ -1,5 +1,5 @@
 using System;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using UnityEngine;
 
 /// <summary>

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Heroes.Common.Balance;
-using Heroes.Common.CloudFoundry;
 using Heroes.Common.Operations;
-using Heroes.Common.CloudFoundry.Data;
-using GameEngine;
-using Utils = GameEngine.Utils;
-using Heroes.Common.Operations.Responses;
+using static GameEngine;
 
 /// <summary>
 /// One form for both creating a clan and editing the current one; the WndType given to Init decides

@@ -4,6 +4,7 @@ using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game;
 using Heroes.Common.NetworkFramework;
 using UnityEngine;
+using Time = Heroes.Common.NetworkFramework.Time;
 
 public class DailyQuestElement : MonoBehaviour
 {
@@ -36,13 +37,13 @@ public class DailyQuestElement : MonoBehaviour
 
         DailyQuestManager.DailyQuestSlot slot = GameManager.NetworkConnection.PrivateProfile.DailyQuestManager.Slots[_slotId];
         Quest quest = Balance.QuestBalance.GetData(slot.QuestId);
-        QuestState state = QuestState.Initial;
+        QuestState state = QuestState.Undefined;
         if (quest != null)
         {
             state = quest.GetState(GameManager.NetworkConnection.QuestExecutionContext);
         }
 
-        if (quest != null && (state == QuestState.Finished || state == QuestState.Open))
+        if (quest != null && (state == QuestState.Finished || state == QuestState.Active))
         {
             Utils.SetVisible(gameObject, "QuestPanel", true);
             Utils.SetVisible(gameObject, "CooldownPanel", false);
@@ -53,7 +54,7 @@ public class DailyQuestElement : MonoBehaviour
                 Utils.SetItemStorage(gameObject, "Reward", reward, null, false, null);
             }
 
-            if(state == QuestState.Open)
+            if(state == QuestState.Active)
             {
                 Utils.SetVisible(gameObject, "GetRewardButton", false);
                 Utils.SetVisible(gameObject, "SkipDailyQuestButton", true);

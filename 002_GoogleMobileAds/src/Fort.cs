@@ -1,10 +1,8 @@
 using System;
 using Heroes.Common;
 using Heroes.Common.Balance;
-using Heroes.Common.AI;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
-using Heroes.UnityEngine;
 using UnityEngine;
 
 [ExecuteInEditMode]
@@ -81,7 +79,7 @@ public class Fort : MapObjectComponent, ISelectable
         {
             armyContainer = hireArmy.GetFinalArmy();
         }
-        var armySize = armyContainer.GetArmySize();
+        var armySize = ArmyHelper.GetArmySize(armyContainer);
         return armySize;
     }
 

@@ -8,7 +8,6 @@ using Heroes.Common.Game;
 using Heroes.Common.Operations;
 
 using Heroes.Common.Balance;
-using Heroes.Client.NetworkClient.RequestQueue;
 using Heroes.Common.NetworkFramework;
 
 using MathLib;
@@ -46,7 +45,7 @@ public class GamblingGameWindow : Window
 
         // Cards start snapped to the end of Close so they appear face down with no visible
         // animation.
-        for (int i = 0; i < Balance.Balance.GamblingGameBalance.CardsInGame; ++i)
+        for (int i = 0; i < Balance.GamblingGameBalance.CardsInGame; ++i)
         {
             var cardObject = Utils.Instantiate(gameObject, "CardPrefab");
             var card = cardObject.RequireComponent<GamblingCard>();
@@ -85,7 +84,7 @@ public class GamblingGameWindow : Window
         {
             Utils.SetVisible(gameObject, "PlayFreeButton", false);
             Utils.SetVisible(gameObject, "PlayButton", true);
-            Utils.SetItemStorage(gameObject, "PlayButton", Balance.Balance.GamblingGameBalance.GetPlayPrice(GameManager.NetworkConnection.PrivateProfile), null, false, null);
+            Utils.SetItemStorage(gameObject, "PlayButton", Balance.GamblingGameBalance.GetPlayPrice(GameManager.NetworkConnection.PrivateProfile), null, false, null);
         }
 
         // Shows the number of the next game, so with 4 games played it reads 5.
@@ -93,7 +92,7 @@ public class GamblingGameWindow : Window
 
         // The fraction is shown as a percent with up to four decimals, for example 0.025 becomes
         // "2.5".
-        string probabilityText = (Balance.Balance.GamblingGameBalance.GetAdditionalProbability(GameManager.NetworkConnection.PrivateProfile) * 100).ToString("0.####");
+        string probabilityText = (Balance.GamblingGameBalance.GetAdditionalProbability(GameManager.NetworkConnection.PrivateProfile) * 100).ToString("0.####");
         Utils.SetText(gameObject, "AdditionalProbabilityText", GameEngine.Localization.GetTextForce("gambling_game_window/additional_probability").Replace("%count%", probabilityText));
 
         Heroes.Common.NetworkFramework.Time timeToRefresh = GameManager.NetworkConnection.PrivateProfile.FreeGamblingGameNextRefreshTime - GameManager.NetworkConnection.PrivateProfile.CurrentThinkTime;
@@ -130,7 +129,7 @@ public class GamblingGameWindow : Window
             };
 
             // Read before sending so the animation uses the bonus from before this play.
-            decimal additionalProbability = Balance.Balance.GamblingGameBalance.GetAdditionalProbability(GameManager.NetworkConnection.PrivateProfile);
+            decimal additionalProbability = Balance.GamblingGameBalance.GetAdditionalProbability(GameManager.NetworkConnection.PrivateProfile);
 
             request.Prepare(GameManager.NetworkConnection);
             GameManager.NetworkConnection.Protocol.SendBsonOperation(request, delegate (OperationResponse response)
@@ -145,7 +144,7 @@ public class GamblingGameWindow : Window
         }
         else
         {
-            var playPrice = Balance.Balance.GamblingGameBalance.GetPlayPrice(GameManager.NetworkConnection.PrivateProfile);
+            var playPrice = Balance.GamblingGameBalance.GetPlayPrice(GameManager.NetworkConnection.PrivateProfile);
 
             // The paid path runs only through the callback of NotEnoughMoneyWindow.ShowIfNeed.
             NotEnoughMoneyWindow.ShowIfNeed(playPrice, delegate()
@@ -202,7 +201,7 @@ public class GamblingGameWindow : Window
             return;
         }
 
-        ApplyGamblingGameEvent(e, Balance.Balance.GamblingGameBalance.GetAdditionalProbability(GameManager.NetworkConnection.PrivateProfile));
+        ApplyGamblingGameEvent(e, Balance.GamblingGameBalance.GetAdditionalProbability(GameManager.NetworkConnection.PrivateProfile));
     }
 
     private void ApplyGamblingGameEvent(GamblingGameEvent e, decimal additionalProbabilityIncrease)
@@ -282,7 +281,7 @@ public class GamblingGameWindow : Window
         List<GamblingCard> candidates = new List<GamblingCard>();
         for (int i = 0; i < 50; ++i)
         {
-            float random = (float)MathLib.Random.Global.NextDouble();
+            float random = (float)MathLib.Random.Global.Next(0.0, 1.0);
             candidates.Clear();
             foreach (var card in _cards)
             {
@@ -311,7 +310,7 @@ public class GamblingGameWindow : Window
 
         // The delay grows as (i/n)^degree, so it stays near 0.1s and then slows up to about 1.6s
         // at the end.
-        float degree = Math.Lerp(7.5f, 8.5f, (float)MathLib.Random.Global.NextDouble());
+        float degree = Mathf.Lerp(7.5f, 8.5f, (float)MathLib.Random.Global.Next(0.0, 1.0));
         for (int i = 0; i < cards.Count; ++i)
         {
             float lenght = (float)i / (float)cards.Count;
@@ -459,7 +458,7 @@ public class GamblingCard : MonoBehaviour
     public void UpdateData(GamblingGameEvent.GamblingGameCard card, decimal additionalProbabilityIncrease)
     {
         CardState = card;
-        CardBalance = Balance.Balance.GamblingGameBalance.GetData(card.BalanceId);
+        CardBalance = Balance.GamblingGameBalance.GetData(card.BalanceId);
 
         // The card's own gain per play plus the shared bonus is what the next play adds.
         decimal probabilityIncrease = CardBalance.ProbabilityIncreaseOnPlay + additionalProbabilityIncrease;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Heroes.Client.NetworkClient.RequestQueue;
 using Heroes.Common;
-using Heroes.Common.Config;
 using Heroes.Common.Game;
 using Heroes.Common.Operations;
 using Heroes.Common.Tools;

@@ -1,7 +1,5 @@
 using System;
-using Heroes.Client.NetworkClient.RequestQueue;
 using Heroes.Common;
-using Heroes.Common.Config;
 using Heroes.Common.Operations;
 using Heroes.Common.Tools;
 using UnityEngine;

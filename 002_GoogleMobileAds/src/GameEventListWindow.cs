@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Heroes.Common;
-using Heroes.Common.Config;
 using Heroes.Common.Operations;
 using UnityEngine;
 using UnityEngine.UI;

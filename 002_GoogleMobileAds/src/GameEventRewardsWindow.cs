@@ -1,6 +1,5 @@
 using System;
 using Heroes.Common;
-using Heroes.Common.Config;
 using Heroes.Common.Game;
 using Heroes.Common.Operations;
 using Heroes.Common.Tools;

@@ -10,21 +10,11 @@ using Heroes.Client.NetworkClient;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common;
 using Heroes.Common.Balance;
-using Heroes.Common.Balance.Tables;
-using Heroes.Common.Balance.HeroUpgrades;
-using Heroes.Common.Balance.StoneUpgrades;
-using Heroes.Common.Balance.Script.StructureData;
-using Heroes.Common.Protocol;
 using Heroes.Common.Operations;
 using Heroes.Common.Balance.Quests;
-using Heroes.Common.Game.Map.Components;
 using Heroes.Common.Game.Map;
 using Heroes.Common.Game.Battle;
-using Heroes.Common.Game.Battle.Log;
-using Heroes.Common.Game.Battle.GameLogic;
-using Heroes.Common.Game.Rating;
 using Heroes.Common.Game;
-using Heroes.Common.Game.Map.Components.Internal;
 using Heroes.Common.Tools;
 using Time = Heroes.Common.NetworkFramework.Time;
 
@@ -224,7 +214,7 @@ public class GameManager : MonoBehaviour
 		_systemMessage = null;
 
 		Debug.Log("RestartApplicationInternal: stopping screen locker");
-		if (_screenLocker.State == WindowState.Default)
+		if (_screenLocker.State == WindowState.Working)
 			_screenLocker.Stop();
 
 		Debug.Log("RestartApplicationInternal: destroying top most windows");
@@ -673,7 +663,7 @@ public class GameManager : MonoBehaviour
 				{
 					Debug.Log("_networkConnection_OnConnectionStateChanged: application restart finished");
 					_tutorialManager = new TutorialManager();
-					if (_networkConnection.DisconnectedCause == DisconnectCause.ConnectionError)
+					if (_networkConnection.DisconnectedCause == DisconnectCause.AuthDataExpired)
 					{
 						// After a connection error the saved auth key is cleared, so the next
 						// sign-in does not reuse it.
@@ -681,15 +671,15 @@ public class GameManager : MonoBehaviour
 						PlayerPrefs.DeleteKey("AuthKeyPassword");
 						ShowFatalError(GameEngine.Localization.GetTextForce("general_connection_error").Replace("%errorCode%", "3"));
 					}
-					else if (_networkConnection.DisconnectedCause == DisconnectCause.VersionConflict)
+					else if (_networkConnection.DisconnectedCause == DisconnectCause.ClientOutdated)
 					{
 						HandleClientOutdated();
 					}
-					else if (_networkConnection.DisconnectedCause == DisconnectCause.AccountConflict)
+					else if (_networkConnection.DisconnectedCause == DisconnectCause.FatalErrorException)
 					{
 						ShowFatalError(GameEngine.Localization.GetTextForce(_networkConnection.DisconnectedDebugString));
 					}
-					else if (_networkConnection.DisconnectedCause == DisconnectCause.LinkError)
+					else if (_networkConnection.DisconnectedCause == DisconnectCause.ConnectionProblem)
 					{
 						ShowFatalError(GameEngine.Localization.GetTextForce("server_connection_error"));
 					}
@@ -697,7 +687,7 @@ public class GameManager : MonoBehaviour
 					{
 						ShowFatalError(GameEngine.Localization.GetTextForce("connection_lost_error"));
 					}
-					else if (_networkConnection.DisconnectedCause == DisconnectCause.InternalServerError)
+					else if (_networkConnection.DisconnectedCause == DisconnectCause.ExceptionAtServer)
 					{
 						string debugString = _networkConnection.DisconnectedDebugString;
 						// The server's debug text is cut to at most 1000 characters before it goes
@@ -911,17 +901,17 @@ public class GameManager : MonoBehaviour
 					_youAreUnderAttackWindow.IgnoreGoBack = true;
 					_youAreUnderAttackWindow.Run();
 
-					if (_networkConnection.ActiveBattleAtStart is BattleType.TrainingBattle)
+					if (_networkConnection.ActiveBattleAtStart is Heroes.Common.Game.Battle.BattleType.TrainingBattle)
 					{
 						Utils.SetTextId(_youAreUnderAttackWindow.gameObject, "DescText", "found_training_battle");
 					}
-					else if (_networkConnection.ActiveBattleAtStart is BattleType.OnlineBattle)
+					else if (_networkConnection.ActiveBattleAtStart is Heroes.Common.Game.Battle.BattleType.OnlineBattle)
 					{
 						Utils.SetTextId(_youAreUnderAttackWindow.gameObject, "DescText", "found_online_battle");
 					}
-					else if (_networkConnection.ActiveBattleAtStart is BattleType.RaidBattle)
+					else if (_networkConnection.ActiveBattleAtStart is Heroes.Common.Game.Battle.BattleType.RaidBattle)
 					{
-						BattleType.RaidBattle raidBattle = (BattleType.RaidBattle)_networkConnection.ActiveBattleAtStart;
+						Heroes.Common.Game.Battle.BattleType.RaidBattle raidBattle = (Heroes.Common.Game.Battle.BattleType.RaidBattle)_networkConnection.ActiveBattleAtStart;
 						if (raidBattle.EnemyRaidResponse.UserId == _networkConnection.PublicProfile.Id)
 						{
 							Utils.SetTextId(_youAreUnderAttackWindow.gameObject, "DescText", "found_siege_defender");
@@ -1197,7 +1187,7 @@ public class GameManager : MonoBehaviour
 	private string LastSentPushToken;
 	private bool pushTokenSendingActive;
 
-	private Coroutine _shutdownCoroutine;
+	private UnityEngine.Coroutine _shutdownCoroutine;
 
 	private Thread _updateThread;
 	private Time _updateThreadStopTime;
@@ -1287,7 +1277,7 @@ public class GameManager : MonoBehaviour
 				Async = false
 			}, delegate(Window wnd2)
 			{
-				SceneLoadManager.CleanupCache(destroyLoadingScreen: true);
+				SceneLoadManager.CleanupCache(full: true);
 
             	_loadingScreen = wnd;
 

@@ -103,12 +103,12 @@ public class GameModeSwitcher
         
         // Pending defence reports take priority. Sales are offered only when there are none, so at
         // most one modal is opened here.
-        AttackNotifyCounter counter = GameManager.NetworkConnection.PrivateProfile.Counters;
+        UserProfileCounters counter = GameManager.NetworkConnection.PrivateProfile.Counters;
         if (counter.NotifyDefenceCount > 0)
         {
             GameManager.Instance.LockScreen();
             GameManager.NetworkConnection.CommonLogic.RequestBattleLogs(
-                BattleLogListRequest.ListType.YouWereAttackedList, 0, counter.NotifyDefenceCount,
+                BattleLogListRequest.ListType.Defence, 0, counter.NotifyDefenceCount,
                 response =>
                 {
                     GameManager.WindowManager.Create<YouWereAttackedWindow>("Windows/YouWereAttackedWindow",
@@ -192,8 +192,8 @@ public class GameModeSwitcher
                 GameManager.PopupMessages.ShowMessage(PopupMessageType.Notification, GameEngine.Localization.GetTextForce("popup_message_progress_could_be_lost"), 5f);
             }
             
-            if (GameManager.NetworkConnection.PrivateProfile.Hero.GetSkillPoints(SkillType.Attack) > 0
-                || GameManager.NetworkConnection.PrivateProfile.Hero.GetSkillPoints(SkillType.Defense) > 0)
+            if (GameManager.NetworkConnection.PrivateProfile.Hero.GetSkillPoints(SkillType.Capacity) > 0
+                || GameManager.NetworkConnection.PrivateProfile.Hero.GetSkillPoints(SkillType.Secondary) > 0)
             {
                 GameManager.PopupMessages.ShowMessage(PopupMessageType.Notification, GameEngine.Localization.GetTextForce("popup_message_hero_has_skill_points"), 5f);
             }
@@ -206,7 +206,7 @@ public class GameModeSwitcher
 
     private void PrivateProfile_OnDonatedUnitReceived(ApplyProfileDataEvent.UnitData arg)
     {
-        GameManager.NetworkConnection.RequestPlayerName(arg.PlayerId, GetPlayerNameRequest.PlayerInfoLevel.Short, (info) =>
+        GameManager.NetworkConnection.RequestPlayerName(arg.PlayerId, GetPlayerNameRequest.PlayerInfoLevel.Basic, (info) =>
         {
             GameManager.PopupMessages.ShowMessage(PopupMessageType.Notification, GameUtils.GetUnitText("popup_message_donated_unit_received", arg.Unit.BalanceData).Replace("%player%", info.Name), 2f);
         }, false);
@@ -323,7 +323,7 @@ public class GameModeSwitcher
             {
                 // Work starts only once the screen is Running, so the old content is already
                 // covered when it is stopped and unloaded.
-                if (newState == WindowState.Running)
+                if (newState == WindowState.Working)
                 {
                     GameEngine.Instance().LowerFrameRate();
 
@@ -491,7 +491,7 @@ public class GameModeSwitcher
             if (dialog == null && !GameManager.TutorialManager.ShouldShowTutorial(TutorialId.Initial))
             {
                 MapWindow mapWindow = GameManager.WindowManager.Windows.Find(x => x is MapWindow) as MapWindow;
-                if (mapWindow != null && mapWindow.State == WindowState.Running)
+                if (mapWindow != null && mapWindow.State == WindowState.Working)
                 {
                     if (GameManager.TutorialManager.ShouldShowQuestTutorial(tutorial_daily_quests)
                         && GameManager.NetworkConnection.PrivateProfile.DailyQuestManager.Slots[0].QuestId != 0
@@ -536,7 +536,7 @@ public class GameModeSwitcher
                                 });
                             }
                         }
-                        else if (wnd.State == WindowState.Running)
+                        else if (wnd.State == WindowState.Working)
                         {
                             GameObject button = wnd.transform.ForceFindRec("HireArmyButton").gameObject;
 
@@ -617,7 +617,7 @@ public class GameModeSwitcher
                                         });
                                     }
                                 }
-                                else if (wnd.State == WindowState.Running)
+                                else if (wnd.State == WindowState.Working)
                                 {
                                     GameObject button = wnd.transform.ForceFindRec("AttackButton").gameObject;
                                     if (GameManager.TutorialManager.IsClickable(button))
@@ -820,7 +820,7 @@ public class GameModeSwitcher
                 GameManager.NetworkConnection.SwitchToEnemyMapMode(0);
             }
 
-            yield return new WaitForSeconds(Balance.CommonBalance.EnemySearchPeriod);
+            yield return new WaitForSeconds((float)Balance.CommonBalance.EnemySearchPeriod);
         }
 
         // The raid window replaces the search window only if the player kept the search open.

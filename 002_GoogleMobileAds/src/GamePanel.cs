@@ -149,7 +149,7 @@ public class GamePanel : Window
             var data = Balance.QuestBalance.GetData(slot.QuestId);
             // Slots whose quest has no balance data, or is not Accepted, are skipped rather than
             // shown.
-            if (data != null && data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Accepted)
+            if (data != null && data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Active)
                 break;
         }
     }
@@ -319,7 +319,7 @@ public class GamePanel : Window
                 wnd.IsDeleteOnStop = true;
                 wnd.IsModal = true;
                 wnd.Run();
-                wnd.Init(QuestTag.Achievements);
+                wnd.Init(QuestTag.Achievement);
             });
         });
 
@@ -331,7 +331,7 @@ public class GamePanel : Window
                 var comp = notifier.gameObject.AddComponent<QuestsFinishedCountNotifier>();
                 comp.Init(new List<QuestTag>()
                 {
-                QuestTag.Achievements
+                QuestTag.Achievement
                 });
             }
         }
@@ -625,8 +625,8 @@ public class GamePanel : Window
     {
         // Either outcome ends the search. Clearing the flag first stops the cancel handler from
         // sending a stop command when the search window closes.
-        if (stateEvent.State == OnlineBattleStateEvent.enState.BattleInitialized
-         || stateEvent.State == OnlineBattleStateEvent.enState.BattleConnectFailed)
+        if (stateEvent.State == OnlineBattleStateEvent.enState.BattleApproved
+         || stateEvent.State == OnlineBattleStateEvent.enState.Error)
         {
             _sendStopCmd = false;
             // Unity object truth test: a window that was already destroyed counts as false.
@@ -637,7 +637,7 @@ public class GamePanel : Window
             }
         }
 
-        if (stateEvent.State == OnlineBattleStateEvent.enState.BattleConnectFailed)
+        if (stateEvent.State == OnlineBattleStateEvent.enState.Error)
         {
             GameManager.WindowManager.Create<OkMessageBox>("SystemWindows/OkMessageBox", (wnd) =>
             {
@@ -736,7 +736,7 @@ public class GamePanel : Window
                 var manager = GameManager.NetworkConnection.PrivateProfile.DailyQuestManager;
                 var slot = manager.Slots[_dailyQuestSlotToShow];
                 var data = Balance.QuestBalance.GetData(slot.QuestId);
-                if (data != null && data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Accepted)
+                if (data != null && data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Active)
                 {
                     _nextCondition = data.Logic.FinishCondition;
                 }
@@ -815,7 +815,7 @@ public class GamePanel : Window
                 continue;
             var state = quest.GetState(GameManager.NetworkConnection.QuestExecutionContext);
 
-            if (state == QuestState.Accepted)
+            if (state == QuestState.Active)
             {
                 firstNotFinished = quest;
                 break;
@@ -829,7 +829,7 @@ public class GamePanel : Window
                 continue;
             var state = quest.GetState(GameManager.NetworkConnection.QuestExecutionContext);
 
-            if (state == QuestState.CanComplete)
+            if (state == QuestState.Finished)
             {
                 result.HasNotClosedQuests = true;
             }
@@ -840,7 +840,7 @@ public class GamePanel : Window
             // The tutorial slot is only ever shown here. When no tutorial is Accepted it keeps its
             // previous visibility and Condition stays null.
             _tutorialSlot.SetVisible(true);
-            if (firstNotFinished.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Accepted)
+            if (firstNotFinished.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Active)
             {
                 var condition = firstNotFinished.Logic.FinishCondition;
                 // For a batch, the hint shows the first sub-condition not yet satisfied. If all of

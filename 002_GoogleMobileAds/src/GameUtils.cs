@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Heroes.Client.FileSystem;
 using Heroes.Client.NetworkClient;
-using Heroes.Client.Protocol;
 using Heroes.Common.Balance;
 using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game;
@@ -16,7 +14,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Static helpers that fill UI objects from balance data, localization and network replies.
 /// </summary>
-internal class GameUtils
+internal static class GameUtils
 {
     /// <summary>
     /// Opens the fullscreen tutorial window; the text id also names the background sprite as id +
@@ -53,7 +51,7 @@ internal class GameUtils
             obj.SetMaterial((Material)null);
     }
 
-    public static void SetLockedStyle(GameObject obj, string path, bool locked)
+    public static void SetLockedStyle(this GameObject obj, string path, bool locked)
     {
         if (locked)
             obj.SetMaterial(path, "LockedTonemap");
@@ -128,7 +126,7 @@ internal class GameUtils
         return string.Empty;
     }
 
-    public static string GetMapObjectTextFromTextId(string textId, MapObjectData balanceData)
+    public static string GetMapObjectTextFromTextId(this string textId, MapObjectData balanceData)
     {
         var text = GameEngine.Localization.GetTextForce(textId);
         return GetMapObjectTextFromText(text, balanceData);
@@ -158,13 +156,13 @@ internal class GameUtils
     /// Puts the lower-case unit type in place of %unit_type%, falling back to the "normal" key when
     /// no such text exists; ids without the placeholder come back unchanged.
     /// </summary>
-    public static string GetUnitTextId(string textId, UnitBalanceData balanceData)
+    public static string GetUnitTextId(this string textId, UnitBalanceData balanceData)
     {
         if (textId.Contains("%unit_type%"))
         {
             var specialTextId = textId.Replace("%unit_type%", balanceData.UnitType.ToString().ToLowerInvariant());
             if (!GameEngine.Localization.HasTextId(specialTextId))
-                specialTextId = textId.Replace("%unit_type%", UnitType.Normal.ToString().ToLowerInvariant());
+                specialTextId = textId.Replace("%unit_type%", UnitType.Unit.ToString().ToLowerInvariant());
 
             return specialTextId;
         }
@@ -206,7 +204,7 @@ internal class GameUtils
         return false;
     }
 
-    public static void SetUnitIcon(GameObject obj, Unit unit, UnitIconType iconType)
+    public static void SetUnitIcon(this GameObject obj, Unit unit, UnitIconType iconType)
     {
         SetUnitIcon(obj, unit, iconType, null, false);
     }
@@ -215,7 +213,7 @@ internal class GameUtils
     /// Walls get a slot suffix from the zero-based slot X plus one, so X = 0 gives "_slot1";
     /// without a slot "_slot3" is used.
     /// </summary>
-    public static void SetUnitIcon(GameObject obj, Unit unit, UnitIconType iconType, ArmySlotsBalance.Data slot, bool enemy)
+    public static void SetUnitIcon(this GameObject obj, Unit unit, UnitIconType iconType, ArmySlotsBalance.Data slot = null, bool enemy = false)
     {
         var iconObj = obj.transform.ForceFindRec("Icon").gameObject;
 
@@ -244,7 +242,7 @@ internal class GameUtils
 
         obj.SetVisible("LevelIcon", true);
         // set unit_level_{lvl} or wall_level_{lvl}
-        var levelSpriteName = (unit.BalanceData.UnitType == UnitType.Wall ? "wall_level_" : "unit_level_") + unit.BalanceData.Level;
+        var levelSpriteName = (unit.BalanceData.UnitType == UnitType.Fortification ? "wall_level_" : "unit_level_") + unit.BalanceData.Level;
         obj.SetSprite("LevelIcon", levelSpriteName);
     }
 
@@ -272,7 +270,7 @@ internal class GameUtils
 
                 if (varName.Contains("userId"))
                 {
-                    netConnection.RequestPlayerName(long.Parse(variable.Value.ToString()), GetPlayerNameRequest.PlayerInfoLevel.ShortInfo, (info) =>
+                    netConnection.RequestPlayerName(long.Parse(variable.Value.ToString()), GetPlayerNameRequest.PlayerInfoLevel.Basic, (info) =>
                     {
                         result = result.Replace(varName, info.Name);
                         onText(result);
@@ -306,7 +304,7 @@ internal class GameUtils
         var ratingObj = root.transform.ForceFindRec("Rating").gameObject;
         ratingObj.SetText("Count", string.Empty);
 
-        connection.RequestPlayerName(playerId, GetPlayerNameRequest.PlayerInfoLevel.ShortInfo, (info) =>
+        connection.RequestPlayerName(playerId, GetPlayerNameRequest.PlayerInfoLevel.Basic, (info) =>
         {
             if (root)
                 SetPlayerInfo(root, connection, info);

@@ -1,6 +1,5 @@
 using System;
 using Heroes.Common;
-using Heroes.Common.Cards;
 using Heroes.Common.Game;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;

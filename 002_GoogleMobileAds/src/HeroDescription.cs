@@ -6,7 +6,6 @@ using Heroes.Common.Operations;
 using Heroes.Common.Ratings;
 using UnityEngine;
 using Heroes.Common.Game;
-using Heroes.Common.Game.Shield;
 using System;
 
 public class HeroDescription : MonoBehaviour
@@ -25,8 +24,8 @@ public class HeroDescription : MonoBehaviour
         {
             return;
         }
-        Utils.SetText(gameObject, "CapacitySkillPoints", _hero.GetSkillPoints(SkillType.CapacitySkill).ToString());
-        Utils.SetText(gameObject, "SecondarySkillPoints", _hero.GetSkillPoints(SkillType.SecondarySkill).ToString());
+        Utils.SetText(gameObject, "CapacitySkillPoints", _hero.GetSkillPoints(SkillType.Capacity).ToString());
+        Utils.SetText(gameObject, "SecondarySkillPoints", _hero.GetSkillPoints(SkillType.Secondary).ToString());
     }
 
     /// <summary>

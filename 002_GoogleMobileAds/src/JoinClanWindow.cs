@@ -3,9 +3,7 @@ using Heroes.Common.Balance;
 using Heroes.Common.Game;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
-using Heroes.Common.Operations.Parameters;
-using GameEngine;
-using Utils = GameEngine.Utils;
+using static GameEngine;
 
 /// <summary>
 /// Shows one clan's details and offers to join it or to send a request to a closed clan.

@@ -1,7 +1,6 @@
-using Heroes.Client.FileSystem;
 using Heroes.Common;
 using UnityEngine;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System;
 using System.IO;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Heroes.Client.NetworkClient.RequestQueue;
 using Heroes.Common;
 using Heroes.Common.Game;
 using Heroes.Common.Operations;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using Heroes.Common.Newtonsoft.Json;
-using Heroes.UnityEngine;
+using Newtonsoft.Json;
 
 public class Manifest
 {

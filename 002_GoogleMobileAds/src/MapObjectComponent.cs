@@ -1,8 +1,7 @@
 using UnityEngine;
 using MathLib;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Utils;
 using Heroes.Common.Game.Map;
 using MongoDB.Bson.Serialization.Attributes;
 

@@ -36,6 +36,12 @@ public class MapZone : MapObjectComponent, ISelectable
     private const float _selectedAlpha = 0.5f;
 
     /// <summary>
+    /// How far a zone's drawing reaches past its polygon, in map units: the width of the outline
+    /// band MapZoneContour draws inside the edge.
+    /// </summary>
+    public const float RenderHeight = 1.0f;
+
+    /// <summary>
     /// Scale seen at the previous editor rebuild; zero means no rebuild has run yet, so the first
     /// pass only records it.
     /// </summary>
@@ -153,7 +159,7 @@ public class MapZone : MapObjectComponent, ISelectable
                 PveMapState mapState = GameManager.NetworkConnection.PrivateProfile.PveMapsStates
                     .GetPveMapState(_netZoneComponent.BalanceData.MapId);
                 ItemStorage rewardLeft = new ItemStorage();
-                PveMapActiveBalanceData balanceData = mapState.BalanceData;
+                PveMap balanceData = mapState.BalanceData;
                 foreach (PveMapPoint p in balanceData.Data)
                 {
                     if (mapState.GetPointState(p.GetId()) != PointState.Completed)

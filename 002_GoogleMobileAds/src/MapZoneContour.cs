@@ -2,7 +2,6 @@ using UnityEngine;
 using MathLib;
 using System.Collections.Generic;
 using System;
-using Heroes.Common.Utils;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Game.Map;
 using Heroes.Common.Game;

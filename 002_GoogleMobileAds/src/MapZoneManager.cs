@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Navigation;
-using Heroes.Common.Utils;
 
 using MathLib;
 

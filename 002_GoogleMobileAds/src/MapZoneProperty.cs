@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using MathLib;
-using Heroes.Common.Utils;
-using Heroes.Common.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Heroes.Common.Game.Map;
 using Heroes.Common;
 using MongoDB.Bson.Serialization.Attributes;

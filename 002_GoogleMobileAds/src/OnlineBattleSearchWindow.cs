@@ -1,12 +1,9 @@
 using System;
 using System.Collections;
-using Heroes.Client.AssemblyContents.Windows;
-using Heroes.Client.UI;
 using Heroes.Common.Game;
 using Heroes.Common.Balance;
 using Heroes.Common.Operations;
 using Heroes.Common.NetworkFramework;
-using Heroes.Client.Common;
 using Heroes.Common;
 using UnityEngine;
 using UnityEngine.UI;
@@ -52,7 +49,7 @@ public class OnlineBattleSearchWindow : Window, IBattleStateHandler {
 		// The server reports EnemyFound before Ready; the Ready branch reads _onlineBattleData,
 		// which only EnemyFound sets.
 		GameManager.NetworkConnection.OnlineBattleLogic.SearchOnlineBattle((OnlineBattleStateEvent state) => {
-			if (state.State == OnlineBattleStateEvent.enState.Ready) {
+			if (state.State == OnlineBattleStateEvent.enState.BattleApproved) {
 				_state = SearchState.Loading;
 
 				GameUtils.SetPlayerInfo(GameManager.NetworkConnection, transform.FindRec("Me").gameObject, GameManager.NetworkConnection.PublicProfile.Id);

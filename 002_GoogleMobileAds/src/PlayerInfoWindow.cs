@@ -38,7 +38,7 @@ public class PlayerInfoWindow : Window
 	/// </summary>
 	public static void Show(Window parentWnd, long playerId)
 	{
-        GameManager.NetworkConnection.RequestPlayerName(playerId, GetPlayerNameRequest.PlayerInfoLevel.Profile, info =>
+        GameManager.NetworkConnection.RequestPlayerName(playerId, GetPlayerNameRequest.PlayerInfoLevel.WithStatistics, info =>
         {
 			GameManager.WindowManager.Create<PlayerInfoWindow>("Windows/PlayerInfoWindow", wnd =>
 			{

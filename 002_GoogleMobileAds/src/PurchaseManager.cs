@@ -227,7 +227,7 @@ public class PurchaseManager : MonoBehaviour, IStoreListener
             var purchaseResponse = response.Extract<InAppPurchaseResponse>();
             var shopData = Balance.ShopBalance.GetData(purchaseResponse.ShopItemId);
 
-            if (purchaseResponse.Result == InAppPurchaseResponse.State.OK)
+            if (purchaseResponse.Result == InAppPurchaseResponse.State.Purchased)
             {
                 if (shopData != null)
                 {

@@ -6,7 +6,6 @@ using Heroes.Common.Game.Map;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Operations;
 using Heroes.Common.NetworkFramework;
-using Heroes.Common.Extensions;
 using System;
 
 /// <summary>
@@ -93,7 +92,7 @@ public class PveMapWindow : Window
 			var ptState = _pveMapState.GetPointState(point.GetId());
 			string ptStateString = string.Empty;
 			switch (ptState) {
-			case PointState.Locked:
+			case PointState.NotAvailable:
 				ptStateString = "Locked";
 				break;
 			case PointState.Completed:
@@ -119,7 +118,7 @@ public class PveMapWindow : Window
 
 			// True when the point is not locked, so reached paths are fully opaque and locked ones
 			// drop to 0.2 alpha.
-			var ptLocked = ptState != PointState.Locked;
+			var ptLocked = ptState != PointState.NotAvailable;
 			GameUtils.SetLockedStyle(ptPathObj, !ptLocked);
 			Utils.SetColor(ptPathObj, new Color(1.0f, 1.0f, 1.0f, ptLocked ? 1.0f : 0.2f));
 

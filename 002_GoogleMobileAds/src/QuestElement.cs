@@ -5,7 +5,6 @@ using Heroes.Common.Balance.Quests;
 using Heroes.Common.Game;
 using UnityEngine;
 
-using Heroes.Common.Bridge;
 using Heroes.Common.NetworkFramework;
 
 

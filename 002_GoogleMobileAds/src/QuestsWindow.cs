@@ -1,8 +1,6 @@
 using Heroes.Common.Balance.Quests;
 using Heroes.Common.Balance;
 using Heroes.Common.Game;
-using Heroes.Common.Tools.GameObjectEx;
-using Heroes.Common.Tools.Misc;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -51,7 +49,7 @@ public class QuestsWindow : Window
 			{
 				QuestsFinishedCountNotifier notifier = notifyRect.gameObject.AddComponent<QuestsFinishedCountNotifier>();
 				List<Heroes.Common.Balance.Quests.QuestTag> tags = new List<Heroes.Common.Balance.Quests.QuestTag>();
-				tags.Add(Heroes.Common.Balance.Quests.QuestTag.Quest);
+				tags.Add(Heroes.Common.Balance.Quests.QuestTag.Default);
 				notifier.Init(tags);
 			}
 		}
@@ -107,14 +105,14 @@ public class QuestsWindow : Window
 	{
 		_currentTag = tag;
 		
-		if(_currentTag == Heroes.Common.Balance.Quests.QuestTag.Quest)
+		if(_currentTag == Heroes.Common.Balance.Quests.QuestTag.Default)
 		{
 			// The daily panel opens only once the daily quests tutorial quest is active, finished
 			// or done; any other state hides it.
 			QuestState dailyQuestsTutorialState = Balance.QuestBalance.GetData("tutorial_daily_quests").GetState(GameManager.NetworkConnection.QuestExecutionContext);
 			if(dailyQuestsTutorialState == QuestState.Active ||
 			   dailyQuestsTutorialState == QuestState.Finished ||
-			   dailyQuestsTutorialState == QuestState.Done)
+			   dailyQuestsTutorialState == QuestState.Closed)
 			{
 				_slots = new List<GameObject>();
 				
@@ -165,7 +163,7 @@ public class QuestsWindow : Window
 			{
 				Quest previousLevel = quest.GetSiblingLevel(-1);
 				if(previousLevel != null &&
-				   previousLevel.GetState(GameManager.NetworkConnection.QuestExecutionContext) != QuestState.Done)
+				   previousLevel.GetState(GameManager.NetworkConnection.QuestExecutionContext) != QuestState.Closed)
 				{
 					shouldCreateElement = false;
 				}
@@ -174,7 +172,7 @@ public class QuestsWindow : Window
 					shouldCreateElement = true;
 				}
 			}
-			else if(state == QuestState.Done)
+			else if(state == QuestState.Closed)
 			{
 				// Done quests stay listed only as the final level of an achievement chain; done
 				// regular quests drop out.

@@ -1,10 +1,7 @@
-using Heroes.Client.AssemblyContents.Windows;
-using Heroes.Client.UI;
 using Heroes.Common.Game;
 using Heroes.Common.Balance;
 using Heroes.Common.Operations;
 using Heroes.Common.NetworkFramework;
-using Heroes.Client.Common;
 using Heroes.Common;
 using UnityEngine;
 using UnityEngine.UI;

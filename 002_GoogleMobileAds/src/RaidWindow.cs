@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Heroes.Client.AssemblyContents.Windows;
-using Heroes.Client.UI;
 using Heroes.Common.Game;
 using Heroes.Common.Balance;
 using Heroes.Common.Operations;
 using Heroes.Common.NetworkFramework;
-using Heroes.Client.Common;
 using Heroes.Common;
 using UnityEngine;
 using UnityEngine.UI;
@@ -51,7 +48,7 @@ public class RaidWindow : Window {
 			gameObject.SetInteractable("Next", false);
 		}
 
-		GameManager.NetworkConnection.RequestPlayerName(response.UserId, GetPlayerNameRequest.PlayerInfoLevel.Min, (PlayerInfo info) => {
+		GameManager.NetworkConnection.RequestPlayerName(response.UserId, GetPlayerNameRequest.PlayerInfoLevel.Basic, (PlayerInfo info) => {
 			string title = GameEngine.Localization.GetTextForce("raid_window/title").Replace("%name%", info.Name);
 
 			gameObject.SetText("Title", title);

@@ -1,14 +1,9 @@
-using GameEngine;
 using UnityEngine;
 using UnityEngine.UI;
-using Heroes.Common.Data;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Balance;
 using Heroes.Common.Game;
-using Heroes.Common.Game.SinglePlayer;
 using Heroes.Common.Operations;
-using Heroes.Common.Operations.Responses;
-using Logger = Heroes.Common.NetworkFramework.Logger;
 
 
 /// <summary>

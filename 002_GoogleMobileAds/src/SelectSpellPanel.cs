@@ -5,7 +5,6 @@ using System.Linq;
 using Heroes.Common.Balance;
 using Heroes.Client.NetworkClient;
 using Heroes.Common.Game;
-using Heroes.Common.Game.PrivateProfile;
 
 /// <summary>
 /// Spell picker: school tabs list spells, locked ones first filtered to the bottom, and a click
@@ -19,7 +18,7 @@ public class SelectSpellPanel : UnityEngine.MonoBehaviour
     List<UnityEngine.GameObject> _spells = new List<UnityEngine.GameObject>();
     private Unit _selectedSpell;
 
-    private MagicSchool _lastTab = MagicSchool.Neutral;
+    private MagicSchool _lastTab = MagicSchool.None;
 
     
 

@@ -3,7 +3,6 @@ using Heroes.Common;
 using Heroes.Common.Balance;
 using Heroes.Common.Game;
 using Heroes.Common.Operations;
-using Heroes.Common.Operations.Attributes;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -15,7 +14,7 @@ public class ShopItem : MonoBehaviour
 {
     public void Init(Window parentWnd, ShopData balanceShopData)
     {
-        Utils.SetItemStorage(gameObject, "Item", new ItemStorage(new ConsumableItem(balanceShopData.GetEdid())), parentDlg: parentWnd);
+        Utils.SetItemStorage(gameObject, "Item", new ItemStorage(new ConsumableItem(balanceShopData.GetEdid()), 1), parentDlg: parentWnd);
         Utils.SetText(gameObject, "NameText", GameEngine.Localization.GetTextForce(String.Format("shop_item_{0}", balanceShopData.GetEdid())));
 
         if (!string.IsNullOrEmpty(balanceShopData.UnitTypeToActivate)) {

@@ -1,6 +1,5 @@
 using Heroes.Common;
 using Heroes.Common.Balance;
-using Heroes.Common.Operations.Attributes;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using UnityEngine;
 using Heroes.Client.NetworkClient;
 using System.Reflection;
 using Heroes.Common.Operations;
-using Heroes.Common.Operations.ProfileProperties;
 using Heroes.Common.Balance;
 using log4net;
 using Time = Heroes.Common.NetworkFramework.Time;
@@ -292,11 +291,11 @@ public class SocialNetwork
 
                 // On results other than Success or LoginAlreadyExists the state stays InProcess,
                 // so Link does nothing more until the next sign-in.
-                if (response.LinkResult == LinkProfileResponse.Result.Success)
+                if (response.LinkResult == LinkProfileResponse.Result.SUCCESS)
                 {
                     _linkState = LinkState.Linked;
                 }
-                else if (response.LinkResult == LinkProfileResponse.Result.LoginAlreadyExists)
+                else if (response.LinkResult == LinkProfileResponse.Result.NEED_PROFILE_SWITCH)
                 {
                     // The social account already belongs to another profile; the player picks
                     // between switching to it and dropping this sign-in.

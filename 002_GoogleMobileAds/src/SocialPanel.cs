@@ -1,6 +1,5 @@
-using Heroes.Common.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using Heroes.Common.Operations;
-using Heroes.Common.Operations.Attributes;
 using UnityEngine;
 
 /// <summary>

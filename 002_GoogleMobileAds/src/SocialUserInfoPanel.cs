@@ -58,7 +58,7 @@ public class SocialUserInfoPanel : MonoBehaviour {
             Utils.SetVisible(gameObject, "Avatar", true);
             Utils.SetVisible(gameObject, "FrameDefault", true);
             Utils.SetVisible(gameObject, "FrameVip", false);
-            GameManager.NetworkConnection.RequestPlayerName(playerId, Heroes.Common.Operations.GetPlayerNameRequest.PlayerInfoLevel.Vk, (info) => {
+            GameManager.NetworkConnection.RequestPlayerName(playerId, Heroes.Common.Operations.GetPlayerNameRequest.PlayerInfoLevel.Basic, (info) => {
                 if (!this.IsAlive()) {
                     return;
                 }

@@ -1,18 +1,12 @@
 using System;
 using System.Collections.Generic;
-using Heroes.Client.Core;
-using Heroes.Client.Protocol;
 using Heroes.Common.Balance;
-using Heroes.Common.BalanceModel.LogicBalance;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Game.Utils;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
-using Logic.Operations;
 using UnityEngine;
-using Heroes.Common.Utils;
-using PrivateProfile = Heroes.Common.Game.PrivateProfile.PrivateProfile;
+using PrivateProfile = Heroes.Common.Game.PrivateProfile;
 using Time = Heroes.Common.NetworkFramework.Time;
 
 public class SquadWindow : Window
@@ -199,9 +193,9 @@ public class SquadWindow : Window
         #region Initialize window components
 
         //нажатия на табы
-        gameObject.ApplyClickAction("Units", () => { SetReservePanel(ArmySlotType.SquadSlot, false); });
-        gameObject.ApplyClickAction("Weapons", () => { SetReservePanel(ArmySlotType.WeaponSlot, false); });
-        gameObject.ApplyClickAction("Others", () => { SetReservePanel(ArmySlotType.Others, true); });
+        gameObject.ApplyClickAction("Units", () => { SetReservePanel(ArmySlotType.Small, false); });
+        gameObject.ApplyClickAction("Weapons", () => { SetReservePanel(ArmySlotType.Big, false); });
+        gameObject.ApplyClickAction("Others", () => { SetReservePanel(ArmySlotType.Spell, true); });
 
         gameObject.ApplyClickAction("CancelButton", () =>
             {
@@ -587,7 +581,7 @@ public class SquadWindow : Window
                         if (!hasEmptySlots)
                         {
                             var availableUnits = GameManager.NetworkConnection.PrivateProfile.GetAvailableUnitsUpgrades();
-                            foreach (KeyValuePair<string, UnitUpgrade> unit in availableUnits)
+                            foreach (KeyValuePair<string, PrivateProfile.UnitUpgrade> unit in availableUnits)
                             {
                                 if (unit.Value.Unlocked)
                                 {
@@ -631,8 +625,8 @@ public class SquadWindow : Window
                 // The army is hired straight away only if both the unit slots and the weapon slots
                 // pass the check. Otherwise the player must confirm in the dialog before the same
                 // request is sent.
-                if (hireArmy(ArmySlotType.SquadSlot)//юнитов для слотов юнитов достаточно
-                    && hireArmy(ArmySlotType.WeaponSlot))//юнитов для слотов оружия достаточно
+                if (hireArmy(ArmySlotType.Small)//юнитов для слотов юнитов достаточно
+                    && hireArmy(ArmySlotType.Big))//юнитов для слотов оружия достаточно
                 {
                     onHireArmyRequested();
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Heroes.Common.Game;
-using Heroes.Common.Game.Heroes;
 using Heroes.Common.Game.Map;
 using Heroes.Common.NetworkFramework;
 

@@ -292,7 +292,7 @@ public class TopGamePanel : Window
         }
     }
 
-    public static void AddItems(Transform parent, ItemStorage items, ItemStorage capacity)
+    public static void AddItems(Transform parent, ItemStorage items, ItemStorage capacity = null)
     {
         AddItem(parent, items, capacity, CurrencyItem.Gold, "Gold");
         AddItem(parent, items, capacity, CurrencyItem.Premium, "Premium");

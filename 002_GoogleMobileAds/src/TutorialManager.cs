@@ -150,7 +150,7 @@ public class TutorialManager
         }
 
         // Only quests in IsPerformed state still need their tutorial shown.
-        if (questTutorial != null && questTutorial.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.IsPerformed)
+        if (questTutorial != null && questTutorial.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Finished)
         {
             return true;
         }
@@ -192,7 +192,7 @@ public class TutorialManager
     {
         var quest = Balance.QuestBalance.GetData(questTutorial);
 
-        if (quest != null && quest.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.IsPerformed)
+        if (quest != null && quest.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Finished)
         {
             quest.Close(GameManager.NetworkConnection.QuestExecutionContext);
         }

@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
 using Heroes.Common.Operations;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Balance;
 using Time = Heroes.Common.NetworkFramework.Time;
+using static GameEngine;
 
 /// <summary>
 /// Runs in edit mode too, so the model is also built in the editor. Calls that need a running game

@@ -109,7 +109,7 @@ internal class UnitInfoWindow : StartContractBaseWindow
                     var effect_name = "effect_" + skill.Effects[effect_id].SpecialModifer;
                     // A default modifier that spawns a unit is labelled as a spawn effect instead
                     // of "effect_DEFAULT".
-                    if (skill.Effects[effect_id].SpecialModifer == SpecialModifer.DEFAULT
+                    if (skill.Effects[effect_id].SpecialModifer == SpecialModifer.Nothing
                         && !string.IsNullOrEmpty(skill.Effects[effect_id].SpawnUnit))
                     {
                         effect_name = "effect_SpawnUnit";
@@ -174,7 +174,7 @@ internal class UnitInfoWindow : StartContractBaseWindow
         string title = GameEngine.Localization.GetTextForce("unit_info_window/info_title");
         if (showUpgradeStats)
         {
-            if (unit.UnitType == UnitType.ABILITY)
+            if (unit.UnitType == UnitType.Spell)
             {
                 title = GameEngine.Localization.GetTextForce("unit_info_window/upgrade_spell_title");
             }
@@ -209,7 +209,7 @@ internal class UnitInfoWindow : StartContractBaseWindow
         statHandler.AddStat(statsPanel, "Hp", u => u.Hp, (a, b) => b - a, false, true);
         statHandler.AddStat(statsPanel, "EnergyAtStart", u => u.EnergyAtStart, (a, b) => b - a, false, true);
         statHandler.AddStat(statsPanel, "EnergyRestorePerTurn", u => u.EnergyRestorePerTurn, (a, b) => b - a, false, true);
-        if (unit.AttackType != AttackType.NONE)
+        if (unit.AttackType != AttackType.None)
         {
             statHandler.AddStat(statsPanel, "AttackType", u => u.AttackType, (a, b) => b, false, true);
         }
@@ -234,7 +234,7 @@ internal class UnitInfoWindow : StartContractBaseWindow
             statHandler.AddStat(costPanel, "HirePrice", u => u.BuildPrice, (a, b) => (new ItemStorage()).Add(b).Subtract(a), false, true);
             statHandler.AddStat(costPanel, "HireTime", u => u.BuildTime, (a, b) => b - a, false, true);
         }
-        if (unit.UnitType == UnitType.ABILITY)
+        if (unit.UnitType == UnitType.Spell)
         {
             statHandler.AddStat(statsPanel, "Size", u => u.Size, (a, b) => b - a, false, true);
         }
@@ -244,7 +244,7 @@ internal class UnitInfoWindow : StartContractBaseWindow
         }
         statHandler.Show();
 
-        if (unit.UnitType == UnitType.ABILITY)
+        if (unit.UnitType == UnitType.Spell)
         {
             List<AbilityHandler> skillsHandler = GetSkills(unit, showUpgradeStats);
             foreach (var skillHandler in skillsHandler)
@@ -397,7 +397,7 @@ internal class UnitInfoWindow : StartContractBaseWindow
             _statsPanel.Init(_showOnlyUpgradeData);
             // Spell entries hide the title, so only unit skills get a name, type and description
             // tooltip.
-            if (Unit.UnitType == UnitType.ABILITY)
+            if (Unit.UnitType == UnitType.Spell)
             {
                 Utils.SetVisible(_rootObj, "Title", false);
             }

@@ -4,7 +4,7 @@ using UnityEngine;
 using Heroes.Common.Balance;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Map;
-using Heroes.Common.Game.PrivateProfile;
+using static Heroes.Common.Game.PrivateProfile;
 
 /// <summary>
 /// One row of the upgrade window; shows the next level of a unit type, why it is locked, its price

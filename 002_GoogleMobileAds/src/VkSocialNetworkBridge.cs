@@ -1,6 +1,6 @@
 using System;
 using com.playGenesis.VkUnityPlugin;
-using Heroes.Common.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 
 /// <summary>

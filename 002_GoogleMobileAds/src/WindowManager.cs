@@ -8,7 +8,6 @@ using log4net;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Utils = Heroes.Common.Utils.Utils;
 
 /// <summary>
 /// Keeps every created window in _loadedWindows and the running ones in _stack. Running windows are

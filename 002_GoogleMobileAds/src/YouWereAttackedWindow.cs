@@ -3,9 +3,6 @@ using Heroes.Common;
 using Heroes.Common.Game;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
-using Heroes.Client.AssemblyContents.Windows;
-using Heroes.Client.UI;
-using Heroes.Client.Common;
 using UnityEngine;
 
 /// <summary>

@@ -1,9 +1,7 @@
-using Heroes.Common.Config;
-using Heroes.Common.Game.Logic;
 using Heroes.Common.Game.Map;
 using Heroes.Common.Operations;
 using Heroes.Common.Tools;
-using Contract = Heroes.Common.Game.Map.Contract;
+using Contract = Heroes.Common.Game.Map.ContractBase;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;

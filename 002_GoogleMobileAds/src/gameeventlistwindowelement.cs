@@ -1,5 +1,6 @@
 using System;
 using Heroes.Common;
+using Heroes.Common.Game;
 using Heroes.Common.Operations;
 using UnityEngine;
 using UnityEngine.UI;

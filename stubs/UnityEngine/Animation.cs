@@ -1,4 +1,4 @@
-// Unity stand-in: legacy Animation (states that run out their clip length in game time), Animator, clips, audio clips, Android Java stubs.
+// Unity stand-in: legacy Animation (states that run out their clip length in game time), Animator, clips, audio clips and sources, Android Java stubs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -37,6 +37,22 @@ namespace UnityEngine
 
     public sealed class AudioClip : Object
     {
+    }
+
+    /// <summary>Nothing is heard: a source holds its clip, volume and loop flag, and plays from Play until Stop.</summary>
+    public sealed class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool isPlaying { get; private set; }
+
+        public void Play() => isPlaying = clip != null;
+        public void Stop() => isPlaying = false;
+
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+        }
     }
 
     public sealed class AnimationState

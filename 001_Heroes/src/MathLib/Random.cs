@@ -14,10 +14,16 @@ namespace MathLib
 
         private uint _state;
 
+        /// <summary>
+        /// The shared generator: the one RandomGetter gives when it is set, else a generator of
+        /// its own.
+        /// </summary>
         public static Random Global
         {
-            get { return _global; }
+            get { return RandomGetter != null ? RandomGetter() : _global; }
         }
+
+        public static Func<Random> RandomGetter { get; set; }
 
         public Random() : this(System.Threading.Interlocked.Increment(ref _seedCounter))
         {

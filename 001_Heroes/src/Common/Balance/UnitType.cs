@@ -29,5 +29,9 @@ namespace Heroes.Common.Balance
 		/// any king of unit entity
 		/// </summary>
 		Any = Unit | Weapon | Fortification,
+		/// <summary>
+		/// companion entity that keeps its army cell: it is neither dragged nor replaced
+		/// </summary>
+		Pet = 16,
 	}
 }

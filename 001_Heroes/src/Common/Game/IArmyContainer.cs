@@ -4,6 +4,7 @@ namespace Heroes.Common.Game
 {
 	public interface IArmyContainer
 	{
+		int CellsCount { get; }
 		BuildQueueElem GetCellData(int cellId);
 		void SetCellData(int cellId, BuildQueueElem elem);
 	}

@@ -105,6 +105,8 @@ namespace Heroes.Common.Operations
             AlreadyPurchased,
             Canceled,
             Refunded,
+            // the store's receipt did not check out: nothing is given, the purchase is dropped
+            InvalidReceipt,
         }
         [JsonProperty]
         public State Result { get; set; }

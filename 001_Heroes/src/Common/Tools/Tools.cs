@@ -29,5 +29,37 @@ namespace Heroes.Common.Tools
 				load(dest[i], src[i]);
 			}
 		}
+
+		/// <summary>
+		/// True when the client version is at least the minimum, compared number by number
+		/// ("1.10.2" is above "1.9"; a missing number counts as 0). An empty minimum accepts any
+		/// client; a part that is not a number compares as 0.
+		/// </summary>
+		public static bool IsClientVersionAcceptable(string clientVersion, string minVersion)
+		{
+			if (string.IsNullOrEmpty(minVersion))
+			{
+				return true;
+			}
+			string[] client = (clientVersion ?? string.Empty).Split('.');
+			string[] min = minVersion.Split('.');
+			for (int i = 0; i < Math.Max(client.Length, min.Length); i++)
+			{
+				int c = 0, m = 0;
+				if (i < client.Length)
+				{
+					int.TryParse(client[i], out c);
+				}
+				if (i < min.Length)
+				{
+					int.TryParse(min[i], out m);
+				}
+				if (c != m)
+				{
+					return c > m;
+				}
+			}
+			return true;
+		}
 	}
 }

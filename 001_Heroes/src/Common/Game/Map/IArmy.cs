@@ -1,3 +1,4 @@
+using System;
 using Heroes.Common.NetworkFramework;
 
 namespace Heroes.Common.Game.Map
@@ -17,5 +18,9 @@ namespace Heroes.Common.Game.Map
 		bool ShouldBeUpgraded();
 		ArmyType GetArmyType();
 		void UpdateArmy(ArmyContainerBase newArmy);
+		/// <summary>
+		/// Raised after the army's cells change.
+		/// </summary>
+		event Action OnArmyChanged;
 	}
 }
