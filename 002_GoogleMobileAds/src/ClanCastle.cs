@@ -175,8 +175,7 @@ public class ClanCastle : MapObjectComponent, ISelectable
                         {
                             var maximumDonatedUnits = GameManager.NetworkConnection.PrivateProfile.MapManager.ClanCastle
                                 .GetComponent<TypeLevelComponent>().BalanceData.DonateRequestSize;
-                            var donatedUnits = ArmyHelper.GetArmySize(GameManager.NetworkConnection.PrivateProfile.DonatedArmy
-                                );
+                            var donatedUnits = ArmyHelper.GetArmySize(GameManager.NetworkConnection.PrivateProfile.DonatedArmy);
 
                             // The fill is donated divided by maximum. For example, 15 of 20 gives
                             // 0.75, and a maximum of 0 would make a non-finite fill.

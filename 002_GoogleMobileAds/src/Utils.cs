@@ -17,7 +17,7 @@ public static class Utils
 {
     private const string UserInfoKey = "user_info";
 
-    public static GameObject FindChild(GameObject obj, string child)
+    private static GameObject FindChild(GameObject obj, string child)
     {
         if (obj == null)
         {

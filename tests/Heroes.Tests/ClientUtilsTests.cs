@@ -47,10 +47,10 @@ namespace Heroes.Tests
         [Fact]
         public void AChildIsTheFirstOfItsNameDepthFirstAndNoNameIsTheObjectItself()
         {
-            Assert.Same(_window.transform.Find("Panel/Close").gameObject, Utils.FindChild(_window, "Close"));
-            Assert.Same(_window, Utils.FindChild(_window, null));
-            Assert.Same(_window, Utils.FindChild(_window, string.Empty));
-            Assert.Null(Utils.FindChild(_window, "Missing"));
+            Assert.Same(_window.transform.Find("Panel/Close"), Utils.FindComponent<Transform>(_window, "Close"));
+            Assert.Same(_window.transform, Utils.FindComponent<Transform>(_window, null));
+            Assert.Same(_window.transform, Utils.FindComponent<Transform>(_window, string.Empty));
+            Assert.Null(Utils.FindComponent<Transform>(_window, "Missing"));
 
             // a missing child is skipped without an error
             Assert.Null(_window.SetVisible("Missing", false));
@@ -78,7 +78,7 @@ namespace Heroes.Tests
         [Fact]
         public void TextGoesIntoTheTextAndDropsAStaleTextId()
         {
-            GameObject title = Utils.FindChild(_window, "Title");
+            GameObject title = Utils.FindComponent<Text>(_window, "Title").gameObject;
             title.AddComponent<LocalizedText>();
 
             _window.SetText("Title", "Castle");
