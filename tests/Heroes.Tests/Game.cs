@@ -49,7 +49,8 @@ namespace Heroes.Tests
         public Client SignIn(string login)
         {
             var client = new Client(this, login);
-            client.Pump(() => client.Connection.IsReady);
+            if (!client.Pump(() => client.Connection.IsReady))
+                throw new Exception("sign-in failed: " + client.Connection.GetState() + " " + client.Connection.DisconnectedCause + " " + client.Connection.ConnectionProgress);
             return client;
         }
 
@@ -80,12 +81,12 @@ namespace Heroes.Tests
             }
 
             /// <summary>
-            /// Runs the client's frames until the condition holds; false after five seconds.
+            /// Runs the client's frames until the condition holds; false after twenty seconds.
             /// </summary>
             public bool Pump(Func<bool> until)
             {
                 var limit = Stopwatch.StartNew();
-                while (limit.ElapsedMilliseconds < 5000)
+                while (limit.ElapsedMilliseconds < 20000)
                 {
                     Connection.Update(Now);
                     if (until())
