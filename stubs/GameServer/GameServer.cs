@@ -53,6 +53,7 @@ namespace Heroes.GameServer
             Port = port;
             _server = new WebSocketServer(IPAddress.Loopback, port, false);
             _server.AddWebSocketService("/", () => new Session(this));
+            _server.AddWebSocketService(AdminPath, () => new AdminSession(this));
             _server.Start();
             log.Info("listening on " + Address);
         }
@@ -89,6 +90,7 @@ namespace Heroes.GameServer
                 try
                 {
                     session.SendResponse(request.PacketSequenceNumber, Answer(session, request, op));
+                    AfterAnswer(session, op);
                 }
                 catch (TempErrorException e)
                 {
@@ -210,6 +212,8 @@ namespace Heroes.GameServer
             Player player;
             if (request.AuthToken == null || !_tokens.TryGetValue(request.AuthToken, out player))
                 throw new AuthenticateRequest.AuthDataExpired();
+            if (IsBanned(player))
+                throw new EnterTheGameRequest.ClientBannedFromGameException();
             session.Player = player;
             player.Session = session;
             player.Public.IsOnline = true;

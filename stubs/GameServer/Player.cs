@@ -84,6 +84,7 @@ namespace Heroes.GameServer
         #region ISystemContext
         public void AddScoreToGameEvent(GameEventData gameEventData, string group, int scoreToAdd)
         {
+            AddGameEventScore(gameEventData, group, scoreToAdd);
         }
 
         public void AddServerSideItem(Item item, int count)

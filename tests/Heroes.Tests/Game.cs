@@ -46,9 +46,9 @@ namespace Heroes.Tests
             Server.Start(0);
         }
 
-        public Client SignIn(string login)
+        public Client SignIn(string login, AuthServiceProvider provider = AuthServiceProvider.Local)
         {
-            var client = new Client(this, login);
+            var client = new Client(this, login, provider);
             client.Pump(() => client.Connection.IsReady);
             return client;
         }
@@ -67,10 +67,10 @@ namespace Heroes.Tests
             public NetworkConnection Connection { get; }
             public TempErrorException LastError { get; private set; }
 
-            public Client(Game game, string login)
+            public Client(Game game, string login, AuthServiceProvider provider = AuthServiceProvider.Local)
             {
                 _game = game;
-                Connection = new NetworkConnection("1.0.0", new Uri(game.Server.Address), AuthServiceProvider.Local, login, "", "en", "", e => LastError = e);
+                Connection = new NetworkConnection("1.0.0", new Uri(game.Server.Address), provider, login, "", "en", "", e => LastError = e);
                 Connection.Connect(() => { });
             }
 
