@@ -23,6 +23,22 @@ namespace UnityEngine
 
         internal static bool QuitRequested { get; set; }
 
+        /// <summary>
+        /// Opens the start scene the host built with its roots inactive: every root becomes active before
+        /// the first Awake, then Awake and OnEnable run root by root, as when Unity loads a scene.
+        /// </summary>
+        public static void OpenScene(params GameObject[] roots)
+        {
+            foreach (GameObject root in roots)
+            {
+                root._activeSelf = true;
+            }
+            foreach (GameObject root in roots)
+            {
+                Lifecycle.OnHierarchyActivated(root);
+            }
+        }
+
         /// <summary>Runs up to count frames; returns how many ran (fewer when the application quits).</summary>
         public static int RunFrames(int count)
         {

@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using Heroes.Common;
+using UnityEngine;
+using Xunit;
+
+namespace Heroes.Tests
+{
+    // The start: the host builds the start scene and runs a few frames; GameEngine.Initialize is done
+    // and FirstStartSequence waits for the loading screen, whose scene is not written.
+    public class HostTests : IDisposable
+    {
+        private readonly RuntimePlatform _platform = Application.platform;
+        private readonly List<string> _log = new List<string>();
+
+        public HostTests()
+        {
+            FrameLoop.Reset();
+            Application.logMessageReceived += OnLog;
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            FrameLoop.Reset();
+            Application.platform = _platform;
+            Resources.RootFolder = null;
+        }
+
+        private void OnLog(string condition, string stackTrace, LogType type)
+        {
+            lock (_log)
+                _log.Add(type + ": " + condition);
+        }
+
+        [Fact]
+        public void TheStartInitializesTheEngineAndWaitsForTheLoadingScreen()
+        {
+            Heroes.Host.Host.Start("ws://127.0.0.1:7000/");
+
+            // Awake has run: the engine is initialized before the first frame
+            Assert.Equal("en", GameEngine.Localization.GetLang());
+            Assert.Equal("Signing in", GameEngine.Localization.GetText("load_progress_auth"));
+            Assert.Contains(BsonHelper.DefaultBsonSerializerSettings.Converters, c => c is ColorSerializer);
+            Assert.NotNull(GameEngine.AuthManager);
+            Assert.Equal(string.Empty, GameEngine.Instance().PushToken);
+            Assert.NotNull(GameManager.WindowManager);
+            Assert.NotNull(GameManager.DownloadManager);
+
+            FrameLoop.RunFrames(10);
+
+            // the loading screen's scene loads empty: no window opens and the sequence waits for it,
+            // before it moves VkApi to the root or starts the connection
+            Assert.Contains("Log: begin scene load: LoadingScreen", _log);
+            Assert.Contains("Log: scene processed", _log);
+            Assert.DoesNotContain(_log, line => !line.StartsWith("Log: "));
+            Assert.Empty(GameManager.TopMostWindowManager.GetSortedWindows());
+            Assert.False(GameManager.Instance.IsScreenLocked);
+            Assert.Null(GameObject.Find("/VkApi"));
+            Assert.Null(GameManager.NetworkConnection);
+            Assert.Same(GameEngine.Instance(), UnityEngine.Object.FindObjectOfType(typeof(GameEngine)));
+        }
+    }
+}
