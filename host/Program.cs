@@ -44,20 +44,28 @@ namespace Heroes.Host
             manager.AddComponent<PreserveOnLoad>();
             manager.AddComponent<CachedPrefabs>().Prefabs = new List<GameObject>();
             manager.AddComponent<GameManager>();
-            var camera = new GameObject("GuiCamera", typeof(Camera), typeof(CameraSizeAdapter));
-            camera.transform.SetParent(manager.transform);
-            new GameObject("UIRoot").transform.SetParent(camera.transform);
-            new GameObject("FrameCanvas", typeof(RectTransform)).transform.SetParent(camera.transform);
+            GameObject camera = Child(manager, "GuiCamera", typeof(Camera), typeof(CameraSizeAdapter));
+            Child(camera, "UIRoot");
+            Child(camera, "FrameCanvas", typeof(RectTransform));
             var size = camera.GetComponent<CameraSizeAdapter>();
             size.Camera = camera.GetComponent<Camera>();
             size.TargetWidth = 1280;
             size.TargetHeight = 720;
             // the canvas template, with the client's own GraphicRaycaster (internal to the client)
-            var canvas = new GameObject("GuiCanvas", typeof(RectTransform), typeof(Canvas), typeof(GameManager).Assembly.GetType("GraphicRaycaster"));
+            GameObject canvas = Child(manager, "GuiCanvas", typeof(RectTransform), typeof(Canvas), typeof(GameManager).Assembly.GetType("GraphicRaycaster"));
             canvas.GetComponent<Canvas>().worldCamera = size.Camera;
-            canvas.transform.SetParent(manager.transform);
 
             FrameLoop.OpenScene(engine, manager);
+        }
+
+        /// <summary>A child of a scene object not yet open: its components awake when the scene opens.</summary>
+        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            foreach (Type component in components)
+                child.AddComponent(component);
+            return child;
         }
 
         /// <summary>Runs the frames at the stand-in's frame rate, as a player's frames come.</summary>
@@ -76,7 +84,7 @@ namespace Heroes.Host
         {
             string length = args.Length > 0 ? args[0] : "60";
             int frames = length.EndsWith("s")
-                ? (int)(float.Parse(length.TrimEnd('s'), CultureInfo.InvariantCulture) / FrameLoop.FrameStep)
+                ? (int)Math.Round(float.Parse(length.TrimEnd('s'), CultureInfo.InvariantCulture) / FrameLoop.FrameStep)
                 : int.Parse(length, CultureInfo.InvariantCulture);
             string port = args.Length > 1 ? args[1] : "7000";
 
