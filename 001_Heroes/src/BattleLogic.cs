@@ -147,7 +147,7 @@ public class BattleLogic : IDisposable
     {
         _battleController.StartBattle(op.PriorityPlayer);
 
-        if(_isReplayMode) // Replay mode
+        if(_events.Count > 0) // Replay mode
         {
             while(!ProcessLogic()) {}
 

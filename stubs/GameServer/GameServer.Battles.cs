@@ -8,7 +8,8 @@ namespace Heroes.GameServer
     {
         private bool AnswerBattle(Session session, Player player, OperationRequest request, object op, out object answer)
         {
-            answer = null;
+            if (AnswerRaid(player, op, out answer))
+                return true;
             if (op is BattleCmdBase)
             {
                 if (player.Battle == null)

@@ -29,9 +29,36 @@ namespace Heroes.GameServer
             };
         }
 
+        /// <summary>
+        /// The enemy found for a raid, until it is attacked or given up.
+        /// </summary>
+        public Raid FoundRaid { get; set; }
+
+        public class Raid
+        {
+            public Player Enemy;
+            public EnemyMapWrapper Map;
+            public Heroes.Common.Operations.FindEnemyRaidResponse Response;
+        }
+
+        /// <summary>
+        /// The raid on the enemy found: the enemy's fort army is played by the AI.
+        /// </summary>
         public void StartBattle(IArmy playerArmy, BattleResultsDelegate onResults)
         {
-            throw new System.NotSupportedException("raids are not served yet");
+            Raid raid = FoundRaid;
+            FoundRaid = null;
+            var defender = new BattlePlayer(raid.Enemy.Public.Id, false, raid.Enemy.Profile.Counters.LeagueLevel)
+            {
+                OriginalArmy = raid.Map.Army,
+                Hero = raid.Enemy.Profile.Hero.Clone(),
+                AvailableUnits = new System.Collections.Generic.List<Unit>(),
+                GrabbableLoot = raid.Response.GrabbableLoot,
+                RewardLoot = raid.Response.RewardLoot,
+            };
+            int level = Profile.EnemyRaidManager.GetNextComplexityLevel();
+            var type = new RaidBattle(raid.Response, level, Profile.EnemyRaidManager.GetComplexityByLevel(level));
+            new ServerBattle(Server, type).StartRaid(this, ToBattlePlayer(playerArmy), raid.Enemy, defender, onResults);
         }
 
         /// <summary>

@@ -21,6 +21,7 @@ namespace Heroes.GameServer
         private readonly GameServer _server;
         private readonly List<Player> _humans = new List<Player>();
         private readonly Dictionary<long, BattleResultsDelegate> _onResults = new Dictionary<long, BattleResultsDelegate>();
+        private Player _absentDefender;
 
         public ServerBattle(GameServer server, Heroes.Common.Game.Battle.BattleType.BattleType type)
         {
@@ -43,11 +44,32 @@ namespace Heroes.GameServer
             _humans.Add(attacker);
             _onResults[attacker.Public.Id] = onResults;
             attacker.Battle = this;
-            Simulator.RegisterPlayer(attackerSide);
+            // The AI's side is in and playing before the player joins, so the player is sent the
+            // battle, not the AI's state, before the start.
             Simulator.RegisterPlayer(enemySide);
-            Simulator.PriorityPlayer = attackerSide;
-            Simulator.PrepareToStart(() => Finished = true);
             Simulator.EnableAi(enemySide.PlayerId, true);
+            Simulator.RegisterPlayer(attackerSide);
+            Simulator.PriorityPlayer = attackerSide;
+            Simulator.PrepareToStart(OnFinished);
+        }
+
+        /// <summary>
+        /// A raid: the defender's side is the AI's, and its results go into the defender's
+        /// profile when the battle ends, whether or not the defender is online.
+        /// </summary>
+        public void StartRaid(Player attacker, BattlePlayer attackerSide, Player defender, BattlePlayer defenderSide, BattleResultsDelegate onResults)
+        {
+            _absentDefender = defender;
+            Start(attacker, attackerSide, defenderSide, onResults);
+        }
+
+        private void OnFinished()
+        {
+            Finished = true;
+            BattleResults results = Simulator.BattleController.GetBattleResults();
+            if (_absentDefender != null)
+                Type.ApplyBattleResults(_absentDefender.Public.Id, _absentDefender.Profile, results, false);
+            _server.AddToBattleLog(this, results);
         }
 
         public void OnCommand(Player player, BattleCmdBase cmd)

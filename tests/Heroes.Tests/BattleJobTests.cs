@@ -5,6 +5,7 @@ using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Game.Map;
 using Heroes.Common.Operations;
+using Heroes.GameServer;
 using Xunit;
 
 namespace Heroes.Tests
@@ -29,15 +30,22 @@ namespace Heroes.Tests
             public bool Ready;
             public bool Failed;
             public bool Held;
+            public bool Withdraw;
 
             public Handler(Game.Client client)
             {
                 _client = client;
             }
 
+            /// <summary>
+            /// The window reports the battle loaded and, in the same frame, takes its own report
+            /// off the battle's queue, before the server's start arrives.
+            /// </summary>
             public void OnPrepareToBattle()
             {
                 _client.Connection.BattleLogic.ReportLoadingProgress(1.0m);
+                _client.Connection.BattleLogic.ProcessEvents();
+                _client.Connection.BattleLogic.ProcessLogic();
             }
 
             public void OnReadyToStartBattle()
@@ -64,7 +72,11 @@ namespace Heroes.Tests
                 logic.ProcessLogic();
                 if (!controller.IsInProcessing && controller.State == BattleControllerState.WORKING && controller.ActivePlayer == logic.MyPlayerLogic && !logic.HasPendingEvents)
                 {
-                    if (!Held && controller.Grid.CanHoldTurn())
+                    if (Withdraw)
+                    {
+                        logic.ExecuteCmd(new BattleCmdWithdrawBattle { PlayerId = logic.MyPlayerLogic.Player.PlayerId });
+                    }
+                    else if (!Held && controller.Grid.CanHoldTurn())
                     {
                         Held = true;
                         logic.ExecuteCmd(new BattleCmdHoldTurn());
@@ -98,7 +110,7 @@ namespace Heroes.Tests
         [Fact]
         public void AttackAPveMapPointAndApplyTheResults()
         {
-            var zone = Mine.MapManager.TerritoryMap.NetManager.NetObjects.First(o => o.GetComponent<Zone>() != null);
+            var zone = PveZone();
             var state = Mine.PveMapsStates.GetPveMapState(0);
             int point = state.BalanceData.Data.First(p => state.GetPointState(p.GetId()) == PointState.Available).GetId();
             BattleResults? finished = null;
@@ -122,6 +134,120 @@ namespace Heroes.Tests
                 Assert.Equal(PointState.Completed, state.GetPointState(point));
                 Assert.Equal(PointState.Completed, _me.OnServer.Profile.PveMapsStates.GetPveMapState(0).GetPointState(point));
             }
+        }
+
+        private Heroes.Common.NetworkFramework.NetworkObject PveZone()
+        {
+            return Mine.MapManager.TerritoryMap.NetManager.NetObjects.First(o => o.GetComponent<Zone>() != null);
+        }
+
+        /// <summary>
+        /// Plays the battle the client is in to its end, and applies the results as the results
+        /// window does when it closes.
+        /// </summary>
+        private BattleResults Fight()
+        {
+            Assert.True(_me.Pump(_handler.Frame));
+            var results = _me.Connection.BattleLogic.BattleController.GetBattleResults();
+            _me.Connection.BattleLogic.ApplyBattleResults();
+            _me.Sync();
+            return results;
+        }
+
+        [Fact]
+        public void WithdrawFromABattle()
+        {
+            var state = Mine.PveMapsStates.GetPveMapState(0);
+            int point = state.BalanceData.Data.First(p => state.GetPointState(p.GetId()) == PointState.Available).GetId();
+            _handler.Withdraw = true;
+            _me.Connection.StartPveMapBattle(PveZone().NetId, point, results => { });
+
+            var battle = Fight();
+            Assert.Equal(ServerBattle.AiPlayerId, battle.WinnerPlayerId);
+            Assert.Equal(PointState.Available, state.GetPointState(point));
+            Assert.True(_me.OnServer.Profile.GetArmy<RaidArmyComponent>().IsEmpty());
+        }
+
+        [Fact]
+        public void FindScoutAndRaidAnotherPlayer()
+        {
+            var other = _game.SignIn("other");
+            int gold = Mine.Items.GetItemCount(CurrencyItem.Gold);
+            _me.Connection.SwitchToEnemyMapMode(0);
+            Assert.True(_me.Pump(() => !_me.Connection.EnemySearchInProgress));
+            Assert.Equal(other.Connection.PublicProfile.Id, _me.Connection.EnemyRaid.UserId);
+            Assert.True(_me.Connection.EnemyRaid.ArmyOverview.GetUnitsCount() > 0);
+
+            bool scouted = false;
+            _me.Connection.ScoutEnemyRaid(() => scouted = true);
+            Assert.True(_me.Pump(() => scouted));
+            Assert.True(_me.Connection.EnemyRaid.IsScouted);
+            Assert.Equal(gold - 30, _me.OnServer.Profile.Items.GetItemCount(CurrencyItem.Gold));
+
+            bool finished = false;
+            _me.Connection.StartEnemyRaid(() => finished = true);
+            var battle = Fight();
+            Assert.True(finished);
+            Assert.Equal(other.Connection.PublicProfile.Id, battle.Defender.PlayerId);
+            Assert.Equal(1, Mine.Counters.RaidCount);
+            Assert.Equal(1, _me.OnServer.Profile.Counters.RaidCount);
+            Assert.Equal(1, other.OnServer.Profile.Counters.DefenceCount);
+        }
+
+        [Fact]
+        public void GiveUpARaid()
+        {
+            _me.Connection.SwitchToEnemyMapMode(0);
+            Assert.True(_me.Pump(() => !_me.Connection.EnemySearchInProgress));
+            Assert.NotNull(_me.Connection.EnemyRaid);
+
+            bool back = false;
+            _me.Connection.SwitchToMyMapMode(() => back = true);
+            Assert.True(_me.Pump(() => back));
+            Assert.Null(_me.Connection.EnemyRaid);
+            Assert.Null(_me.OnServer.FoundRaid);
+            Assert.Equal(0, _me.OnServer.EnemyRaidSearchAttempts);
+        }
+
+        [Fact]
+        public void TheBattleLogListsABattleAndItsReplayPlaysTheSameEnd()
+        {
+            var state = Mine.PveMapsStates.GetPveMapState(0);
+            int point = state.BalanceData.Data.First(p => state.GetPointState(p.GetId()) == PointState.Available).GetId();
+            _me.Connection.StartPveMapBattle(PveZone().NetId, point, results => { });
+            var battle = Fight();
+
+            System.Collections.Generic.List<BattleLogEntry> log = null;
+            _me.Connection.CommonLogic.RequestBattleLogs(BattleLogListRequest.ListType.Attack, 0, 10, list => log = list);
+            Assert.True(_me.Pump(() => log != null));
+            var entry = Assert.Single(log);
+            Assert.Equal(battle.WinnerPlayerId, entry.WinningPlayerId);
+
+            BattleLogDataResponse data = null;
+            _me.Connection.Protocol.SendBsonOperation(new BattleLogDataRequest { BattleId = entry.Id }, response => data = response.Extract<BattleLogDataResponse>());
+            Assert.True(_me.Pump(() => data != null));
+            _me.Connection.StartBattleReplay(data.LogEntry, data.LogData);
+            var logic = _me.Connection.BattleLogic;
+            var replay = logic.BattleController;
+            // The replay window's frames.
+            Assert.True(_me.Pump(() =>
+            {
+                if (!replay.IsInProcessing)
+                    logic.ProcessEvents();
+                logic.ProcessLogic();
+                return replay.State == BattleControllerState.FINISHED;
+            }));
+            Assert.Equal(battle.WinnerPlayerId, replay.GetWinnerPlayerId());
+        }
+
+        [Fact]
+        public void ALockedPointCannotBeAttacked()
+        {
+            var state = Mine.PveMapsStates.GetPveMapState(0);
+            int point = state.BalanceData.Data.First(p => state.GetPointState(p.GetId()) == PointState.NotAvailable).GetId();
+            Assert.Throws<Exception>(() => _me.Connection.StartPveMapBattle(PveZone().NetId, point, results => { }));
+            Assert.Null(_me.Connection.BattleLogic);
+            Assert.Null(_me.OnServer.Battle);
         }
     }
 }
