@@ -9,6 +9,8 @@ namespace Heroes.GameServer
         private bool AnswerBattle(Session session, Player player, OperationRequest request, object op, out object answer)
         {
             answer = null;
+            if (AnswerOnline(player, op))
+                return true;
             if (op is BattleCmdBase)
             {
                 if (player.Battle == null)

@@ -9,7 +9,7 @@ using Heroes.Common.Operations;
 
 namespace Heroes.GameServer
 {
-    public class ServerBattle : BattleSimulatorCallback
+    public partial class ServerBattle : BattleSimulatorCallback
     {
         /// <summary>
         /// The id of a side that only the AI plays.

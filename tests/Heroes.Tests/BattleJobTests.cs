@@ -23,7 +23,7 @@ namespace Heroes.Tests
         /// What the client's battle window does: reports the battle loaded, and plays the player's
         /// turns (a hold first, then the moves the project's AI suggests, as on a turn timeout).
         /// </summary>
-        private class Handler : IBattleStateHandler
+        internal class Handler : IBattleStateHandler
         {
             private readonly Game.Client _client;
             public bool Ready;
@@ -64,7 +64,9 @@ namespace Heroes.Tests
                 logic.ProcessLogic();
                 if (!controller.IsInProcessing && controller.State == BattleControllerState.WORKING && controller.ActivePlayer == logic.MyPlayerLogic && !logic.HasPendingEvents)
                 {
-                    if (!Held && controller.Grid.CanHoldTurn())
+                    if (controller.NeedChooseArmy)
+                        logic.ExecuteCmd(OnlineBattleTests.SetUnit(logic));
+                    else if (!Held && controller.Grid.CanHoldTurn())
                     {
                         Held = true;
                         logic.ExecuteCmd(new BattleCmdHoldTurn());

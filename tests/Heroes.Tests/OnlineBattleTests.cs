@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Heroes.Common.Game;
+using Heroes.Common.Game.Battle;
+using Heroes.Common.Game.Map;
+using Heroes.Common.Operations;
+using Xunit;
+using State = Heroes.Common.Operations.OnlineBattleStateEvent.enState;
+
+namespace Heroes.Tests
+{
+    /// <summary>
+    /// Two clients signed in to the server stand-in, matched by it through their OnlineBattleLogic,
+    /// playing each other in one battle the stand-in runs, and applying its results.
+    /// </summary>
+    public class OnlineBattleTests : IDisposable
+    {
+        private readonly Game _game = new Game();
+        private readonly Game.Client _a;
+        private readonly Game.Client _b;
+        private readonly BattleJobTests.Handler _aHandler;
+        private readonly BattleJobTests.Handler _bHandler;
+        private readonly List<OnlineBattleStateEvent> _aStates = new List<OnlineBattleStateEvent>();
+        private readonly List<OnlineBattleStateEvent> _bStates = new List<OnlineBattleStateEvent>();
+        private int _bHearsWaiting;
+
+        public OnlineBattleTests()
+        {
+            _a = _game.SignIn("a");
+            _b = _game.SignIn("b");
+            _a.Connection.BattleStateHandler = _aHandler = new BattleJobTests.Handler(_a);
+            _b.Connection.BattleStateHandler = _bHandler = new BattleJobTests.Handler(_b);
+        }
+
+        public void Dispose()
+        {
+            _game.Dispose();
+        }
+
+        private void OnAvailability(OnlineBattleAvailabilityEvent e)
+        {
+            _bHearsWaiting = e.PlayersCount;
+        }
+
+        private long Id(Game.Client client)
+        {
+            return client.Connection.PublicProfile.Id;
+        }
+
+        /// <summary>
+        /// Both clients' frames, until both battles are over.
+        /// </summary>
+        private void Play()
+        {
+            bool aOver = false, bOver = false;
+            Assert.True(_a.Pump(() => _b.Pump(() => true) && (aOver |= _aHandler.Frame()) & (bOver |= _bHandler.Frame())));
+        }
+
+        /// <summary>
+        /// The Handler's move in an army setup (online and training battles): the first unit that fits an empty cell (the battle window sets a
+        /// unit that fits when the turn runs out).
+        /// </summary>
+        internal static BattleCmdSetUnit SetUnit(BattleLogic logic)
+        {
+            var me = logic.MyPlayerLogic;
+            return (from cell in me.Cells where cell.Hp == 0
+                    from unit in me.Player.AvailableUnits where Fits(logic.BattleController, cell, unit)
+                    select new BattleCmdSetUnit { DestCell = cell.CellId, Unit = unit }).First();
+        }
+
+        private static bool Fits(BattleController controller, BattleCell cell, Unit unit)
+        {
+            try
+            {
+                controller.Grid.ValidateSetUnitInCell(cell, unit);
+                return true;
+            }
+            catch (BattleLogicException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The client applies the battle's results as its results window does; the server applies
+        /// the same to its copy.
+        /// </summary>
+        private BattleResults Apply(Game.Client client)
+        {
+            var logic = client.Connection.BattleLogic;
+            var results = logic.BattleController.GetBattleResults();
+            Assert.Equal(client.OnServer.Battle.Simulator.BattleController.GetWinnerPlayerId(), results.WinnerPlayerId);
+            Assert.Equal(Id(client), logic.MyPlayerLogic.Player.PlayerId);
+            Assert.True(ArmyHelper.GetArmySize(results.FindByPlayerId(Id(client)).ArmyBefore) > 0);
+            logic.ApplyBattleResults();
+            client.Sync();
+            Assert.Null(client.OnServer.Battle);
+            Assert.Null(client.Connection.BattleLogic);
+            return results;
+        }
+
+        [Fact]
+        public void AnOnlineBattleBetweenTwoPlayersWithABet()
+        {
+            foreach (var client in new[] { _a, _b })
+                client.Execute(new SetOnlineBattlesBetRequest { BetTier = 1 }, p => p.Profile.OnlineBattlesBetTier == 1);
+            var gold = new[] { _a, _b }.ToDictionary(Id, c => c.Connection.PrivateProfile.Items.GetItemCount(CurrencyItem.Gold));
+
+            _b.Connection.OnlineBattleLogic.OnlineBattleAvailabilityEventReceived += OnAvailability;
+            _a.Connection.OnlineBattleLogic.SearchOnlineBattle(_aStates.Add);
+            Assert.True(_a.Pump(() => _aStates.Count == 1));
+            Assert.True(_b.Pump(() => _bHearsWaiting == 1));
+            _b.Connection.OnlineBattleLogic.SearchOnlineBattle(_bStates.Add);
+            Play();
+
+            Assert.Equal(new[] { State.SearchingForEnemy, State.EnemyFound, State.BattleApproved }, _aStates.Select(s => s.State));
+            Assert.Equal(Id(_b), _aStates[1].Data.EnemyId);
+            Assert.Equal(Id(_a), _bStates[1].Data.EnemyId);
+            Assert.Equal(100, _bStates[1].Data.Bet.Amount.GetItemCount(CurrencyItem.Gold));
+            var type = _a.Connection.BattleLogic.BattleController.BattleType;
+            var results = Apply(_a);
+            Apply(_b);
+            Assert.Equal(Id(_a), results.Attacker.PlayerId);
+            foreach (var client in new[] { _a, _b })
+            {
+                long id = Id(client);
+                int expected = gold[id] + type.GetItemsChange(id, results).GetItemCount(CurrencyItem.Gold) + type.GetLeagueBonus(id, results).GetItemCount(CurrencyItem.Gold);
+                Assert.Equal(expected, client.Connection.PrivateProfile.Items.GetItemCount(CurrencyItem.Gold));
+                Assert.Equal(expected, client.OnServer.Profile.Items.GetItemCount(CurrencyItem.Gold));
+                Assert.Equal(1, client.OnServer.Profile.Counters.OnlinePvpCount);
+                Assert.Equal(1, client.Connection.PrivateProfile.Counters.OnlinePvpCount);
+                Assert.Equal(id == results.WinnerPlayerId ? 1 : 0, client.OnServer.Profile.Counters.OnlinePvpWonCount);
+                Assert.Equal(type.GetArenaScore(id, results), client.OnServer.ArenaScore);
+            }
+        }
+
+        [Fact]
+        public void ATrainingBattleWithTheWaitingPlayer()
+        {
+            _b.Connection.OnlineBattleLogic.TrainingSearchForEnemyWithId(Id(_a), _bStates.Add);
+            Assert.True(_b.Pump(() => _bStates.Count == 2));
+            Assert.Equal(State.Error, _bStates[1].State);
+            _bStates.Clear();
+
+            _a.Connection.OnlineBattleLogic.TrainingWaitForEnemy(_aStates.Add);
+            Assert.True(_a.Pump(() => _aStates.Count == 1));
+            _b.Connection.OnlineBattleLogic.TrainingSearchForEnemyWithId(Id(_a), _bStates.Add);
+            Play();
+
+            Assert.Equal(new[] { State.SearchingForEnemy, State.EnemyFound, State.BattleApproved }, _bStates.Select(s => s.State));
+            Assert.Equal(Id(_a), _bStates[1].Data.EnemyId);
+            Apply(_a);
+            Apply(_b);
+            foreach (var client in new[] { _a, _b })
+            {
+                Assert.Equal(1, client.OnServer.Profile.Counters.TrainingBattleCount);
+                Assert.Equal(1, client.Connection.PrivateProfile.Counters.TrainingBattleCount);
+                Assert.Equal(client.Connection.PrivateProfile.Hero.Exp, client.OnServer.Profile.Hero.Exp);
+            }
+        }
+    }
+}
