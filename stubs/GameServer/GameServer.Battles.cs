@@ -8,7 +8,7 @@ namespace Heroes.GameServer
     {
         private bool AnswerBattle(Session session, Player player, OperationRequest request, object op, out object answer)
         {
-            if (AnswerRaid(player, op, out answer))
+            if (AnswerRaid(player, op, out answer) || AnswerOnline(player, op))
                 return true;
             if (op is BattleCmdBase)
             {

@@ -24,7 +24,7 @@ namespace Heroes.Tests
         /// What the client's battle window does: reports the battle loaded, and plays the player's
         /// turns (a hold first, then the moves the project's AI suggests, as on a turn timeout).
         /// </summary>
-        private class Handler : IBattleStateHandler
+        internal class Handler : IBattleStateHandler
         {
             private readonly Game.Client _client;
             public bool Ready;
@@ -72,7 +72,9 @@ namespace Heroes.Tests
                 logic.ProcessLogic();
                 if (!controller.IsInProcessing && controller.State == BattleControllerState.WORKING && controller.ActivePlayer == logic.MyPlayerLogic && !logic.HasPendingEvents)
                 {
-                    if (Withdraw)
+                    if (controller.NeedChooseArmy)
+                        logic.ExecuteCmd(OnlineBattleTests.SetUnit(logic));
+                    else if (Withdraw)
                     {
                         logic.ExecuteCmd(new BattleCmdWithdrawBattle { PlayerId = logic.MyPlayerLogic.Player.PlayerId });
                     }
