@@ -1,4 +1,6 @@
 // Game server stand-in: the battles a player's shared operations start on the server.
+using System.Linq;
+using Heroes.Common.Balance;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Game.Battle.BattleType;
@@ -16,7 +18,8 @@ namespace Heroes.GameServer
         public ServerBattle Battle { get; set; }
 
         /// <summary>
-        /// The player's side of a battle, from the server's copy of the profile.
+        /// The player's side of a battle, from the server's copy of the profile: the army, the
+        /// hero, and the spells the player has unlocked.
         /// </summary>
         public BattlePlayer ToBattlePlayer(IArmy army)
         {
@@ -25,7 +28,9 @@ namespace Heroes.GameServer
                 ExpMultiplier = ArmyHelper.ComputeExpMultiplier(Profile),
                 OriginalArmy = (ArmySquad)army.GetArmyContainer().Clone(),
                 Hero = Profile.Hero.Clone(),
-                AvailableUnits = new System.Collections.Generic.List<Unit>(),
+                AvailableUnits = Profile.GetAvailableUnitsUpgrades().Values
+                    .Where(u => u.Unlocked && u.UnitBalanceData.UnitType == UnitType.Spell)
+                    .Select(u => new Unit(u.UnitBalanceData)).ToList(),
             };
         }
 

@@ -30,6 +30,7 @@ namespace Heroes.Tests
             public bool Ready;
             public bool Failed;
             public bool Held;
+            public bool Cast;
             public bool Withdraw;
 
             public Handler(Game.Client client)
@@ -83,6 +84,12 @@ namespace Heroes.Tests
                         Held = true;
                         logic.ExecuteCmd(new BattleCmdHoldTurn());
                     }
+                    else if (!Cast && logic.MyPlayerLogic.SpellPoints > 0)
+                    {
+                        Cast = true;
+                        var enemy = controller.Players.First(p => p != logic.MyPlayerLogic);
+                        logic.ExecuteCmd(new BattleCmdSpellCast { Spell = new Unit("fireball_1"), DestPlayerId = enemy.Player.PlayerId, DestCell = enemy.Cells.First(c => c.Hp > 0 && c.Unit.BalanceData.UnitType == UnitType.Unit).CellId });
+                    }
                     else
                     {
                         logic.ExecuteCmd(new AiController(logic.MyPlayerLogic.Player, controller, new MathLib.Random(1)).Think(false, true, 1, int.MaxValue, 0));
@@ -120,7 +127,9 @@ namespace Heroes.Tests
             _me.Connection.StartPveMapBattle(zone.NetId, point, results => finished = results);
             Assert.True(_me.Pump(_handler.Frame));
             Assert.True(_handler.Held);
+            Assert.True(_handler.Cast);
             var battle = _me.Connection.BattleLogic.BattleController.GetBattleResults();
+            Assert.Contains(battle.Attacker.SpellsUsageStatistics, s => s.Key.Edid == "fireball_1");
             Assert.Equal(_me.Connection.PublicProfile.Id, battle.Attacker.PlayerId);
             Assert.Equal(_me.OnServer.Battle.Simulator.BattleController.GetWinnerPlayerId(), battle.WinnerPlayerId);
 
