@@ -96,13 +96,6 @@ namespace Heroes.GameServer
                 throw new FindEnemyRaidRequest.PlayerHasShieldException();
 
             var map = new EnemyMapWrapper(enemy.Public, enemy.Profile);
-            var overview = new ArmyReserve();
-            for (int i = 0; i < map.Army.CellsCount; i++)
-            {
-                var cell = map.Army.GetCellData(i);
-                if (cell.Item is Unit && cell.Count > 0)
-                    overview.AddUnitToArmy((Unit)cell.Item, cell.Count);
-            }
             var common = Balance.CommonBalance;
             int power = player.Profile.EstimatePower(ArmyType.Raid).ComputeFinalValue();
             var response = new FindEnemyRaidResponse
@@ -111,12 +104,27 @@ namespace Heroes.GameServer
                 RewardLoot = map.RewardLoot,
                 RatingValueVariants = new RatingValueVariants(power, enemy.Profile.EstimatePower(ArmyType.Defence).ComputeFinalValue(),
                     power + common.RaidEnemyEstimatedPowerLowerBoundDelta, power + common.RaidEnemyEstimatedPowerUpperBoundDelta, common.RaidRatingMin, common.RaidRatingMax),
-                ArmyOverview = overview,
+                ArmyOverview = Overview(map.Army),
                 UserId = enemy.Public.Id,
                 IsRevenge = revengeId != 0,
             };
             player.FoundRaid = new Player.Raid { Enemy = enemy, Map = map, Response = response };
             return response;
+        }
+
+        /// <summary>
+        /// The units of an army and how many of each.
+        /// </summary>
+        private static ArmyReserve Overview(ArmyContainerBase army)
+        {
+            var overview = new ArmyReserve();
+            for (int i = 0; i < army.CellsCount; i++)
+            {
+                var cell = army.GetCellData(i);
+                if (cell.Item is Unit && cell.Count > 0)
+                    overview.AddUnitToArmy((Unit)cell.Item, cell.Count);
+            }
+            return overview;
         }
 
         /// <summary>
@@ -127,20 +135,13 @@ namespace Heroes.GameServer
             Func<BattleResultsPlayer, BattleLogPlayer> side = p =>
             {
                 Player who = _players.Find(x => x.Public.Id == p.PlayerId);
-                var army = new ArmyReserve();
-                for (int i = 0; i < p.ArmyBefore.CellsCount; i++)
-                {
-                    var cell = p.ArmyBefore.GetCellData(i);
-                    if (cell.Item is Unit && cell.Count > 0)
-                        army.AddUnitToArmy((Unit)cell.Item, cell.Count);
-                }
                 return new BattleLogPlayer
                 {
                     PlayerId = p.PlayerId,
                     HeroLevel = p.Hero != null ? p.Hero.Level : 0,
                     TownHallLevel = who != null && who.Profile.MapManager.HomeTown != null ? who.Profile.MapManager.HomeTown.GetComponent<TypeLevelComponent>().BalanceData.Level : 0,
                     Exp = battle.Type.GetExp(p.PlayerId, results),
-                    Army = army,
+                    Army = Overview(p.ArmyBefore),
                 };
             };
             var entry = new BattleLogEntry
