@@ -458,11 +458,15 @@ public static class Utils
         return obj != null;
     }
 
+    /// <summary>
+    /// A Transform stands for its game object, which is what the callers mean: a Transform itself
+    /// can't be destroyed.
+    /// </summary>
     public static void Destroy(UnityEngine.Object obj)
     {
         if (obj != null)
         {
-            UnityEngine.Object.Destroy(obj);
+            UnityEngine.Object.Destroy(obj is Transform ? ((Transform)obj).gameObject : obj);
         }
     }
 

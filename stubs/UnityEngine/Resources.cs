@@ -206,7 +206,10 @@ namespace UnityEngine
             return target;
         }
 
-        /// <summary>Finds the asset by its name (or its path inside the bundle), without extension, ignoring case.</summary>
+        /// <summary>
+        /// Finds the asset by its path inside the bundle, or by its bare name in whichever folder of the
+        /// bundle it sits, as Unity does; without extension, ignoring case.
+        /// </summary>
         public Object LoadAsset(string name, Type type)
         {
             string key = name + "|" + type;
@@ -216,6 +219,16 @@ namespace UnityEngine
             }
             string relative = name.Replace('\\', '/');
             Object asset = AssetFiles.LoadFromFolder(Path.Combine(_folder, Path.GetDirectoryName(relative) ?? string.Empty), Path.GetFileName(relative), type);
+            if (asset == null && !relative.Contains('/') && Directory.Exists(_folder))
+            {
+                foreach (string folder in Directory.GetDirectories(_folder, "*", SearchOption.AllDirectories))
+                {
+                    if ((asset = AssetFiles.LoadFromFolder(folder, relative, type)) != null)
+                    {
+                        break;
+                    }
+                }
+            }
             if (asset != null)
             {
                 _assets[key] = asset;

@@ -1,44 +1,25 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Threading;
-using Heroes.Common;
 using Heroes.Common.Balance;
 using UnityEngine;
 using Xunit;
 
 namespace Heroes.Tests
 {
-    // The client's BalanceStorage: GameManager's DownloadManager reads the content manifest and the
-    // "balance" bundle over file://, as the stand-in's UnityWebRequest serves them, and the balance
-    // loads from that bundle.
+    // The client's start past the loading screen, step by step as GameManager.ConnectionSequence takes
+    // them, over the content the build packs: the DownloadManager reads the manifest and the bundles
+    // over file://, the localization and the balance load from them (BalanceStorage), and a profile
+    // from the server stand-in initializes on that balance.
     public class BalanceStorageTests : IDisposable
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "heroes-client-" + Guid.NewGuid().ToString("N"));
         private readonly RuntimePlatform _platform = Application.platform;
-
-        private const string Manifest = @"{ 'minClientVersion': '1.0',
-            'assetBundles': [ { 'Key': 'balance', 'Value': { 'Hash': '0123456789abcdef0123456789abcdef' } } ] }";
-        // The AI needs one unit of each AiKnownUnitTypes.
-        private const string Units = @"{ 'data': [ { 'edid': 'archer_1', 'id': 201, 'hp': 30 }, { 'edid': 'archer_2', 'id': 202, 'hp': 45 },
-            { 'edid': 'slow_1', 'id': 211 }, { 'edid': 'speed_1', 'id': 212 }, { 'edid': 'blind_1', 'id': 213 },
-            { 'edid': 'bless_1', 'id': 214 }, { 'edid': 'rage_1', 'id': 215 }, { 'edid': 'sight_1', 'id': 216 },
-            { 'edid': 'obstacle_1', 'id': 217 }, { 'edid': 'magicshield_1', 'id': 218 }, { 'edid': 'antimagic_1', 'id': 219 } ] }";
-        private const string MapObjects = @"{ 'data': [ { 'edid': 'town_hall_1', 'id': 101, 'exp': 10 } ] }";
+        private readonly Game _game = new Game();
 
         public BalanceStorageTests()
         {
             FrameLoop.Reset();
-            Write("res/_local/_loginData.json", "{ 'ServerType': 'test' }");
-            Write("content/Standalone/Standalone.json", Manifest);
-            Write("content/Standalone/balance/UnitsBalance.json", Units);
-            Write("content/Standalone/balance/MapObjectsCommonBalance.json", MapObjects);
-            Resources.RootFolder = Path.Combine(_dir, "res");
-            // neither the Windows player (which reads the screen size from the command line) nor
-            // Android
-            Application.platform = RuntimePlatform.OSXPlayer;
-            BsonHelper.RegisterTypes(false);
+            Heroes.Host.Host.Start(_game.Server.Address);
         }
 
         public void Dispose()
@@ -46,14 +27,7 @@ namespace Heroes.Tests
             FrameLoop.Reset();
             Application.platform = _platform;
             Resources.RootFolder = null;
-            Directory.Delete(_dir, true);
-        }
-
-        private void Write(string path, string json)
-        {
-            string file = Path.Combine(_dir, path);
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, json.Replace('\'', '"'));
+            _game.Dispose();
         }
 
         // The stand-in reads files on a worker thread, so frames run until the answer comes in time,
@@ -72,25 +46,36 @@ namespace Heroes.Tests
         }
 
         [Fact]
-        public void TheBalanceLoadsFromTheDownloadedBundle()
+        public void TheClientLoadsThePackedContentAndEntersTheGameOnIt()
         {
-            // The start sequence stays off: only the download manager works.
+            // The start sequence stays off: the test takes its steps.
             GameManager.Instance.enabled = false;
+            var loginData = JsonAsset.Load<NetworkLoginAssetData>("_local/_loginData");
+            var server = JsonAsset.Load<NetworkServerListAssetData>("ServerList").Servers[loginData.ServerType];
             DownloadManager downloads = GameManager.DownloadManager;
-            downloads.Init(new List<string> { new Uri(Path.Combine(_dir, "content")).AbsoluteUri }, null, true);
+            downloads.Init(server.PrimaryContentAddresses, server.SecondaryContentAddresses, loginData.DownloaderEnabled);
 
-            Assert.True(RunUntil(() => downloads.IsManifestDownloaded));
-            Assert.Equal("1.0", downloads.Manifest.MinClientVersion);
+            Assert.True(RunUntil(downloads.IsReady));
+            Assert.True(Heroes.Common.Tools.Tools.IsClientVersionAcceptable(Application.version, downloads.Manifest.MinClientVersion));
+            downloads.RequireBundle("data");
+            downloads.RequireBundle("data-scenes");
             downloads.RequireBundle("balance");
+            downloads.RequireBundle("localization/" + GameEngine.Localization.GetLang());
             Assert.True(RunUntil(() => !downloads.IsDownloading()));
-            Assert.NotNull(downloads.GetBundle("balance"));
 
+            GameEngine.Instance().ReloadLocalization();
             var storage = new BalanceStorage();
-            Assert.Null(storage.Load("Shop", typeof(ShopDataCollection)));
             Balance.Initialize(storage, false);
 
-            Assert.Equal(45, Balance.UnitsBalance.GetData("archer", 2).Hp);
-            Assert.Equal(10, Balance.MapObjectsCommonBalance.GetData("town_hall", 1).Exp);
+            Assert.Equal("Army hired", GameEngine.Localization.GetText("push/army_hired/name"));
+            Assert.Equal("The first zone", GameEngine.Localization.GetText("pve_map_0_title"));
+            Assert.Equal(2, Balance.GetPveMapBalance(0).Data.Count);
+            // the scan of the maps ends at the first number the bundle lacks
+            Assert.Null(storage.Load("PveMaps/PveMap_1", typeof(PveMap)));
+            Assert.Equal(1, Balance.GetPveMapBalanceCount());
+
+            var me = _game.SignIn("me");
+            Assert.NotNull(me.Connection.PrivateProfile.PveMapsStates.GetPveMapState(0));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Heroes.Common;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Heroes.Tests
@@ -22,6 +23,7 @@ namespace Heroes.Tests
         public void Dispose()
         {
             Application.logMessageReceived -= OnLog;
+            SceneManager.sceneLoaded -= OnSceneLoaded;
             FrameLoop.Reset();
             Application.platform = _platform;
             Resources.RootFolder = null;
@@ -31,6 +33,38 @@ namespace Heroes.Tests
         {
             lock (_log)
                 _log.Add(type + ": " + condition);
+        }
+
+        // The loading screen's scene as the engine loads it: a canvas with its two windows.
+        private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            if (scene.name != "LoadingScreen")
+                return;
+            var canvas = new GameObject("Canvas");
+            new GameObject("LoadingScreen").transform.SetParent(canvas.transform);
+            new GameObject("LoadingScreenTopPanel").transform.SetParent(canvas.transform);
+        }
+
+        private static bool RunUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                FrameLoop.RunFrames(1);
+            return condition();
+        }
+
+        [Fact]
+        public void TheLoadingScreenShowsAgainAfterItsSceneLeftTheCache()
+        {
+            SceneManager.sceneLoaded += OnSceneLoaded;
+            Heroes.Host.Host.Start("ws://127.0.0.1:7000/");
+            Assert.True(RunUntil(() => GameManager.Instance.LoadingScreen != null));
+
+            // the scene is not cached (WindowManager.Awake): once its windows are out, its cache
+            // entry goes, so the next time it loads again and the window is there
+            GameManager.Instance.StopLoadingScreen();
+            GameManager.Instance.ShowLoadingScreen();
+            Assert.True(RunUntil(() => GameManager.Instance.LoadingScreen != null));
+            Assert.DoesNotContain(_log, line => !line.StartsWith("Log: "));
         }
 
         [Fact]
