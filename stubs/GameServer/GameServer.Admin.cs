@@ -38,6 +38,11 @@ namespace Heroes.GameServer
     {
         public const string AdminPath = "/admin";
 
+        /// <summary>
+        /// The passwords of the logins that keep one (common accounts, logins an admin added).
+        /// </summary>
+        private readonly Dictionary<string, string> _passwords = new Dictionary<string, string>();
+
         public string AdminAddress { get { return "ws://127.0.0.1:" + Port + AdminPath; } }
 
         /// <summary>
@@ -101,6 +106,7 @@ namespace Heroes.GameServer
                 if (_accounts.ContainsKey(login))
                     throw new Exception("the login is taken");
                 _accounts.Add(login, player);
+                _passwords[login] = add.Password ?? "";
             }
             else if (op is BanPlayerRequest)
             {
@@ -162,6 +168,22 @@ namespace Heroes.GameServer
                 yield return new KeyValuePair<AuthServiceProvider, string>(
                     (AuthServiceProvider)Enum.Parse(typeof(AuthServiceProvider), pair.Key.Substring(0, colon)), pair.Key.Substring(colon + 1));
             }
+        }
+
+        /// <summary>
+        /// The player's common account, made at the first sign-in: the client keeps it and signs
+        /// in with it from then on.
+        /// </summary>
+        private AuthKeyEvent AuthKey(Player player)
+        {
+            var key = Logins(player).Where(l => l.Key == AuthServiceProvider.CommonAccount).Select(l => l.Value).FirstOrDefault();
+            if (key == null)
+            {
+                key = Guid.NewGuid().ToString("N");
+                _accounts.Add(Login(AuthServiceProvider.CommonAccount, key), player);
+                _passwords[Login(AuthServiceProvider.CommonAccount, key)] = Guid.NewGuid().ToString("N");
+            }
+            return new AuthKeyEvent { Username = key, Password = _passwords[Login(AuthServiceProvider.CommonAccount, key)] };
         }
 
         private static bool IsBanned(Player player)

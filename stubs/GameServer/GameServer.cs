@@ -64,6 +64,21 @@ namespace Heroes.GameServer
                 _server.Stop();
         }
 
+        /// <summary>
+        /// The shutdown notice to the signed-in players, then the two seconds it gives them (a
+        /// message still on its way when the connection closes is lost).
+        /// </summary>
+        public void Shutdown()
+        {
+            var now = Time.Now;
+            lock (_lock)
+            {
+                foreach (var player in _players.Where(p => p.Session != null))
+                    player.Session.SendEvent(new ShutdownEvent { ShutdownTime = now + Time.FromSeconds(2), CurrentTime = now });
+            }
+            System.Threading.Thread.Sleep(2000);
+        }
+
         public Player FindPlayer(long id)
         {
             lock (_lock)
@@ -114,7 +129,7 @@ namespace Heroes.GameServer
         private object Answer(Session session, OperationRequest request, object op)
         {
             if (op is AuthenticateRequest)
-                return Authenticate((AuthenticateRequest)op);
+                return Authenticate(session, (AuthenticateRequest)op);
             if (op is EnterTheGameRequest)
             {
                 EnterTheGame(session, (EnterTheGameRequest)op);
@@ -153,9 +168,9 @@ namespace Heroes.GameServer
                 var infos = new List<PlayerInfo>();
                 foreach (long id in ((GetPlayerNameRequest)op).PlayerIds)
                 {
+                    // One entry per id, in the order asked: the client pairs them by position.
                     Player other = _players.Find(p => p.Public.Id == id);
-                    if (other != null)
-                        infos.Add(Info(other, ((GetPlayerNameRequest)op).InfoLevel));
+                    infos.Add(other != null ? Info(other, ((GetPlayerNameRequest)op).InfoLevel) : new PlayerInfo());
                 }
                 return new GetPlayerInfoResponse { Infos = infos };
             }
@@ -187,10 +202,14 @@ namespace Heroes.GameServer
             return null;
         }
 
-        private AuthenticateResponse Authenticate(AuthenticateRequest request)
+        private AuthenticateResponse Authenticate(Session session, AuthenticateRequest request)
         {
             string account = request.AuthProvider + ":" + request.Username;
             Player player;
+            string password;
+            // A common account is made by the master only; a login with a password kept needs it.
+            if (_passwords.TryGetValue(account, out password) ? password != (request.Password ?? "") : request.AuthProvider == AuthServiceProvider.CommonAccount)
+                throw new AuthenticateRequest.AuthDataExpired();
             if (!_accounts.TryGetValue(account, out player))
             {
                 long id = _players.Count + 1;
@@ -200,6 +219,7 @@ namespace Heroes.GameServer
             }
             string token = Guid.NewGuid().ToString("N");
             _tokens[token] = player;
+            session.SendEvent(AuthKey(player));
             return new AuthenticateResponse { Addresses = new List<string> { Address }, AuthToken = token };
         }
 
@@ -220,6 +240,10 @@ namespace Heroes.GameServer
             if (request.Lang != null)
                 player.Public.Lang = request.Lang;
             player.Update(Time.Now);
+            // What the server runs on its copy before the profile goes out: the server quests
+            // (one step each) and the day's ads.
+            Balance.ServerQuestBalance.Process(player.GetQuestExecutionContext());
+            player.RefillAds();
 
             session.SendEvent(new TimeSyncEvent { ServerTime = Time.Now });
             session.SendEvent(new EnterTheGameEvent { PublicProfile = player.Public, PrivateProfile = player.Profile });
@@ -248,6 +272,7 @@ namespace Heroes.GameServer
             var info = new PlayerInfo
             {
                 Name = player.Public.PlayerName,
+                ClanName = player.Clan != null ? player.Clan.Settings.Name : null,
                 IsOnline = player.Public.IsOnline,
                 VipDeactivationTime = profile.VipStatusDeactivationTime,
                 HeroLevel = profile.Hero.Level,
@@ -259,6 +284,8 @@ namespace Heroes.GameServer
             {
                 info.Statistics = new PlayerInfoStatistics();
                 info.Statistics.Fill(player.GetQuestExecutionContext(), profile);
+                if (player.Clan != null)
+                    info.Statistics.ClanData = new PlayerInfoStatistics.PlayerInfoClanData { Role = player.ClanMember.Role, TotalDonatedUnits = player.ClanMember.TotalDonatedUnits, ClanInfo = player.Clan.Info() };
             }
             return info;
         }

@@ -22,6 +22,7 @@ namespace Heroes.GameServer
             Profile.Initialize(this, id, now, MapMode.MyMap);
             _questContext = new QuestExecutionContext(Profile, null);
             Heroes.Common.Balance.Balance.QuestBalance.InitializeStates(_questContext);
+            Heroes.Common.Balance.Balance.ServerQuestBalance.InitializeStates(_questContext);
         }
 
         public PublicProfile Public { get; private set; }
@@ -54,6 +55,18 @@ namespace Heroes.GameServer
         {
             if (time > Profile.CurrentThinkTime)
                 Profile.Update(time);
+        }
+
+        /// <summary>
+        /// The ads of the day (the economics' MaxAdsPerDay), once a day of the profile's time.
+        /// </summary>
+        public void RefillAds()
+        {
+            var counters = Profile.Counters;
+            if (counters.AdsLastUpdateTime.Days >= Profile.CurrentThinkTime.Days)
+                return;
+            counters.AdsAvailable = Heroes.Common.Balance.Balance.CommonBalance.Economics.MaxAdsPerDay;
+            counters.AdsLastUpdateTime = Profile.CurrentThinkTime;
         }
 
         #region IGameContext

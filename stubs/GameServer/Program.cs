@@ -27,6 +27,7 @@ namespace Heroes.GameServer
                 Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
                 new Thread(() => { while (Console.In.ReadLine() != null) { } stop.Set(); }) { IsBackground = true }.Start();
                 stop.Wait();
+                server.Shutdown();
             }
             return 0;
         }

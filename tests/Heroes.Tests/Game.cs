@@ -46,9 +46,9 @@ namespace Heroes.Tests
             Server.Start(0);
         }
 
-        public Client SignIn(string login, AuthServiceProvider provider = AuthServiceProvider.Local)
+        public Client SignIn(string login, AuthServiceProvider provider = AuthServiceProvider.Local, string password = "")
         {
-            var client = new Client(this, login, provider);
+            var client = new Client(this, login, provider, password);
             if (!client.Pump(() => client.Connection.IsReady))
                 throw new Exception("sign-in failed: " + client.Connection.GetState() + " " + client.Connection.DisconnectedCause + " " + client.Connection.ConnectionProgress);
             return client;
@@ -68,12 +68,21 @@ namespace Heroes.Tests
             public NetworkConnection Connection { get; }
             public TempErrorException LastError { get; private set; }
 
-            public Client(Game game, string login, AuthServiceProvider provider = AuthServiceProvider.Local)
+            public Client(Game game, string login, AuthServiceProvider provider = AuthServiceProvider.Local, string password = "")
             {
                 _game = game;
-                Connection = new NetworkConnection("1.0.0", new Uri(game.Server.Address), provider, login, "", "en", "", e => LastError = e);
+                Connection = new NetworkConnection("1.0.0", new Uri(game.Server.Address), provider, login, password, "en", "", e => LastError = e);
                 Connection.Connect(() => { });
+                // As GameManager: the master's auth key is kept.
+                _authKey = Connection.MasterClient.EventHandler.Subscribe<AuthKeyEvent>(e => AuthKey = e);
             }
+
+            private readonly ISubscription _authKey;
+
+            /// <summary>
+            /// The common account the master sent at sign-in.
+            /// </summary>
+            public AuthKeyEvent AuthKey { get; private set; }
 
             public Player OnServer
             {

@@ -210,7 +210,7 @@ namespace Heroes.Tests
         }
 
         [Fact]
-        public void BuyFromTheShopExchangePremiumAndViewASale()
+        public void BuyFromTheShopAndExchangePremium()
         {
             int gold = Gold(Mine);
             int premium = Premium(Mine);
@@ -222,9 +222,51 @@ namespace Heroes.Tests
             _me.Execute(new BuyShopItemRequest { BalanceId = 401 }, server => Premium(server.Profile) == premium - 11);
             Assert.Equal(Mine.Capacity.GetItemCount(CurrencyItem.Gold), Gold(Mine));
             Assert.Equal(Gold(Mine), Gold(_me.OnServer.Profile));
+        }
 
-            _me.Execute(new SaleWasViewedRequest { SaleId = 402 }, server => server.Profile.ShopItems.ContainsKey(402));
-            Assert.Equal(_me.OnServer.Profile.ShopItems[402].NextShowTime, Mine.ShopItems[402].NextShowTime);
+        [Fact]
+        public void TheServerQuestOpensTheSaleWhichIsViewedAndBought()
+        {
+            // The server quest ran on the server's copy when the player entered: the profile
+            // brought the sale, open for its two days.
+            var sale = Mine.ShopItems[402];
+            Assert.Equal(_me.OnServer.Profile.ShopItems[402].SaleStartTime, sale.SaleStartTime);
+            Assert.Equal(Time.FromSeconds(2 * 86400), sale.SaleEndTime - sale.SaleStartTime);
+
+            // Shown once its show time has passed (GameModeSwitcher); closing the window says so.
+            _me.Wait(1);
+            Assert.True(sale.NextShowTime < Mine.CurrentThinkTime);
+            _me.Execute(new SaleWasViewedRequest { SaleId = 402 }, server => server.Profile.ShopItems[402].NextShowTime > sale.SaleStartTime);
+            Assert.Equal(sale.SaleStartTime + Time.FromSeconds(86400), sale.NextShowTime);
+            Assert.Equal(sale.NextShowTime, _me.OnServer.Profile.ShopItems[402].NextShowTime);
+
+            int premium = Premium(Mine);
+            _me.Execute(new BuyShopItemRequest { BalanceId = 402 }, server => server.Profile.ShopItems[402].CommitedPurchases == 1);
+            Assert.Equal(premium - 20, Premium(_me.OnServer.Profile));
+        }
+
+        [Fact]
+        public void AnAdFinishesAHireAndTheAdsComeBackTheNextDay()
+        {
+            int perDay = Balance.CommonBalance.Economics.MaxAdsPerDay;
+            Assert.Equal(perDay, Mine.Counters.AdsAvailable);
+
+            // SquadWindow's ad button: a hire running is finished by an ad.
+            var camp = Mine.GetArmyComponent<RaidArmyComponent>();
+            var newArmy = (ArmySquad)camp.ArmyContainer.Clone();
+            newArmy.SetCellData(6, new BuildQueueElem { Item = new Unit("swordsman_1"), Count = 1 });
+            _me.Execute(new HireArmyRequest { ArmyComponent = camp.NetObject.NetId, NewArmy = newArmy }, server => true);
+            _me.Execute(new ForceFinishContractRequest { Id = camp.NetObject.NetId, ComponentType = typeof(HireArmyComponent), WithAds = true },
+                server => server.Profile.GetArmy<RaidArmyComponent>().GetUnitsCount() == 3);
+            Assert.Equal(perDay - 1, Mine.Counters.AdsAvailable);
+            Assert.Equal(perDay - 1, _me.OnServer.Profile.Counters.AdsAvailable);
+
+            // The same day the next sign-in brings what is left; a day later, the day's ads.
+            var again = _game.SignIn("me");
+            Assert.Equal(perDay - 1, again.Connection.PrivateProfile.Counters.AdsAvailable);
+            again.Wait(86400);
+            again.Sync();
+            Assert.Equal(perDay, _game.SignIn("me").Connection.PrivateProfile.Counters.AdsAvailable);
         }
 
         [Fact]

@@ -110,12 +110,65 @@ namespace Heroes.Tests
         [Fact]
         public void PlayerInfoOfAnotherPlayer()
         {
+            long clanId = CreateClan(_other, "Hawks", ClanType.Open);
             PlayerInfo info = null;
             _me.Connection.RequestPlayerName(Id(_other), GetPlayerNameRequest.PlayerInfoLevel.WithStatistics, i => info = i);
             Assert.True(_me.Pump(() => info != null));
             Assert.Equal(_other.Connection.PublicProfile.PlayerName, info.Name);
             Assert.True(info.IsOnline);
-            Assert.NotNull(info.Statistics);
+            Assert.Equal("Hawks", info.ClanName);
+            Assert.Equal(ClanRole.Leader, info.Statistics.ClanData.Role);
+            Assert.Equal(clanId, info.Statistics.ClanData.ClanInfo.Id);
+        }
+
+        [Fact]
+        public void PlayerInfosComeInTheOrderAskedWithAnUnknownId()
+        {
+            PlayerInfo unknown = null;
+            PlayerInfo other = null;
+            _me.Connection.RequestPlayerName(999, GetPlayerNameRequest.PlayerInfoLevel.Basic, i => unknown = i);
+            _me.Connection.RequestPlayerName(Id(_other), GetPlayerNameRequest.PlayerInfoLevel.Basic, i => other = i);
+            Assert.True(_me.Pump(() => other != null));
+            Assert.Equal(_other.Connection.PublicProfile.PlayerName, other.Name);
+            Assert.Null(unknown.Name);
+        }
+
+        [Fact]
+        public void TheMastersAuthKeySignsInToTheSameProfile()
+        {
+            // GameManager keeps the key; AuthorizationManager.GetAuthData signs in with it from then on.
+            var key = _me.AuthKey;
+            var again = _game.SignIn(key.Username, AuthServiceProvider.CommonAccount, key.Password);
+            Assert.Equal(Id(_me), Id(again));
+            Assert.Equal(key.Username, again.AuthKey.Username);
+        }
+
+        [Fact]
+        public void AWrongPasswordOrAnUnknownCommonAccountIsRefused()
+        {
+            var wrong = new Game.Client(_game, _me.AuthKey.Username, AuthServiceProvider.CommonAccount, _other.AuthKey.Password);
+            Assert.True(wrong.Pump(() => wrong.Connection.DisconnectedCause == DisconnectCause.AuthDataExpired));
+            var unknown = new Game.Client(_game, "made-up", AuthServiceProvider.CommonAccount, "");
+            Assert.True(unknown.Pump(() => unknown.Connection.DisconnectedCause == DisconnectCause.AuthDataExpired));
+
+            Admin<object>(new AddAuthRequest { PlayerId = Id(_other), Username = "admin-made", Password = "secret", AuthProvider = AuthServiceProvider.Local });
+            var noPassword = new Game.Client(_game, "admin-made");
+            Assert.True(noPassword.Pump(() => noPassword.Connection.DisconnectedCause == DisconnectCause.AuthDataExpired));
+            Assert.Equal(Id(_other), Id(_game.SignIn("admin-made", AuthServiceProvider.Local, "secret")));
+        }
+
+        [Fact]
+        public void TheShutdownNoticeComesBeforeTheServerStops()
+        {
+            ShutdownEvent notice = null;
+            var subscription = _me.Connection.EventHandler.Subscribe<ShutdownEvent>(e => notice = e);
+            _game.Server.Shutdown();
+            _game.Server.Dispose();
+            Assert.True(_me.Pump(() => _me.Connection.DisconnectedCause == DisconnectCause.ConnectionLost));
+            Assert.NotNull(notice);
+            // Near enough for GameManager's countdown to show it.
+            Assert.Contains(Balance.CommonBalance.ServerShutdownNotificationTimes, t => t.ToNetTime() >= notice.ShutdownTime - notice.CurrentTime);
+            GC.KeepAlive(subscription);
         }
 
         [Fact]
@@ -274,7 +327,7 @@ namespace Heroes.Tests
 
             Admin<object>(new AddAuthRequest { PlayerId = Id(_me), Username = "me-too", AuthProvider = AuthServiceProvider.Local });
             var info = Admin<Heroes.Common.Operations.Admin.GetPlayerInfoResponse>(new GetPlayerInfoRequest { PlayerId = Id(_me) });
-            Assert.Equal(new[] { "me", "me-too" }, info.AuthDatas.Select(a => a.Username));
+            Assert.Equal(new[] { "me", "me-too" }, info.AuthDatas.Where(a => a.AuthProvider == AuthServiceProvider.Local).Select(a => a.Username));
             Assert.Equal(Id(_me), Id(_game.SignIn("me-too")));
 
             Admin<object>(new SwapPlayersRequest { PlayerId1 = Id(_me), PlayerId2 = Id(_other) });
