@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Heroes.Common.NetworkFramework;
-using System.Runtime.CompilerServices;
 
 public static class ExtensionMethods
 {

@@ -670,7 +670,7 @@ public class BattleWindow : Window, IBattleCallback
 		{
 			bool showToggle = false;
 			Quest data = Balance.QuestBalance.GetData("tutorial_automove");
-			if (data != null && (data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Closed || data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Finished))
+			if (data != null && (data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Completed || data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Finished))
 			{
 				showToggle = true;
 			}
@@ -896,7 +896,7 @@ public class BattleWindow : Window, IBattleCallback
 	{
 		if (!_battleLogic.IsReplayMode)
 		{
-			if (arg.PlayerState == BattleCmdNetworkState.State.Ai)
+			if (arg.PlayerState == BattleCmdNetworkState.State.ReplayedOrConnectedWithAi)
 			{
 				GameManager.PopupMessages.ShowMessage(PopupMessageType.Notification, GameEngine.Localization.GetTextForce("popup_message_ai_connected"), 2f);
 			}
@@ -1232,7 +1232,7 @@ public class BattleWindow : Window, IBattleCallback
 					TryShowAdditionalBattleTutorial();
 					// Only one auto-move request is sent at a time; the screen stays locked until
 					// the server replies.
-					if (!GameManager.TutorialManager.IsTutorialVisible && _battleLogic.BattleController.State == BattleControllerState.WORKING && _battleLogic.BattleController.ActivePlayer == _battleLogic.MyPlayerLogic && _autoMoveActive && !_autoMoveInProcess && !_battleLogic.HasPendingEvents && !_battleLogic.BattleController.IsInProcessing && !IsPhaseAnimPlaying())
+					if (!GameManager.TutorialManager.IsTutorialVisible && _battleLogic.BattleController.State == BattleControllerState.WaitingForMove && _battleLogic.BattleController.ActivePlayer == _battleLogic.MyPlayerLogic && _autoMoveActive && !_autoMoveInProcess && !_battleLogic.HasPendingEvents && !_battleLogic.BattleController.IsInProcessing && !IsPhaseAnimPlaying())
 					{
 						_autoMoveInProcess = true;
 						GameManager.Instance.LockScreen();
@@ -1464,7 +1464,7 @@ public class BattleWindow : Window, IBattleCallback
 	private void CheckFinish()
 	{
 		// Runs once; the state change keeps the results window from opening again on later frames.
-		if (_battleState != BattleState.Finished && _battleLogic.BattleController.State == BattleControllerState.FINISHED)
+		if (_battleState != BattleState.Finished && _battleLogic.BattleController.State == BattleControllerState.Finished)
 		{
 			_battleState = BattleState.Finished;
 			if (_battleLogic.IsReplayMode)

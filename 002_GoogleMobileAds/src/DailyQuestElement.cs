@@ -37,13 +37,13 @@ public class DailyQuestElement : MonoBehaviour
 
         DailyQuestManager.DailyQuestSlot slot = GameManager.NetworkConnection.PrivateProfile.DailyQuestManager.Slots[_slotId];
         Quest quest = Balance.QuestBalance.GetData(slot.QuestId);
-        QuestState state = QuestState.Undefined;
+        QuestState state = QuestState.Initial;
         if (quest != null)
         {
             state = quest.GetState(GameManager.NetworkConnection.QuestExecutionContext);
         }
 
-        if (quest != null && (state == QuestState.Finished || state == QuestState.Active))
+        if (quest != null && (state == QuestState.Finished || state == QuestState.Open))
         {
             Utils.SetVisible(gameObject, "QuestPanel", true);
             Utils.SetVisible(gameObject, "CooldownPanel", false);
@@ -54,7 +54,7 @@ public class DailyQuestElement : MonoBehaviour
                 Utils.SetItemStorage(gameObject, "Reward", reward, null, false, null);
             }
 
-            if(state == QuestState.Active)
+            if(state == QuestState.Open)
             {
                 Utils.SetVisible(gameObject, "GetRewardButton", false);
                 Utils.SetVisible(gameObject, "SkipDailyQuestButton", true);

@@ -63,11 +63,11 @@ public class EnemyDisconnectedWindow : Window
 
     private void Enemy_PlayerNetworkStateEvent(Heroes.Common.Operations.BattleCmdNetworkState arg)
     {
-        if (arg.PlayerState == Heroes.Common.Operations.BattleCmdNetworkState.State.Connected)
+        if (arg.PlayerState == Heroes.Common.Operations.BattleCmdNetworkState.State.Reconnected)
         {
             Stop();
         }
-        else if (arg.PlayerState == Heroes.Common.Operations.BattleCmdNetworkState.State.Connected && arg.LoadingProgress == 1.0m)
+        else if (arg.PlayerState == Heroes.Common.Operations.BattleCmdNetworkState.State.LoadingBattle && arg.LoadingProgress == 1.0m)
         {
             Stop();
         }

@@ -281,7 +281,7 @@ public class GamblingGameWindow : Window
         List<GamblingCard> candidates = new List<GamblingCard>();
         for (int i = 0; i < 50; ++i)
         {
-            float random = (float)MathLib.Random.Global.Next(0.0, 1.0);
+            float random = (float)MathLib.Random.Global.NextDouble();
             candidates.Clear();
             foreach (var card in _cards)
             {
@@ -310,7 +310,7 @@ public class GamblingGameWindow : Window
 
         // The delay grows as (i/n)^degree, so it stays near 0.1s and then slows up to about 1.6s
         // at the end.
-        float degree = Mathf.Lerp(7.5f, 8.5f, (float)MathLib.Random.Global.Next(0.0, 1.0));
+        float degree = Math.Lerp(7.5f, 8.5f, (float)MathLib.Random.Global.NextDouble());
         for (int i = 0; i < cards.Count; ++i)
         {
             float lenght = (float)i / (float)cards.Count;

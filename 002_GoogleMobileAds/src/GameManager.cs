@@ -214,7 +214,7 @@ public class GameManager : MonoBehaviour
 		_systemMessage = null;
 
 		Debug.Log("RestartApplicationInternal: stopping screen locker");
-		if (_screenLocker.State == WindowState.Working)
+		if (_screenLocker.State == WindowState.Default)
 			_screenLocker.Stop();
 
 		Debug.Log("RestartApplicationInternal: destroying top most windows");

@@ -192,8 +192,8 @@ public class GameModeSwitcher
                 GameManager.PopupMessages.ShowMessage(PopupMessageType.Notification, GameEngine.Localization.GetTextForce("popup_message_progress_could_be_lost"), 5f);
             }
             
-            if (GameManager.NetworkConnection.PrivateProfile.Hero.GetSkillPoints(SkillType.Capacity) > 0
-                || GameManager.NetworkConnection.PrivateProfile.Hero.GetSkillPoints(SkillType.Secondary) > 0)
+            if (GameManager.NetworkConnection.PrivateProfile.Hero.GetSkillPoints(SkillType.Attack) > 0
+                || GameManager.NetworkConnection.PrivateProfile.Hero.GetSkillPoints(SkillType.Defense) > 0)
             {
                 GameManager.PopupMessages.ShowMessage(PopupMessageType.Notification, GameEngine.Localization.GetTextForce("popup_message_hero_has_skill_points"), 5f);
             }
@@ -323,7 +323,7 @@ public class GameModeSwitcher
             {
                 // Work starts only once the screen is Running, so the old content is already
                 // covered when it is stopped and unloaded.
-                if (newState == WindowState.Working)
+                if (newState == WindowState.Running)
                 {
                     GameEngine.Instance().LowerFrameRate();
 
@@ -491,7 +491,7 @@ public class GameModeSwitcher
             if (dialog == null && !GameManager.TutorialManager.ShouldShowTutorial(TutorialId.Initial))
             {
                 MapWindow mapWindow = GameManager.WindowManager.Windows.Find(x => x is MapWindow) as MapWindow;
-                if (mapWindow != null && mapWindow.State == WindowState.Working)
+                if (mapWindow != null && mapWindow.State == WindowState.Running)
                 {
                     if (GameManager.TutorialManager.ShouldShowQuestTutorial(tutorial_daily_quests)
                         && GameManager.NetworkConnection.PrivateProfile.DailyQuestManager.Slots[0].QuestId != 0
@@ -536,7 +536,7 @@ public class GameModeSwitcher
                                 });
                             }
                         }
-                        else if (wnd.State == WindowState.Working)
+                        else if (wnd.State == WindowState.Running)
                         {
                             GameObject button = wnd.transform.ForceFindRec("HireArmyButton").gameObject;
 
@@ -617,7 +617,7 @@ public class GameModeSwitcher
                                         });
                                     }
                                 }
-                                else if (wnd.State == WindowState.Working)
+                                else if (wnd.State == WindowState.Running)
                                 {
                                     GameObject button = wnd.transform.ForceFindRec("AttackButton").gameObject;
                                     if (GameManager.TutorialManager.IsClickable(button))

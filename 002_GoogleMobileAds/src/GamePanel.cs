@@ -149,7 +149,7 @@ public class GamePanel : Window
             var data = Balance.QuestBalance.GetData(slot.QuestId);
             // Slots whose quest has no balance data, or is not Accepted, are skipped rather than
             // shown.
-            if (data != null && data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Active)
+            if (data != null && data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Accepted)
                 break;
         }
     }
@@ -319,7 +319,7 @@ public class GamePanel : Window
                 wnd.IsDeleteOnStop = true;
                 wnd.IsModal = true;
                 wnd.Run();
-                wnd.Init(QuestTag.Achievement);
+                wnd.Init(QuestTag.Achievements);
             });
         });
 
@@ -331,7 +331,7 @@ public class GamePanel : Window
                 var comp = notifier.gameObject.AddComponent<QuestsFinishedCountNotifier>();
                 comp.Init(new List<QuestTag>()
                 {
-                QuestTag.Achievement
+                QuestTag.Achievements
                 });
             }
         }
@@ -736,7 +736,7 @@ public class GamePanel : Window
                 var manager = GameManager.NetworkConnection.PrivateProfile.DailyQuestManager;
                 var slot = manager.Slots[_dailyQuestSlotToShow];
                 var data = Balance.QuestBalance.GetData(slot.QuestId);
-                if (data != null && data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Active)
+                if (data != null && data.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Accepted)
                 {
                     _nextCondition = data.Logic.FinishCondition;
                 }
@@ -815,7 +815,7 @@ public class GamePanel : Window
                 continue;
             var state = quest.GetState(GameManager.NetworkConnection.QuestExecutionContext);
 
-            if (state == QuestState.Active)
+            if (state == QuestState.Accepted)
             {
                 firstNotFinished = quest;
                 break;
@@ -829,7 +829,7 @@ public class GamePanel : Window
                 continue;
             var state = quest.GetState(GameManager.NetworkConnection.QuestExecutionContext);
 
-            if (state == QuestState.Finished)
+            if (state == QuestState.CanComplete)
             {
                 result.HasNotClosedQuests = true;
             }
@@ -840,7 +840,7 @@ public class GamePanel : Window
             // The tutorial slot is only ever shown here. When no tutorial is Accepted it keeps its
             // previous visibility and Condition stays null.
             _tutorialSlot.SetVisible(true);
-            if (firstNotFinished.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Active)
+            if (firstNotFinished.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Accepted)
             {
                 var condition = firstNotFinished.Logic.FinishCondition;
                 // For a batch, the hint shows the first sub-condition not yet satisfied. If all of

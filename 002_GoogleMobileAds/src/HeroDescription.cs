@@ -24,8 +24,8 @@ public class HeroDescription : MonoBehaviour
         {
             return;
         }
-        Utils.SetText(gameObject, "CapacitySkillPoints", _hero.GetSkillPoints(SkillType.Capacity).ToString());
-        Utils.SetText(gameObject, "SecondarySkillPoints", _hero.GetSkillPoints(SkillType.Secondary).ToString());
+        Utils.SetText(gameObject, "CapacitySkillPoints", _hero.GetSkillPoints(SkillType.CapacitySkill).ToString());
+        Utils.SetText(gameObject, "SecondarySkillPoints", _hero.GetSkillPoints(SkillType.SecondarySkill).ToString());
     }
 
     /// <summary>

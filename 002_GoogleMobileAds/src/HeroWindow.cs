@@ -90,7 +90,7 @@ public class HeroWindow : Window
         var heroDescComponent = heroDescParent.RequireComponent<HeroDescription>();
         heroDescComponent.Init(_hero);
 
-        var capacitySkills = Heroes.Common.Balance.Balance.SkillBalance.Data.FindAll(skill => skill.SkillType == SkillType.Capacity);
+        var capacitySkills = Heroes.Common.Balance.Balance.SkillBalance.Data.FindAll(skill => skill.SkillType == SkillType.CapacitySkill);
         // The index id is the position in the filtered skill list.
         Utils.InstantiateFromPrefab(gameObject, string.Empty, "CapacitySkillPrefab", capacitySkills.Count, (id, skillObj) =>
         {
@@ -98,7 +98,7 @@ public class HeroWindow : Window
             skillComp.Init(_hero, capacitySkills[id], OnSkillLevelChanged);
         });
 
-        var secondarySkills = Heroes.Common.Balance.Balance.SkillBalance.Data.FindAll(skill => skill.SkillType == SkillType.Secondary);
+        var secondarySkills = Heroes.Common.Balance.Balance.SkillBalance.Data.FindAll(skill => skill.SkillType == SkillType.SecondarySkill);
         Utils.InstantiateFromPrefab(gameObject, string.Empty, "SecondarySkillPrefab", secondarySkills.Count, (id, skillObj) =>
         {
             var skillComp = skillObj.RequireComponent<SkillPanel>();

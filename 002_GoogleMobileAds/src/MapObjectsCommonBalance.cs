@@ -74,7 +74,7 @@ public class Map : MonoBehaviour {
                 if (!this.IsAlive()) {
                     return;
                 }
-                if (newState == WindowState.Idle) {
+                if (newState == WindowState.Stopped) {
                     if (_selectionGamePanel.IsAlive()) {
                         _selectionGamePanel.Stop();
                     }

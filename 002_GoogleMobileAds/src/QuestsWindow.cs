@@ -49,7 +49,7 @@ public class QuestsWindow : Window
 			{
 				QuestsFinishedCountNotifier notifier = notifyRect.gameObject.AddComponent<QuestsFinishedCountNotifier>();
 				List<Heroes.Common.Balance.Quests.QuestTag> tags = new List<Heroes.Common.Balance.Quests.QuestTag>();
-				tags.Add(Heroes.Common.Balance.Quests.QuestTag.Default);
+				tags.Add(Heroes.Common.Balance.Quests.QuestTag.Quest);
 				notifier.Init(tags);
 			}
 		}
@@ -105,14 +105,14 @@ public class QuestsWindow : Window
 	{
 		_currentTag = tag;
 		
-		if(_currentTag == Heroes.Common.Balance.Quests.QuestTag.Default)
+		if(_currentTag == Heroes.Common.Balance.Quests.QuestTag.Quest)
 		{
 			// The daily panel opens only once the daily quests tutorial quest is active, finished
 			// or done; any other state hides it.
 			QuestState dailyQuestsTutorialState = Balance.QuestBalance.GetData("tutorial_daily_quests").GetState(GameManager.NetworkConnection.QuestExecutionContext);
 			if(dailyQuestsTutorialState == QuestState.Active ||
 			   dailyQuestsTutorialState == QuestState.Finished ||
-			   dailyQuestsTutorialState == QuestState.Closed)
+			   dailyQuestsTutorialState == QuestState.Done)
 			{
 				_slots = new List<GameObject>();
 				
@@ -163,7 +163,7 @@ public class QuestsWindow : Window
 			{
 				Quest previousLevel = quest.GetSiblingLevel(-1);
 				if(previousLevel != null &&
-				   previousLevel.GetState(GameManager.NetworkConnection.QuestExecutionContext) != QuestState.Closed)
+				   previousLevel.GetState(GameManager.NetworkConnection.QuestExecutionContext) != QuestState.Done)
 				{
 					shouldCreateElement = false;
 				}
@@ -172,7 +172,7 @@ public class QuestsWindow : Window
 					shouldCreateElement = true;
 				}
 			}
-			else if(state == QuestState.Closed)
+			else if(state == QuestState.Done)
 			{
 				// Done quests stay listed only as the final level of an achievement chain; done
 				// regular quests drop out.

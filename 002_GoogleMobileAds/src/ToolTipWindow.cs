@@ -40,7 +40,7 @@ public class ToolTipWindow : Window
     protected override void OnUpdate()
     {
         base.OnUpdate();
-        if (this.State == WindowState.Working)  {
+        if (this.State == WindowState.Work)  {
             IInputModule inputModule = EventSystem.current.currentInputModule as IInputModule;
             InputModuleHelper inputHelper = new InputModuleHelper(inputModule);
             // Any pointer input outside the tooltip closes it.

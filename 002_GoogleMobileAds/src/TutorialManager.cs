@@ -150,7 +150,7 @@ public class TutorialManager
         }
 
         // Only quests in IsPerformed state still need their tutorial shown.
-        if (questTutorial != null && questTutorial.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Finished)
+        if (questTutorial != null && questTutorial.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.IsPerformed)
         {
             return true;
         }
@@ -192,7 +192,7 @@ public class TutorialManager
     {
         var quest = Balance.QuestBalance.GetData(questTutorial);
 
-        if (quest != null && quest.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.Finished)
+        if (quest != null && quest.GetState(GameManager.NetworkConnection.QuestExecutionContext) == QuestState.IsPerformed)
         {
             quest.Close(GameManager.NetworkConnection.QuestExecutionContext);
         }

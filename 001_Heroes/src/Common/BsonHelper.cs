@@ -139,8 +139,7 @@ namespace Heroes.Common {
                 DefaultDatabaseJsonSerializerSettings.Converters.Add(new DecimalSerializer());
             }
 
-            // Ensure Aot usage (the AOT helper is in Unity's fork of Json.NET only)
-#if AOT
+            // Ensure Aot usage
             Newtonsoft.Json.Utilities.AotHelper.EnsureList<Balance.Quests.QuestState>();
             Newtonsoft.Json.Utilities.AotHelper.EnsureDictionary<string, int>();
             Newtonsoft.Json.Utilities.AotHelper.EnsureDictionary<ArmySlotType, int>();
@@ -154,7 +153,6 @@ namespace Heroes.Common {
             Newtonsoft.Json.Utilities.AotHelper.EnsureDictionary<int, int>();
             Newtonsoft.Json.Utilities.AotHelper.EnsureDictionary<int, bool>();
             Newtonsoft.Json.Utilities.AotHelper.EnsureDictionary<long, Game.ItemStorage>();
-#endif
         }
 
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(BsonHelper));

@@ -23,6 +23,11 @@ namespace MathLib
             return a + (int)System.Math.Round((b - a) * (double)t);
         }
 
+        public static float Lerp(float a, float b, float t)
+        {
+            return a + (b - a) * t;
+        }
+
         public static int RoundToInt(double v)
         {
             return (int)System.Math.Round(v);

@@ -54,7 +54,7 @@ namespace MathLib
         /// <summary>
         /// A double in [0, 1).
         /// </summary>
-        private double NextDouble()
+        public double NextDouble()
         {
             return NextUInt() / 4294967296.0;
         }

@@ -4,7 +4,8 @@ namespace Heroes.Common.Operations
 {
     /// <summary>
     /// How player PlayerId takes part in the battle: disconnected, connected (with its loading
-    /// progress, 1 when loaded) or played by the AI.
+    /// progress, 1 when loaded) or played by the AI. LoadingBattle and ReplayedOrConnectedWithAi are
+    /// the names the client's windows give Connected and Ai; Reconnected is sent by no code here.
     /// </summary>
     public class BattleCmdNetworkState : BattleCmdBase
     {
@@ -12,7 +13,10 @@ namespace Heroes.Common.Operations
         {
             Disconnected,
             Connected,
-            Ai
+            Ai,
+            Reconnected,
+            LoadingBattle = Connected,
+            ReplayedOrConnectedWithAi = Ai
         }
 
         [JsonProperty]

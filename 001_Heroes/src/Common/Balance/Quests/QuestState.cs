@@ -2,7 +2,8 @@ namespace Heroes.Common.Balance.Quests
 {
 	/// <summary>
 	/// Quest state as QuestStateManager stores it per quest. The values are saved with the
-	/// profile and sent in UpdateQuestStateRequest, so they must not be renumbered.
+	/// profile and sent in UpdateQuestStateRequest, so they must not be renumbered. The client's
+	/// windows name some of them otherwise; those names follow Skipped.
 	/// </summary>
 	public enum QuestState
 	{
@@ -29,6 +30,13 @@ namespace Heroes.Common.Balance.Quests
 		/// <summary>
 		/// a daily quest the player skipped
 		/// </summary>
-		Skipped = 5
+		Skipped = 5,
+		Initial = Undefined,
+		Accepted = Active,
+		Open = Active,
+		CanComplete = Finished,
+		IsPerformed = Finished,
+		Completed = Closed,
+		Done = Closed
 	}
 }

@@ -1,7 +1,8 @@
 namespace Heroes.Common.Balance.Quests
 {
 	/// <summary>
-	/// Kind of quest. Balance data names it ("tag": "Daily"), so the names must stay as they are.
+	/// Kind of quest. Balance data names it ("tag": "Daily"), so the names must stay as they are;
+	/// Quest and Achievements are the client windows' names for Default and Achievement.
 	/// </summary>
 	public enum QuestTag
 	{
@@ -28,6 +29,8 @@ namespace Heroes.Common.Balance.Quests
 		/// <summary>
 		/// a quest of a game event (the client shows these apart)
 		/// </summary>
-		Event = 5
+		Event = 5,
+		Quest = Default,
+		Achievements = Achievement
 	}
 }
