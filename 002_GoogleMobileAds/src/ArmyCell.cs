@@ -81,11 +81,11 @@ public class ArmyCell : MonoBehaviour
                 {
                     // Squad panels pass slot balance data for this cell index to the icon.
                     var data = Balance.ArmySlotsBalance.GetData(_cellId);
-                    gameObject.SetUnitIcon(unit, GameUtils.UnitIconType.Small, slot: data, enemy: isEnemy);
+                    gameObject.SetUnitIcon(unit, GameUtils.UnitIconType.Small, slotData: data, isEnemy: isEnemy);
                 }
                 else
                 {
-                    gameObject.SetUnitIcon(unit, GameUtils.UnitIconType.Small, enemy: isEnemy);
+                    gameObject.SetUnitIcon(unit, GameUtils.UnitIconType.Small, isEnemy: isEnemy);
                 }
             }
             else

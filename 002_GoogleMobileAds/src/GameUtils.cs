@@ -204,16 +204,25 @@ internal static class GameUtils
         return false;
     }
 
-    public static void SetUnitIcon(this GameObject obj, Unit unit, UnitIconType iconType)
+    public static void SetUnitIcon(GameObject obj, Unit unit, UnitIconType iconType)
     {
         SetUnitIcon(obj, unit, iconType, null, false);
+    }
+
+    /// <summary>
+    /// The same, called on the object with named slotData and isEnemy (ArmyCell); the order of the
+    /// two differs from the overload below only so that both can stand.
+    /// </summary>
+    public static void SetUnitIcon(this GameObject obj, Unit unit, UnitIconType iconType, bool isEnemy = false, ArmySlotsBalance.Data slotData = null)
+    {
+        SetUnitIcon(obj, unit, iconType, slotData, isEnemy);
     }
 
     /// <summary>
     /// Walls get a slot suffix from the zero-based slot X plus one, so X = 0 gives "_slot1";
     /// without a slot "_slot3" is used.
     /// </summary>
-    public static void SetUnitIcon(this GameObject obj, Unit unit, UnitIconType iconType, ArmySlotsBalance.Data slot = null, bool enemy = false)
+    public static void SetUnitIcon(GameObject obj, Unit unit, UnitIconType iconType, ArmySlotsBalance.Data slot, bool enemy)
     {
         var iconObj = obj.transform.ForceFindRec("Icon").gameObject;
 

@@ -2,7 +2,6 @@ namespace Heroes.Common.Operations
 {
     public enum ErrorCode
     {
-        Ok = 0,
-        Error = 1
+        Ok = 0
     }
 }

@@ -447,10 +447,10 @@ namespace Heroes.Common.Game.Battle
 		{
 			EnergyCostResult res;
 			if (skillToCast.EnergyPriceFromImpactMultiplier != 0) {
-				decimal currentEnergy = System.Math.Max (0m, (srcCell.Energy - skillToCast.EnergyPriceBase) + currentEnergyChange);
+				decimal currentEnergy = Math.Max (0m, (srcCell.Energy - skillToCast.EnergyPriceBase) + currentEnergyChange);
 				decimal ress = impact * efficiency;
-				ress = System.Math.Min (ress, maxImpact);
-				ress = System.Math.Min (ress, currentEnergy / skillToCast.EnergyPriceFromImpactMultiplier * efficiency);
+				ress = Math.Min (ress, maxImpact);
+				ress = Math.Min (ress, currentEnergy / skillToCast.EnergyPriceFromImpactMultiplier * efficiency);
 				decimal energyImpact = ress * skillToCast.EnergyPriceFromImpactMultiplier / efficiency;
 				res.EnergyCost = skillToCast.EnergyPriceBase + energyImpact;
 				res.Impact = ress;
@@ -1107,7 +1107,7 @@ namespace Heroes.Common.Game.Battle
 					BattleCell nearCell = pl.GetCell (id);
 					if (nearCell.Hp > 0) {
 						int absorbDamage = (int)(damageData.Damage * nearCell.Unit.BalanceData.DamageAbsorberAuraPercent);
-						absorbDamage = System.Math.Min (absorbDamage, nearCell.Unit.BalanceData.DamageAbsorberAuraMaxDamage);
+						absorbDamage = Math.Min (absorbDamage, nearCell.Unit.BalanceData.DamageAbsorberAuraMaxDamage);
 						if (absorbDamage > 0) {
 							damageData.Damage -= absorbDamage;
 							damageGroup.Absorber = new DamageData () {

@@ -416,7 +416,7 @@ namespace Heroes.Common.Game.Battle {
                     // 300. With 1000 gold and 900 taken, only 100 more is added.
                     potential = (int)(potential * (1.0m + Balance.Balance.SkillBalance.GetData("additional_loot").GetEffect<decimal>(_player.Hero)));
                 }
-                _lootGold += System.Math.Min(potential, avaliable);
+                _lootGold += Math.Min(potential, avaliable);
             }
         }
 
@@ -429,7 +429,7 @@ namespace Heroes.Common.Game.Battle {
 
             _spellsAvailable = 1;
             // Counts down once per turn end and never goes below 0.
-            TurnsToActivateHoldTurn = System.Math.Max(0, TurnsToActivateHoldTurn - 1);
+            TurnsToActivateHoldTurn = Math.Max(0, TurnsToActivateHoldTurn - 1);
 
             // Only a side that is not ActivePlayer at call time gets its weapon flag cleared.
             if (_battleController.ActivePlayer != this) {
