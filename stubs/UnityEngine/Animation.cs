@@ -9,10 +9,7 @@ namespace UnityEngine
     {
         Default = 0,
         Once = 1,
-        Clamp = 1,
         Loop = 2,
-        PingPong = 4,
-        ClampForever = 8,
     }
 
     public class Motion : Object
@@ -100,16 +97,6 @@ namespace UnityEngine
 
         public AnimationState this[string name] => States.TryGetValue(name, out AnimationState state) ? state : null;
 
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            _clips.Add(clip);
-            States[newName] = new AnimationState(newName, clip) { wrapMode = clip.wrapMode };
-            if (this.clip == null)
-            {
-                this.clip = clip;
-            }
-        }
-
         public bool isPlaying
         {
             get
@@ -126,7 +113,6 @@ namespace UnityEngine
         }
 
         public bool IsPlaying(string name) => this[name]?.enabled == true;
-        public bool Play() => clip != null && Play(clip.name);
 
         public bool Play(string animation)
         {
@@ -144,14 +130,6 @@ namespace UnityEngine
             return true;
         }
 
-        public void Stop()
-        {
-            foreach (AnimationState state in States.Values)
-            {
-                Stop(state);
-            }
-        }
-
         public void Stop(string name)
         {
             AnimationState state = this[name];
@@ -165,10 +143,6 @@ namespace UnityEngine
         {
             state.enabled = false;
             state.time = 0f;
-        }
-
-        public void Sample()
-        {
         }
 
         public IEnumerator GetEnumerator() => States.Values.GetEnumerator();
@@ -207,11 +181,6 @@ namespace UnityEngine
 
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args)
-        {
-            throw new NotSupportedException("AndroidJavaObject '" + className + "' is only available on Android.");
-        }
-
         protected AndroidJavaObject()
         {
         }

@@ -69,7 +69,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
@@ -183,8 +182,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopCoroutine(IEnumerator routine) => Coroutines.StopWhere(c => c._owner == this && c._root == routine);
-        public void StopCoroutine(string methodName) => Coroutines.StopWhere(c => c._owner == this && c._methodName == methodName);
         public void StopAllCoroutines() => Coroutines.StopWhere(c => c._owner == this);
     }
 }

@@ -20,9 +20,7 @@ namespace UnityEngine.Events
             }
         }
 
-        internal void Remove(Delegate listener) => _listeners.Remove(listener);
         public void RemoveAllListeners() => _listeners.Clear();
-        internal int ListenerCount => _listeners.Count;
 
         /// <summary>A snapshot, so listeners added or removed during Invoke take effect next time.</summary>
         internal Delegate[] Snapshot() => _listeners.ToArray();
@@ -31,7 +29,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
 
         public void Invoke()
         {
@@ -45,7 +42,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
         public void Invoke(T0 arg0)
         {

@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// The host's entry: plays Unity's part by running frames. Each frame: time advances by FrameStep,
-    /// queued input is applied, pending scene loads finish, Start runs for new behaviours, then Update,
+    /// pending scene loads finish, Start runs for new behaviours, then Update,
     /// coroutines, LateUpdate, canvas update, WaitForEndOfFrame coroutines and deferred Destroy.
     /// </summary>
     public static class FrameLoop
@@ -51,37 +51,12 @@ namespace UnityEngine
             return ran;
         }
 
-        /// <summary>Runs frames until condition() is true (checked before each frame) or maxFrames have run.</summary>
-        public static bool RunUntil(Func<bool> condition, int maxFrames)
-        {
-            for (int i = 0; ; i++)
-            {
-                if (condition())
-                {
-                    return true;
-                }
-                if (i >= maxFrames || HasQuit)
-                {
-                    return false;
-                }
-                Lifecycle.Step();
-            }
-        }
-
-        /// <summary>Sends OnApplicationPause(paused) and OnApplicationFocus(!paused), as a device does on suspend and resume.</summary>
-        public static void SetApplicationPaused(bool paused)
-        {
-            Lifecycle.Broadcast("OnApplicationPause", paused);
-            Lifecycle.Broadcast("OnApplicationFocus", !paused);
-        }
-
-        /// <summary>Destroys every object and clears time, input, scenes and coroutines, for a fresh start.</summary>
+        /// <summary>Destroys every object and clears time, scenes and coroutines, for a fresh start.</summary>
         public static void Reset()
         {
             Lifecycle.DestroyAll();
             Coroutines.Clear();
             Time.Reset();
-            Input.Reset();
             SceneManager.Reset();
             HasQuit = false;
             QuitRequested = false;
@@ -328,7 +303,6 @@ namespace UnityEngine
         public static void Step()
         {
             Time.BeginFrame(FrameLoop.FrameStep);
-            Input.BeginFrame();
             SceneManager.ProcessPendingLoads();
 
             for (int i = 0; i < s_behaviours.Count; i++)

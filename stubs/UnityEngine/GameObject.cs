@@ -33,14 +33,6 @@ namespace UnityEngine
             Lifecycle.RegisterGameObject(this);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components)
-            {
-                AddComponent(t);
-            }
-        }
-
         internal override string GetName() => _goName;
         internal override void SetName(string value) => _goName = value ?? string.Empty;
 
@@ -128,12 +120,9 @@ namespace UnityEngine
             }
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                if (require.m_Type0 != null && GetComponent(require.m_Type0) == null)
                 {
-                    if (required != null && GetComponent(required) == null)
-                    {
-                        AddComponent(required);
-                    }
+                    AddComponent(require.m_Type0);
                 }
             }
             Component component = Component.Create(componentType, this);
@@ -299,12 +288,6 @@ namespace UnityEngine
             return !rootOnly || t == null;
         }
 
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = Messaging.Deliver(this, methodName, value);
-            Messaging.Check(received, methodName, options);
-        }
-
         public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
         {
             bool received = false;
@@ -327,8 +310,6 @@ namespace UnityEngine
             }
             Messaging.Check(received, methodName, options);
         }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
 
         /// <summary>Destroys children and components first, sending OnDisable/OnDestroy as Unity does.</summary>
         internal override void DestroyNow()

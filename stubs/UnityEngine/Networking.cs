@@ -12,7 +12,6 @@ namespace UnityEngine.Networking
         internal byte[] _data;
         internal string _localPath;
 
-        public byte[] data => _data;
         public string text => _data == null ? null : new TextAsset(_data).text;
         public bool isDone { get; internal set; }
 

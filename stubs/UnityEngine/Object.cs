@@ -12,7 +12,6 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0,
         HideInHierarchy = 1,
         NotEditable = 8,
         DontSave = 52,
@@ -51,7 +50,6 @@ namespace UnityEngine
         public HideFlags hideFlags { get; set; }
         internal virtual string GetName() => _name;
         internal virtual void SetName(string value) => _name = value ?? string.Empty;
-        public int GetInstanceID() => _instanceId;
         internal static bool IsNullOrDead(Object o) => o is null || o._destroyed;
 
         public static bool operator ==(Object x, Object y)
@@ -158,7 +156,6 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original) => ObjectCloner.Clone(original, null, false);
         public static T Instantiate<T>(T original) where T : Object => (T)ObjectCloner.Clone(original, null, false);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)ObjectCloner.Clone(original, parent, worldPositionStays);
 
         internal Object CloneAsset()

@@ -211,7 +211,6 @@ namespace UnityEngine
         public void SetColor(Color color) => _color = color;
         public Color GetColor() => _color;
         public void SetAlpha(float alpha) => _color.a = alpha;
-        public float GetAlpha() => _color.a;
     }
 
     public class Renderer : Component

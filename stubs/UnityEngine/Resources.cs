@@ -12,11 +12,6 @@ namespace UnityEngine
     {
         [NonSerialized] private readonly byte[] _bytes;
 
-        public TextAsset(string text)
-        {
-            _bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
-        }
-
         internal TextAsset(byte[] bytes)
         {
             _bytes = bytes;
@@ -32,7 +27,6 @@ namespace UnityEngine
             }
         }
 
-        public byte[] bytes => (byte[])_bytes.Clone();
         public override string ToString() => text;
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Heroes.Common;
 using Heroes.Common.Balance;
 using Heroes.Common.Game;
@@ -166,12 +167,19 @@ namespace Heroes.Tests
         }
 
         [Fact]
-        public void BattleTesterFightsARandomBattleAndReturnsItsLog()
+        public void BattleTesterFightsARandomBattleToAWinner()
         {
-            BattleLog log = new BattleTester(new Random(3)).RandomBattle(true, true);
+            var tester = new BattleTester(new Random(3));
+            BattleLog log = tester.RandomBattle(true, true);
 
-            Assert.True(log.CurrentTurnNumber > 0);
-            Assert.True(log.CurrentMoveNumber > 0);
+            // The tester keeps its simulator to itself and hands out the log; the result is read there.
+            var ctrl = ((BattleSimulator)typeof(BattleTester).GetField("_battleSimulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tester)).BattleController;
+            Assert.Same(log, ctrl.Log);
+            Assert.Equal(BattleControllerState.FINISHED, ctrl.State);
+            BattleResults results = ctrl.GetBattleResults();
+            Assert.Contains(results.WinnerPlayerId, new long[] { 1, 2 });
+            Assert.False(ctrl.FindPlayer(3 - results.WinnerPlayerId).IsAlive());
+            Assert.True(results.BattleTurnsCount > 0);
         }
 
         // --- the rules the jobs rest on ---

@@ -204,6 +204,7 @@ namespace Heroes.Tests
             Assert.True(Done(_other, done => Clans(_other).JoinClan(clanId, done)));
             Assert.True(_me.Pump(() => Clans(_me).ClanData.Users.Count == 2));
             var member = Clans(_me).ClanData.Users.Single(u => u.UserId == Id(_other));
+            Assert.False(Clans(_other).CanKickClanMember(Clans(_other).ClanData.Users.Single(u => u.UserId == Id(_me))));
             Assert.True(Clans(_me).CanKickClanMember(member));
             Assert.True(Done(_me, done => Clans(_me).KickClanMember(member.UserId, done)));
             Assert.Single(Clans(_me).ClanData.Users);

@@ -16,7 +16,7 @@ namespace UnityEngine.Purchasing
 
         public bool availableToPurchase { get; private set; }
 
-        // Null until a purchase is paid (only ever in tests, see UnityPurchasing.TestPurchasesPaid).
-        public string receipt { get; internal set; }
+        // Null: no purchase is ever paid.
+        public string receipt { get; }
     }
 }

@@ -1,13 +1,8 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing): PurchaseEventArgs, a paid purchase handed to the listener.
+// Stand-in for Unity IAP (UnityEngine.Purchasing): PurchaseEventArgs, a paid purchase handed to the listener (none is, as nothing is paid).
 namespace UnityEngine.Purchasing
 {
     public class PurchaseEventArgs
     {
-        internal PurchaseEventArgs(Product purchasedProduct)
-        {
-            this.purchasedProduct = purchasedProduct;
-        }
-
-        public Product purchasedProduct { get; private set; }
+        public Product purchasedProduct { get; }
     }
 }

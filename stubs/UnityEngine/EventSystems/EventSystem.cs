@@ -178,7 +178,6 @@ namespace UnityEngine.EventSystems
         protected PointerEventData UpdatePointer(int id, Vector2 position)
         {
             bool created = GetPointerData(id, out PointerEventData data, true);
-            data.Reset();
             data.delta = created ? Vector2.zero : position - data.position;
             data.position = position;
             eventSystem.RaycastAll(data, m_RaycastResultCache);

@@ -11,8 +11,6 @@ namespace UnityEngine.UI
         private readonly List<Color> _colors = new List<Color>();
         private readonly List<Vector2> _uvs = new List<Vector2>();
         private readonly List<int> _indices = new List<int>();
-        public int currentVertCount => _positions.Count;
-        public int currentIndexCount => _indices.Count;
 
         public void Clear()
         {
@@ -215,7 +213,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Text : MaskableGraphic, ILayoutElement
@@ -293,26 +290,8 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type
-        {
-            Simple = 0,
-            Sliced = 1,
-            Tiled = 2,
-            Filled = 3,
-        }
-
-        public enum FillMethod
-        {
-            Horizontal = 0,
-            Vertical = 1,
-            Radial360 = 4,
-        }
-
         [SerializeField] private Sprite _sprite;
         [SerializeField] private float _fillAmount = 1f;
-
-        public Type type { get; set; }
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
 
         public Sprite sprite
         {

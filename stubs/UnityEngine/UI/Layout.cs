@@ -59,30 +59,10 @@ namespace UnityEngine.UI
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
-    }
-
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-    }
-
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
     }
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint
-        {
-            Flexible = 0,
-            FixedColumnCount = 1,
-            FixedRowCount = 2,
-        }
-
-        public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
-        public Vector2 spacing { get; set; }
-        public Constraint constraint { get; set; }
         public int constraintCount { get; set; } = 2;
     }
 
@@ -91,12 +71,9 @@ namespace UnityEngine.UI
     {
         public enum FitMode
         {
-            Unconstrained = 0,
-            MinSize = 1,
             PreferredSize = 2,
         }
 
-        public FitMode horizontalFit { get; set; }
         public FitMode verticalFit { get; set; }
     }
 

@@ -1,6 +1,5 @@
-// Unity stand-in: ScrollRect, with content/viewport bounds, normalized positions and dragging computed for real (no inertia).
+// Unity stand-in: ScrollRect, with content and view bounds, normalized positions and dragging computed for real (no inertia).
 using System;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -11,39 +10,26 @@ namespace UnityEngine.UI
         {
             Unrestricted = 0,
             Elastic = 1,
-            Clamped = 2,
-        }
-
-        public class ScrollRectEvent : UnityEvent<Vector2>
-        {
         }
 
         [SerializeField] private RectTransform _content;
-        [SerializeField] private RectTransform _viewport;
         [SerializeField] private bool _horizontal = true;
         [SerializeField] private bool _vertical = true;
         [SerializeField] private MovementType _movementType = MovementType.Elastic;
-        [SerializeField] private ScrollRectEvent _onValueChanged = new ScrollRectEvent();
         [NonSerialized] private bool _dragging;
         [NonSerialized] private Vector2 _pointerStartLocalCursor;
         [NonSerialized] private Vector2 _contentStartPosition;
-        [NonSerialized] private Vector2 _prevPosition;
-        [NonSerialized] private Bounds _prevContentBounds;
-        [NonSerialized] private Bounds _prevViewBounds;
         [NonSerialized] protected Bounds m_ContentBounds;
         [NonSerialized] protected Bounds m_ViewBounds;
 
         public RectTransform content { get => _content; set => _content = value; }
-        public RectTransform viewport { get => _viewport; set => _viewport = value; }
         public bool horizontal { get => _horizontal; set => _horizontal = value; }
         public bool vertical { get => _vertical; set => _vertical = value; }
-        public MovementType movementType { get => _movementType; set => _movementType = value; }
-        public ScrollRectEvent onValueChanged { get => _onValueChanged; set => _onValueChanged = value; }
 
         /// <summary>Kept as set: content moves only by dragging and by the normalized positions.</summary>
         public Vector2 velocity { get; set; }
 
-        protected RectTransform viewRect => _viewport != null ? _viewport : (RectTransform)transform;
+        protected RectTransform viewRect => (RectTransform)transform;
 
         public Vector2 normalizedPosition
         {
@@ -215,23 +201,6 @@ namespace UnityEngine.UI
             if (eventData.button == PointerEventData.InputButton.Left)
             {
                 _dragging = false;
-            }
-        }
-
-        /// <summary>Raises onValueChanged when the content or the view moved or changed size.</summary>
-        protected virtual void LateUpdate()
-        {
-            if (_content == null)
-            {
-                return;
-            }
-            UpdateBounds();
-            if (m_ViewBounds != _prevViewBounds || m_ContentBounds != _prevContentBounds || _content.anchoredPosition != _prevPosition)
-            {
-                _onValueChanged.Invoke(normalizedPosition);
-                _prevPosition = _content.anchoredPosition;
-                _prevViewBounds = m_ViewBounds;
-                _prevContentBounds = m_ContentBounds;
             }
         }
 

@@ -9,10 +9,8 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         [SerializeField] private bool _interactable = true;
-        [SerializeField] private Graphic _targetGraphic;
 
         public bool interactable { get => _interactable; set => _interactable = value; }
-        public Graphic targetGraphic { get => _targetGraphic; set => _targetGraphic = value; }
 
         /// <summary>Interactable, and no CanvasGroup above forbids interaction.</summary>
         public virtual bool IsInteractable()
@@ -178,23 +176,17 @@ namespace UnityEngine.UI
         public bool AnyTogglesOn() => _toggles.Exists(t => t != null && t.isOn);
     }
 
-    /// <summary>Setting text fires onValueChanged; a click focuses the field and DeactivateInputField ends the edit (onEndEdit).</summary>
+    /// <summary>Setting text shows it in textComponent; a click focuses the field.</summary>
     public class InputField : Selectable, IPointerClickHandler
     {
         public class SubmitEvent : UnityEvent<string>
         {
         }
 
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
         [SerializeField] private string _text = string.Empty;
         [SerializeField] private SubmitEvent _onEndEdit = new SubmitEvent();
-        [SerializeField] private OnChangeEvent _onValueChanged = new OnChangeEvent();
 
         public SubmitEvent onEndEdit { get => _onEndEdit; set => _onEndEdit = value; }
-        public OnChangeEvent onValueChanged { get => _onValueChanged; set => _onValueChanged = value; }
         public Text textComponent { get; set; }
         public bool isFocused { get; private set; }
 
@@ -213,7 +205,6 @@ namespace UnityEngine.UI
                 {
                     textComponent.text = value;
                 }
-                _onValueChanged.Invoke(value);
             }
         }
 
@@ -222,15 +213,6 @@ namespace UnityEngine.UI
             if (IsActive() && IsInteractable())
             {
                 isFocused = true;
-            }
-        }
-
-        public void DeactivateInputField()
-        {
-            if (isFocused)
-            {
-                isFocused = false;
-                _onEndEdit.Invoke(_text);
             }
         }
 

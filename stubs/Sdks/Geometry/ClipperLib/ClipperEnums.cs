@@ -3,8 +3,7 @@ namespace ClipperLib
 {
     public enum PolyType
     {
-        ptSubject,
-        ptClip
+        ptSubject
     }
 
     public enum ClipType
