@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Heroes.Client.NetworkClient;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
@@ -147,7 +148,7 @@ public class BattleLogic : IDisposable
     {
         _battleController.StartBattle(op.PriorityPlayer);
 
-        if(_events.Count > 0) // Replay mode
+        if(_events.Any(e => !(e is BattleCmdNetworkState))) // Replay mode
         {
             while(!ProcessLogic()) {}
 

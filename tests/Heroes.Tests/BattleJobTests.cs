@@ -39,14 +39,11 @@ namespace Heroes.Tests
             }
 
             /// <summary>
-            /// The window reports the battle loaded and, in the same frame, takes its own report
-            /// off the battle's queue, before the server's start arrives.
+            /// The battle window is made and reports the battle loaded (BattleStateHandler).
             /// </summary>
             public void OnPrepareToBattle()
             {
                 _client.Connection.BattleLogic.ReportLoadingProgress(1.0m);
-                _client.Connection.BattleLogic.ProcessEvents();
-                _client.Connection.BattleLogic.ProcessLogic();
             }
 
             public void OnReadyToStartBattle()
