@@ -85,7 +85,7 @@ namespace Heroes.GameServer
             Time now = player.Profile.CurrentThinkTime;
             Player enemy = revengeId != 0
                 ? _players.Find(p => p.Public.Id == revengeId)
-                : _players.Find(p => p != player && p.Profile.ShieldDeactivationTime <= now.Seconds && p.Battle == null);
+                : _players.Find(p => p != player && p.Session == null && p.Profile.ShieldDeactivationTime <= now.Seconds && p.Battle == null);
             if (enemy == null)
             {
                 long id = _players.Count + 1;

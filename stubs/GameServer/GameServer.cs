@@ -78,6 +78,8 @@ namespace Heroes.GameServer
                 {
                     session.Player.Session = null;
                     session.Player.Public.IsOnline = false;
+                    if (session.Player.Battle != null)
+                        session.Player.Battle.OnDisconnected(session.Player);
                 }
             }
         }
@@ -221,8 +223,12 @@ namespace Heroes.GameServer
                 player.Public.Lang = request.Lang;
             player.Update(Time.Now);
 
+            // A battle still running goes instead of the profile, until the player attaches to it.
+            ServerBattle battle = player.Battle != null && !player.Battle.Finished ? player.Battle : null;
+            if (battle != null && request.AttachToBattle)
+                battle.Attach(player);
             session.SendEvent(new TimeSyncEvent { ServerTime = Time.Now });
-            session.SendEvent(new EnterTheGameEvent { PublicProfile = player.Public, PrivateProfile = player.Profile });
+            session.SendEvent(new EnterTheGameEvent { PublicProfile = player.Public, PrivateProfile = battle == null || request.AttachToBattle ? player.Profile : null, ActiveBattle = battle != null ? battle.Type : null });
         }
 
         /// <summary>

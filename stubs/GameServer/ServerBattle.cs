@@ -3,6 +3,8 @@
 // player has loaded it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Operations;
@@ -55,11 +57,12 @@ namespace Heroes.GameServer
 
         /// <summary>
         /// A raid: the defender's side is the AI's, and its results go into the defender's
-        /// profile when the battle ends, whether or not the defender is online.
+        /// profile when the battle ends, unless the defender signs in and attaches to the battle.
         /// </summary>
         public void StartRaid(Player attacker, BattlePlayer attackerSide, Player defender, BattlePlayer defenderSide, BattleResultsDelegate onResults)
         {
             _absentDefender = defender;
+            defender.Battle = this;
             Start(attacker, attackerSide, defenderSide, onResults);
         }
 
@@ -68,8 +71,52 @@ namespace Heroes.GameServer
             Finished = true;
             BattleResults results = Simulator.BattleController.GetBattleResults();
             if (_absentDefender != null)
+            {
                 Type.ApplyBattleResults(_absentDefender.Public.Id, _absentDefender.Profile, results, false);
+                _absentDefender.Battle = null;
+            }
             _server.AddToBattleLog(this, results);
+            foreach (Player absent in _humans.Where(IsAway).ToList())
+                ApplyResults(absent, false);
+        }
+
+        private bool IsAway(Player player)
+        {
+            return Simulator.BattleController.FindPlayer(player.Public.Id).PlayerNetworkState.PlayerState == BattleCmdNetworkState.State.Disconnected;
+        }
+
+        /// <summary>
+        /// The player signed in again and asked for the battle: the AI lets go of the player's
+        /// side (a raid's defender), and the simulator sends the battle again.
+        /// </summary>
+        public void Attach(Player player)
+        {
+            if (player == _absentDefender)
+            {
+                _absentDefender = null;
+                _humans.Add(player);
+            }
+            Simulator.EnableAi(player.Public.Id, false);
+        }
+
+        /// <summary>
+        /// The player's connection dropped: the other side is told, and the player withdraws by
+        /// disconnect unless attached again within the battle type's reconnect timeout.
+        /// </summary>
+        public void OnDisconnected(Player player)
+        {
+            long id = player.Public.Id;
+            if (Finished || !_humans.Contains(player))
+                return;
+            Simulator.OnBattleCmd(id, BattleCmdNetworkState.CreateDisconnectedState(id));
+            Task.Delay(Type.GetReconnectTimeout(id).Seconds * 1000).ContinueWith(t =>
+            {
+                lock (_server.SyncRoot)
+                {
+                    if (!Finished && IsAway(player))
+                        Simulator.OnBattleCmd(id, new BattleCmdWithdrawBattle { PlayerId = id });
+                }
+            });
         }
 
         public void OnCommand(Player player, BattleCmdBase cmd)
@@ -80,13 +127,14 @@ namespace Heroes.GameServer
         /// <summary>
         /// The results go into the server's copy of the profile as the client applies them to its
         /// own: the battle type's rules, then what the operation that started it does with them.
+        /// A player away when the battle ends gets them as offline.
         /// </summary>
-        public void ApplyResults(Player player)
+        public void ApplyResults(Player player, bool online = true)
         {
             if (!Finished)
                 throw new Exception("the battle is not finished");
             BattleResults results = Simulator.BattleController.GetBattleResults();
-            Type.ApplyBattleResults(player.Public.Id, player.Profile, results, true);
+            Type.ApplyBattleResults(player.Public.Id, player.Profile, results, online);
             BattleResultsDelegate onResults;
             if (_onResults.TryGetValue(player.Public.Id, out onResults) && onResults != null)
                 onResults(results);

@@ -3,6 +3,7 @@ using System.Linq;
 using Heroes.Common.Balance;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
+using Heroes.Common.Game.Battle.BattleType;
 using Heroes.Common.Game.Map;
 using Heroes.Common.Operations;
 using Heroes.GameServer;
@@ -179,7 +180,9 @@ namespace Heroes.Tests
         [Fact]
         public void FindScoutAndRaidAnotherPlayer()
         {
+            _game.SignIn("online");
             var other = _game.SignIn("other");
+            SignOut(other);
             int gold = Mine.Items.GetItemCount(CurrencyItem.Gold);
             _me.Connection.SwitchToEnemyMapMode(0);
             Assert.True(_me.Pump(() => !_me.Connection.EnemySearchInProgress));
@@ -200,6 +203,71 @@ namespace Heroes.Tests
             Assert.Equal(1, Mine.Counters.RaidCount);
             Assert.Equal(1, _me.OnServer.Profile.Counters.RaidCount);
             Assert.Equal(1, other.OnServer.Profile.Counters.DefenceCount);
+        }
+
+        private void SignOut(Game.Client client)
+        {
+            client.Connection.Disconnect();
+            Assert.True(_me.Pump(() => { lock (_game.Server.SyncRoot) return client.OnServer.Session == null; }));
+        }
+
+        [Fact]
+        public void RejoinABattleAfterTheConnectionDropped()
+        {
+            var state = Mine.PveMapsStates.GetPveMapState(0);
+            int point = state.BalanceData.Data.First(p => state.GetPointState(p.GetId()) == PointState.Available).GetId();
+            _me.Connection.StartPveMapBattle(PveZone().NetId, point, results => { });
+            Assert.True(_me.Pump(() => _handler.Frame() || _handler.Held));
+            _me.Sync();
+            SignOut(_me);
+
+            // Signing in again: the battle instead of the profile, until the player attaches to it.
+            var again = new Game.Client(_game, "me");
+            Assert.True(again.Pump(() => again.Connection.GetState() == Heroes.Client.NetworkClient.NetworkConnectionState.Connected));
+            Assert.True(again.Connection.IsUnderAttack);
+            Assert.IsType<Heroes.Common.Game.Battle.BattleType.PveBattle>(again.Connection.ActiveBattleAtStart);
+            var handler = new Handler(again);
+            again.Connection.BattleStateHandler = handler;
+            again.Connection.AttachToActiveBattleAtStart();
+            Assert.True(again.Pump(() => handler.Ready));
+            var server = again.OnServer.Battle.Simulator.BattleController;
+            Assert.Equal(server.Log.CurrentMoveNumber, again.Connection.BattleLogic.BattleController.Log.CurrentMoveNumber);
+            Assert.True(server.Log.CurrentMoveNumber > 0);
+
+            Assert.True(again.Pump(handler.Frame));
+            Assert.True(again.Connection.IsReady);
+            again.Connection.BattleLogic.ApplyBattleResults();
+            again.Sync();
+            Assert.Null(again.OnServer.Battle);
+            Assert.Equal(again.Connection.PrivateProfile.Hero.Exp, again.OnServer.Profile.Hero.Exp);
+        }
+
+        [Fact]
+        public void ARaidedPlayerWhoSignsInDuringTheRaidDefends()
+        {
+            var other = _game.SignIn("other");
+            SignOut(other);
+            _me.Connection.SwitchToEnemyMapMode(0);
+            Assert.True(_me.Pump(() => !_me.Connection.EnemySearchInProgress));
+            _me.Connection.StartEnemyRaid(() => { });
+            Assert.True(_me.Pump(() => _handler.Frame() || _handler.Held));
+
+            var defender = new Game.Client(_game, "other");
+            Assert.True(defender.Pump(() => defender.Connection.GetState() == Heroes.Client.NetworkClient.NetworkConnectionState.Connected));
+            var raid = Assert.IsType<RaidBattle>(defender.Connection.ActiveBattleAtStart);
+            Assert.Equal(defender.Connection.PublicProfile.Id, raid.EnemyRaidResponse.UserId);
+            var handler = new Handler(defender) { Cast = true }; // a raid's defender casts no spells
+            defender.Connection.BattleStateHandler = handler;
+            defender.Connection.AttachToActiveBattleAtStart();
+            bool mine = false, theirs = false;
+            Assert.True(_me.Pump(() => defender.Pump(() => true) && (mine |= _handler.Frame()) & (theirs |= handler.Frame())));
+
+            Assert.Equal(defender.Connection.PublicProfile.Id, defender.Connection.BattleLogic.MyPlayerLogic.Player.PlayerId);
+            defender.Connection.BattleLogic.ApplyBattleResults();
+            defender.Sync();
+            Assert.Null(defender.OnServer.Battle);
+            Assert.Equal(1, defender.Connection.PrivateProfile.Counters.DefenceCount);
+            Assert.Equal(1, defender.OnServer.Profile.Counters.DefenceCount);
         }
 
         [Fact]

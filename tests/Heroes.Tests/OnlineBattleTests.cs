@@ -24,6 +24,7 @@ namespace Heroes.Tests
         private readonly List<OnlineBattleStateEvent> _aStates = new List<OnlineBattleStateEvent>();
         private readonly List<OnlineBattleStateEvent> _bStates = new List<OnlineBattleStateEvent>();
         private int _bHearsWaiting;
+        private readonly List<BattleCmdNetworkState.State> _enemyStates = new List<BattleCmdNetworkState.State>();
 
         public OnlineBattleTests()
         {
@@ -41,6 +42,11 @@ namespace Heroes.Tests
         private void OnAvailability(OnlineBattleAvailabilityEvent e)
         {
             _bHearsWaiting = e.PlayersCount;
+        }
+
+        private void OnEnemyState(BattleCmdNetworkState state)
+        {
+            _enemyStates.Add(state.PlayerState);
         }
 
         private long Id(Game.Client client)
@@ -158,6 +164,31 @@ namespace Heroes.Tests
                 Assert.Equal(1, client.Connection.PrivateProfile.Counters.TrainingBattleCount);
                 Assert.Equal(client.Connection.PrivateProfile.Hero.Exp, client.OnServer.Profile.Hero.Exp);
             }
+        }
+
+        /// <summary>
+        /// One side drops: the other is told (the state that opens the battle window's
+        /// EnemyDisconnectedWindow), and once the reconnect timeout (a second here) is over the
+        /// dropped side has withdrawn by disconnect and gets the results offline.
+        /// </summary>
+        [Fact]
+        public void AnEnemyWhoDropsWithdrawsAfterTheReconnectTimeout()
+        {
+            Heroes.Common.Balance.Balance.CommonBalance.OnlineBattleReconnectTimeout = Heroes.Common.NetworkFramework.Time.FromSeconds(1);
+            _a.Connection.OnlineBattleLogic.TrainingWaitForEnemy(_aStates.Add);
+            Assert.True(_a.Pump(() => _aStates.Count == 1));
+            _b.Connection.OnlineBattleLogic.TrainingSearchForEnemyWithId(Id(_a), _bStates.Add);
+            Assert.True(_a.Pump(() => _b.Pump(() => true) && _aHandler.Ready & _bHandler.Ready));
+            var enemy = _a.Connection.BattleLogic.BattleController.FindPlayer(Id(_b));
+            enemy.PlayerNetworkStateEvent += OnEnemyState;
+            _b.Connection.Disconnect();
+
+            Assert.True(_a.Pump(_aHandler.Frame));
+            Assert.Contains(BattleCmdNetworkState.State.Disconnected, _enemyStates);
+            Assert.Equal(GameState.WithdrawByDisconnect, enemy.State);
+            Assert.Equal(Id(_a), Apply(_a).WinnerPlayerId);
+            Assert.Null(_b.OnServer.Battle);
+            Assert.Equal(1, _b.OnServer.Profile.Counters.TrainingBattleCount);
         }
     }
 }
