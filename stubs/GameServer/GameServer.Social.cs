@@ -38,6 +38,9 @@ namespace Heroes.GameServer
             Player player = session.Player;
             if (player == null || player.Session != session)
                 return;
+            // Signed in to a running battle without attaching: no profile went, nothing about it goes.
+            if (op is EnterTheGameRequest && !((EnterTheGameRequest)op).AttachToBattle && player.Battle != null && !player.Battle.Finished)
+                return;
             CountArenaScores();
             if (op is EnterTheGameRequest)
             {
