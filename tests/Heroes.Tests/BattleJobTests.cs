@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Heroes.Client.NetworkClient;
 using Heroes.Common.Balance;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
@@ -223,9 +224,9 @@ namespace Heroes.Tests
 
             // Signing in again: the battle instead of the profile, until the player attaches to it.
             var again = new Game.Client(_game, "me");
-            Assert.True(again.Pump(() => again.Connection.GetState() == Heroes.Client.NetworkClient.NetworkConnectionState.Connected));
+            Assert.True(again.Pump(() => again.Connection.GetState() == NetworkConnectionState.Connected));
             Assert.True(again.Connection.IsUnderAttack);
-            Assert.IsType<Heroes.Common.Game.Battle.BattleType.PveBattle>(again.Connection.ActiveBattleAtStart);
+            Assert.IsType<PveBattle>(again.Connection.ActiveBattleAtStart);
             var handler = new Handler(again);
             again.Connection.BattleStateHandler = handler;
             again.Connection.AttachToActiveBattleAtStart();
@@ -253,7 +254,7 @@ namespace Heroes.Tests
             Assert.True(_me.Pump(() => _handler.Frame() || _handler.Held));
 
             var defender = new Game.Client(_game, "other");
-            Assert.True(defender.Pump(() => defender.Connection.GetState() == Heroes.Client.NetworkClient.NetworkConnectionState.Connected));
+            Assert.True(defender.Pump(() => defender.Connection.GetState() == NetworkConnectionState.Connected));
             var raid = Assert.IsType<RaidBattle>(defender.Connection.ActiveBattleAtStart);
             Assert.Equal(defender.Connection.PublicProfile.Id, raid.EnemyRaidResponse.UserId);
             var handler = new Handler(defender) { Cast = true }; // a raid's defender casts no spells
