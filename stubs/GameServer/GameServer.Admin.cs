@@ -175,7 +175,7 @@ namespace Heroes.GameServer
         private void SignOut(Player player)
         {
             if (player.Session != null)
-                _server.WebSocketServices["/"].Sessions.CloseSession(player.Session.ID);
+                player.Session.Close();
         }
 
         /// <summary>

@@ -12,8 +12,8 @@ using Heroes.Common.Balance;
 using Heroes.Common.Game;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
+using System.Threading.Tasks;
 using log4net;
-using WebSocketSharp.Server;
 
 namespace Heroes.GameServer
 {
@@ -25,7 +25,7 @@ namespace Heroes.GameServer
         private readonly Dictionary<string, Player> _accounts = new Dictionary<string, Player>();
         private readonly Dictionary<string, Player> _tokens = new Dictionary<string, Player>();
         private readonly List<Player> _players = new List<Player>();
-        private WebSocketServer _server;
+        private HttpListener _listener;
 
         public int Port { get; private set; }
 
@@ -51,17 +51,45 @@ namespace Heroes.GameServer
                 probe.Stop();
             }
             Port = port;
-            _server = new WebSocketServer(IPAddress.Loopback, port, false);
-            _server.AddWebSocketService("/", () => new Session(this));
-            _server.AddWebSocketService(AdminPath, () => new AdminSession(this));
-            _server.Start();
+            _listener = new HttpListener();
+            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            _listener.Start();
+            Task.Run(Accept);
             log.Info("listening on " + Address);
+        }
+
+        /// <summary>
+        /// Each WebSocket connection to "/" (the players) or AdminPath is served on its own.
+        /// </summary>
+        private async Task Accept()
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await _listener.GetContextAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                string path = context.Request.Url.AbsolutePath;
+                if (!context.Request.IsWebSocketRequest || (path != "/" && path != AdminPath))
+                {
+                    context.Response.StatusCode = 404;
+                    context.Response.Close();
+                    continue;
+                }
+                Session session = path == AdminPath ? new AdminSession(this) : new Session(this);
+                _ = Task.Run(async () => await session.Run((await context.AcceptWebSocketAsync(null)).WebSocket));
+            }
         }
 
         public void Dispose()
         {
-            if (_server != null)
-                _server.Stop();
+            if (_listener != null)
+                _listener.Close();
         }
 
         public Player FindPlayer(long id)
