@@ -23,7 +23,12 @@ namespace Heroes.GameServer
             {
                 var find = (FindEnemyRaidRequest)op;
                 find.Execute(player);
-                answer = FindEnemy(player, find.RevengeId);
+                BattleLogEntry revenged = find.RevengeId != 0 ? Revenge(player, find.RevengeId) : null;
+                answer = FindEnemy(player, revenged != null ? revenged.Attacker.PlayerId : 0);
+                if (revenged != null)
+                    revenged.IsRevenged = true;
+                // An enemy found: the next search is paid again, as the client counts.
+                player.EnemyRaidSearchAttempts = 0;
                 return true;
             }
             if (op is ScoutRequest)
@@ -74,6 +79,18 @@ namespace Heroes.GameServer
                 default:
                     return !online && entry.Attacker.PlayerId == playerId;
             }
+        }
+
+        /// <summary>
+        /// The battle log entry of a raid on the player, not revenged yet: its attacker is raided
+        /// back.
+        /// </summary>
+        private BattleLogEntry Revenge(Player player, long entryId)
+        {
+            var entry = _battleLog.Select(pair => pair.Key).FirstOrDefault(e => e.Id == entryId);
+            if (entry == null || entry.IsRevenged || !InList(entry, BattleLogListRequest.ListType.Defence, player.Public.Id))
+                throw new Exception("nothing to revenge");
+            return entry;
         }
 
         /// <summary>

@@ -32,6 +32,7 @@ namespace Heroes.Tests
             public bool Held;
             public bool Cast;
             public bool Withdraw;
+            public ItemStorage WithdrawPrice;
 
             public Handler(Game.Client client)
             {
@@ -77,7 +78,10 @@ namespace Heroes.Tests
                         logic.ExecuteCmd(OnlineBattleTests.SetUnit(logic));
                     else if (Withdraw)
                     {
-                        logic.ExecuteCmd(new BattleCmdWithdrawBattle { PlayerId = logic.MyPlayerLogic.Player.PlayerId });
+                        // The paid button spends the price on the client's copy and sends it along.
+                        if (WithdrawPrice != null)
+                            _client.Connection.PrivateProfile.Spend(string.Empty, WithdrawPrice);
+                        logic.ExecuteCmd(new BattleCmdWithdrawBattle { PlayerId = logic.MyPlayerLogic.Player.PlayerId, PaidPrice = WithdrawPrice });
                     }
                     else if (!Held && controller.Grid.CanHoldTurn())
                     {
@@ -156,13 +160,19 @@ namespace Heroes.Tests
         /// Plays the battle the client is in to its end, and applies the results as the results
         /// window does when it closes.
         /// </summary>
-        private BattleResults Fight()
+        private BattleResults Fight(Game.Client client = null, Handler handler = null)
         {
-            Assert.True(_me.Pump(_handler.Frame));
-            var results = _me.Connection.BattleLogic.BattleController.GetBattleResults();
-            _me.Connection.BattleLogic.ApplyBattleResults();
-            _me.Sync();
+            client = client ?? _me;
+            Assert.True(client.Pump((handler ?? _handler).Frame));
+            var results = client.Connection.BattleLogic.BattleController.GetBattleResults();
+            client.Connection.BattleLogic.ApplyBattleResults();
+            client.Sync();
             return results;
+        }
+
+        private static int Count(PrivateProfile profile, CurrencyItem item)
+        {
+            return profile.Items.GetItemCount(item);
         }
 
         [Fact]
@@ -177,6 +187,21 @@ namespace Heroes.Tests
             Assert.Equal(ServerBattle.AiPlayerId, battle.WinnerPlayerId);
             Assert.Equal(PointState.Available, state.GetPointState(point));
             Assert.True(_me.OnServer.Profile.GetArmy<RaidArmyComponent>().IsEmpty());
+        }
+
+        [Fact]
+        public void PayToWithdrawFromABattle()
+        {
+            var state = Mine.PveMapsStates.GetPveMapState(0);
+            int point = state.BalanceData.Data.First(p => state.GetPointState(p.GetId()) == PointState.Available).GetId();
+            int premium = Count(Mine, CurrencyItem.Premium);
+            _handler.Withdraw = true;
+            _handler.WithdrawPrice = Balance.CommonBalance.GetBattleWithdrawPrice(Mine);
+            _me.Connection.StartPveMapBattle(PveZone().NetId, point, results => { });
+
+            Fight();
+            Assert.Equal(premium - 10, Count(Mine, CurrencyItem.Premium));
+            Assert.Equal(Count(Mine, CurrencyItem.Premium), Count(_me.OnServer.Profile, CurrencyItem.Premium));
         }
 
         [Fact]
@@ -203,6 +228,64 @@ namespace Heroes.Tests
             Assert.Equal(1, Mine.Counters.RaidCount);
             Assert.Equal(1, _me.OnServer.Profile.Counters.RaidCount);
             Assert.Equal(1, other.OnServer.Profile.Counters.DefenceCount);
+        }
+
+        [Fact]
+        public void TheNextSearchAfterAnEnemyFoundIsPaid()
+        {
+            int gold = Count(Mine, CurrencyItem.Gold);
+            _me.Connection.SwitchToEnemyMapMode(0);
+            Assert.True(_me.Pump(() => !_me.Connection.EnemySearchInProgress));
+            // The raid window's "Next".
+            _me.Connection.SwitchToEnemyMapMode(0);
+            Assert.True(_me.Pump(() => !_me.Connection.EnemySearchInProgress));
+            Assert.NotNull(_me.Connection.EnemyRaid);
+            Assert.Equal(gold - 40, Count(Mine, CurrencyItem.Gold));
+            Assert.Equal(Count(Mine, CurrencyItem.Gold), Count(_me.OnServer.Profile, CurrencyItem.Gold));
+        }
+
+        /// <summary>
+        /// Raided while away, the player takes revenge from the battle log's defence list.
+        /// </summary>
+        [Fact]
+        public void RevengeARaid()
+        {
+            var me = _me.OnServer;
+            _me.Connection.Disconnect();
+            Assert.True(_me.Pump(() => me.Session == null));
+            var other = _game.SignIn("other");
+            var raider = new Handler(other);
+            other.Connection.BattleStateHandler = raider;
+            other.Connection.SwitchToEnemyMapMode(0);
+            Assert.True(other.Pump(() => !other.Connection.EnemySearchInProgress));
+            Assert.Equal(me.Public.Id, other.Connection.EnemyRaid.UserId);
+            other.Connection.StartEnemyRaid(() => { });
+            Fight(other, raider);
+
+            var again = _game.SignIn("me");
+            var handler = new Handler(again);
+            again.Connection.BattleStateHandler = handler;
+            System.Collections.Generic.List<BattleLogEntry> log = null;
+            again.Connection.CommonLogic.RequestBattleLogs(BattleLogListRequest.ListType.Defence, 0, 10, list => log = list);
+            Assert.True(again.Pump(() => log != null));
+            var entry = Assert.Single(log);
+            Assert.False(entry.IsRevenged);
+            // The revenge button, as GameModeSwitcher runs it: one search, then the raid.
+            again.Connection.SwitchToEnemyMapMode(entry.Id);
+            Assert.True(again.Pump(() => !again.Connection.EnemySearchInProgress));
+            Assert.True(again.Connection.EnemyRaid.IsRevenge);
+            Assert.Equal(other.Connection.PublicProfile.Id, again.Connection.EnemyRaid.UserId);
+            again.Connection.StartEnemyRaid(() => { });
+            var battle = Fight(again, handler);
+            Assert.Equal(other.Connection.PublicProfile.Id, battle.Defender.PlayerId);
+            Assert.Equal(1, again.Connection.PrivateProfile.Counters.RaidCount);
+            Assert.Equal(1, me.Profile.Counters.RaidCount);
+            Assert.Equal(Count(again.Connection.PrivateProfile, CurrencyItem.Gold), Count(me.Profile, CurrencyItem.Gold));
+
+            log = null;
+            again.Connection.CommonLogic.RequestBattleLogs(BattleLogListRequest.ListType.Defence, 0, 10, list => log = list);
+            Assert.True(again.Pump(() => log != null));
+            Assert.True(Assert.Single(log).IsRevenged);
         }
 
         [Fact]
