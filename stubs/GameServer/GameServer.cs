@@ -211,8 +211,8 @@ namespace Heroes.GameServer
             object answer;
             if (AnswerBattle(session, player, request, op, out answer) || AnswerSocial(session, player, request, op, out answer))
                 return answer;
-            // The requests that nothing here serves yet are acknowledged empty.
-            return null;
+            // A request nothing here serves is an error the client shows.
+            throw new Exception("the server stand-in does not serve request " + request.OperationCode + (op != null ? " (" + op.GetType().Name + ")" : ""));
         }
 
         private AuthenticateResponse Authenticate(AuthenticateRequest request)
@@ -242,6 +242,9 @@ namespace Heroes.GameServer
                 throw new AuthenticateRequest.AuthDataExpired();
             if (IsBanned(player))
                 throw new EnterTheGameRequest.ClientBannedFromGameException();
+            // A second sign-in to the profile closes the older connection.
+            if (player.Session != session)
+                SignOut(player);
             session.Player = player;
             player.Session = session;
             player.Public.IsOnline = true;

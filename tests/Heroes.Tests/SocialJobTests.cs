@@ -386,11 +386,12 @@ namespace Heroes.Tests
         {
             var link = Ask<LinkProfileResponse>(_me, new LinkProfileRequest { AuthServiceProvider = AuthServiceProvider.GooglePlay, AuthToken = "g-1" });
             Assert.Equal(LinkProfileResponse.Result.SUCCESS, link.LinkResult);
-            Assert.Equal(Id(_me), Id(_game.SignIn("g-1", AuthServiceProvider.GooglePlay)));
+            var linked = _game.SignIn("g-1", AuthServiceProvider.GooglePlay);
+            Assert.Equal(Id(_me), Id(linked));
             var taken = Ask<LinkProfileResponse>(_other, new LinkProfileRequest { AuthServiceProvider = AuthServiceProvider.GooglePlay, AuthToken = "g-1" });
             Assert.Equal(LinkProfileResponse.Result.NEED_PROFILE_SWITCH, taken.LinkResult);
 
-            Ask<object>(_me, new UnlinkProfileRequest { AuthServiceProvider = AuthServiceProvider.GooglePlay });
+            Ask<object>(linked, new UnlinkProfileRequest { AuthServiceProvider = AuthServiceProvider.GooglePlay });
             Assert.NotEqual(Id(_me), Id(_game.SignIn("g-1", AuthServiceProvider.GooglePlay)));
         }
 
