@@ -7,12 +7,12 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using Heroes.Common;
 using Heroes.Common.Balance;
 using Heroes.Common.Game;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
-using System.Threading.Tasks;
 using log4net;
 
 namespace Heroes.GameServer
@@ -86,10 +86,18 @@ namespace Heroes.GameServer
             }
         }
 
+        /// <summary>
+        /// Stops listening and closes the players' connections.
+        /// </summary>
         public void Dispose()
         {
             if (_listener != null)
                 _listener.Close();
+            lock (_lock)
+            {
+                foreach (Player player in _players.Where(p => p.Session != null))
+                    player.Session.Close();
+            }
         }
 
         public Player FindPlayer(long id)
