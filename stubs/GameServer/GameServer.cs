@@ -7,13 +7,13 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using Heroes.Common;
 using Heroes.Common.Balance;
 using Heroes.Common.Game;
 using Heroes.Common.NetworkFramework;
 using Heroes.Common.Operations;
 using log4net;
-using WebSocketSharp.Server;
 
 namespace Heroes.GameServer
 {
@@ -25,7 +25,7 @@ namespace Heroes.GameServer
         private readonly Dictionary<string, Player> _accounts = new Dictionary<string, Player>();
         private readonly Dictionary<string, Player> _tokens = new Dictionary<string, Player>();
         private readonly List<Player> _players = new List<Player>();
-        private WebSocketServer _server;
+        private HttpListener _listener;
 
         public int Port { get; private set; }
 
@@ -51,17 +51,53 @@ namespace Heroes.GameServer
                 probe.Stop();
             }
             Port = port;
-            _server = new WebSocketServer(IPAddress.Loopback, port, false);
-            _server.AddWebSocketService("/", () => new Session(this));
-            _server.AddWebSocketService(AdminPath, () => new AdminSession(this));
-            _server.Start();
+            _listener = new HttpListener();
+            _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            _listener.Start();
+            Task.Run(Accept);
             log.Info("listening on " + Address);
         }
 
+        /// <summary>
+        /// Each WebSocket connection to "/" (the players) or AdminPath is served on its own.
+        /// </summary>
+        private async Task Accept()
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await _listener.GetContextAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                string path = context.Request.Url.AbsolutePath;
+                if (!context.Request.IsWebSocketRequest || (path != "/" && path != AdminPath))
+                {
+                    context.Response.StatusCode = 404;
+                    context.Response.Close();
+                    continue;
+                }
+                Session session = path == AdminPath ? new AdminSession(this) : new Session(this);
+                _ = Task.Run(async () => await session.Run((await context.AcceptWebSocketAsync(null)).WebSocket));
+            }
+        }
+
+        /// <summary>
+        /// Stops listening and closes the players' connections.
+        /// </summary>
         public void Dispose()
         {
-            if (_server != null)
-                _server.Stop();
+            if (_listener != null)
+                _listener.Close();
+            lock (_lock)
+            {
+                foreach (Player player in _players.Where(p => p.Session != null))
+                    player.Session.Close();
+            }
         }
 
         /// <summary>
@@ -200,8 +236,8 @@ namespace Heroes.GameServer
             object answer;
             if (AnswerBattle(session, player, request, op, out answer) || AnswerSocial(session, player, request, op, out answer))
                 return answer;
-            // The requests that nothing here serves yet are acknowledged empty.
-            return null;
+            // A request nothing here serves is an error the client shows.
+            throw new Exception("the server stand-in does not serve request " + request.OperationCode + (op != null ? " (" + op.GetType().Name + ")" : ""));
         }
 
         private AuthenticateResponse Authenticate(Session session, AuthenticateRequest request)
@@ -236,6 +272,9 @@ namespace Heroes.GameServer
                 throw new AuthenticateRequest.AuthDataExpired();
             if (IsBanned(player))
                 throw new EnterTheGameRequest.ClientBannedFromGameException();
+            // A second sign-in to the profile closes the older connection.
+            if (player.Session != session)
+                SignOut(player);
             session.Player = player;
             player.Session = session;
             player.Public.IsOnline = true;
