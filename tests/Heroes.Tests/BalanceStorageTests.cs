@@ -14,12 +14,12 @@ namespace Heroes.Tests
     public class BalanceStorageTests : IDisposable
     {
         private readonly RuntimePlatform _platform = Application.platform;
-        private readonly Game _game = new Game();
+        private readonly Game _game = new Game(ownProcess: true);
 
         public BalanceStorageTests()
         {
             FrameLoop.Reset();
-            Heroes.Host.Host.Start(_game.Server.Address);
+            Heroes.Host.Host.Start(_game.Address);
         }
 
         public void Dispose()

@@ -37,13 +37,40 @@ namespace Heroes.Tests
             Balance.Initialize(new ServerBalanceStorage(DataFolder), true);
         }
 
-        public GameServer.GameServer Server { get; } = new GameServer.GameServer();
+        /// <summary>
+        /// The stand-in in this process; null when it runs in its own.
+        /// </summary>
+        public GameServer.GameServer Server { get; }
+        public string Address { get; private set; }
+        private readonly Process _process;
 
-        public Game()
+        /// <param name="ownProcess">the stand-in runs in its own process, as README starts it, with its own balance</param>
+        public Game(bool ownProcess = false)
         {
             LoadData();
             WebSocketSharpImpl.Init();
-            Server.Start(0);
+            if (!ownProcess)
+            {
+                Server = new GameServer.GameServer();
+                Server.Start(0);
+                Address = Server.Address;
+                return;
+            }
+            var started = new ManualResetEventSlim();
+            _process = Process.Start(new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "Heroes.GameServer"), "0 " + DataFolder)
+                { RedirectStandardInput = true, RedirectStandardOutput = true });
+            _process.OutputDataReceived += (sender, e) =>
+            {
+                const string marker = "game server stand-in on ";
+                if (e.Data != null && e.Data.StartsWith(marker))
+                {
+                    Address = e.Data.Substring(marker.Length);
+                    started.Set();
+                }
+            };
+            _process.BeginOutputReadLine();
+            if (!started.Wait(TimeSpan.FromSeconds(20)))
+                throw new Exception("the server stand-in did not start");
         }
 
         public Client SignIn(string login, AuthServiceProvider provider = AuthServiceProvider.Local, string password = "")
@@ -56,7 +83,14 @@ namespace Heroes.Tests
 
         public void Dispose()
         {
-            Server.Dispose();
+            if (Server != null)
+                Server.Dispose();
+            else
+            {
+                _process.StandardInput.Close();
+                if (!_process.WaitForExit(10000))
+                    _process.Kill();
+            }
         }
 
         public sealed class Client
@@ -71,7 +105,7 @@ namespace Heroes.Tests
             public Client(Game game, string login, AuthServiceProvider provider = AuthServiceProvider.Local, string password = "")
             {
                 _game = game;
-                Connection = new NetworkConnection("1.0.0", new Uri(game.Server.Address), provider, login, password, "en", "", e => LastError = e);
+                Connection = new NetworkConnection("1.0.0", new Uri(game.Address), provider, login, password, "en", "", e => LastError = e);
                 Connection.Connect(() => { });
                 // As GameManager: the master's auth key is kept.
                 _authKey = Connection.MasterClient.EventHandler.Subscribe<AuthKeyEvent>(e => AuthKey = e);
