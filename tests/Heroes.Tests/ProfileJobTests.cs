@@ -143,10 +143,21 @@ namespace Heroes.Tests
             _me.Execute(new ActivateBoostRequest { Id = mine.NetId }, server => Premium(server.Profile) < premium);
             Assert.True(mine.GetComponent<BoostComponent>().BoostEndTime > Mine.CurrentThinkTime);
 
-            var produced = mine.GetComponent<ResourceProductionComponent>().Amount.Clone();
+            var production = mine.GetComponent<ResourceProductionComponent>();
             int gold = Gold(Mine);
+            _me.Execute(new CollectResourcesRequest { Id = mine.NetId, Amount = production.Amount.Clone() }, server => Gold(server.Profile) > gold);
+            _me.Wait(1800);
+            Assert.Equal(100, production.Amount.GetItemCount(CurrencyItem.Gold));
+            gold = Gold(Mine);
+            _me.Execute(new CollectResourcesRequest { Id = mine.NetId, Amount = production.Amount.Clone() }, server => Gold(server.Profile) > gold);
+
+            // half an hour more at the boosted 200 an hour, then half an hour at the plain 100
+            _me.Wait(3600);
+            var produced = production.Amount.Clone();
+            Assert.Equal(150, produced.GetItemCount(CurrencyItem.Gold));
+            gold = Gold(Mine);
             _me.Execute(new CollectResourcesRequest { Id = mine.NetId, Amount = produced }, server => Gold(server.Profile) > gold);
-            Assert.Equal(gold + produced.GetItemCount(CurrencyItem.Gold), Gold(Mine));
+            Assert.Equal(gold + 150, Gold(Mine));
             Assert.Equal(Gold(Mine), Gold(_me.OnServer.Profile));
         }
 

@@ -25,6 +25,7 @@ namespace Heroes.Common.Game.Map
         [JsonProperty("lastGenerationTime")]
         Time _lastGenerationTime;
 
+        bool _boostEnding;
         #endregion
 
         #region Private Methods
@@ -95,7 +96,7 @@ namespace Heroes.Common.Game.Map
 			BoostComponent boostComponent = NetObject.GetComponent<BoostComponent> ();
 			// The boost counts only if it ends after now. The rate at read time applies to the
 			// whole unbanked interval, which is why boost changes settle first.
-			if (boostComponent != null && boostComponent.BoostEndTime > CurrentThinkTime) {
+			if (boostComponent != null && (boostComponent.BoostEndTime > CurrentThinkTime || _boostEnding)) {
         		productionPerHour = productionPerHour.Clone ().Multiply (data.BoostMultiplier);
         	}
 
@@ -261,6 +262,13 @@ namespace Heroes.Common.Game.Map
 
 		public void OnBoostChanged (BoostComponent boostComponent, Time boostEndBefore, Time boostEndNow)
 		{
+			// The boost ends now, when it no longer counts: the interval it ran settles at its rate.
+			if (boostEndNow == CurrentThinkTime)
+			{
+				_boostEnding = true;
+				UpdateToNow ();
+				_boostEnding = false;
+			}
 		}
 
 		#endregion
