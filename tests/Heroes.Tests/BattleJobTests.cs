@@ -38,12 +38,24 @@ namespace Heroes.Tests
                 _client = client;
             }
 
+            private bool _loading;
+
+            /// <summary>
+            /// The battle window is built in a later frame, after the operation that started the
+            /// battle has gone to the server.
+            /// </summary>
+            public void OnPrepareToBattle()
+            {
+                _loading = true;
+            }
+
             /// <summary>
             /// The window reports the battle loaded and, in the same frame, takes its own report
             /// off the battle's queue, before the server's start arrives.
             /// </summary>
-            public void OnPrepareToBattle()
+            private void Loaded()
             {
+                _loading = false;
                 _client.Connection.BattleLogic.ReportLoadingProgress(1.0m);
                 _client.Connection.BattleLogic.ProcessEvents();
                 _client.Connection.BattleLogic.ProcessLogic();
@@ -65,6 +77,8 @@ namespace Heroes.Tests
             public bool Frame()
             {
                 var logic = _client.Connection.BattleLogic;
+                if (_loading && logic != null)
+                    Loaded();
                 if (!Ready || logic == null)
                     return false;
                 var controller = logic.BattleController;
@@ -163,6 +177,75 @@ namespace Heroes.Tests
             _me.Connection.BattleLogic.ApplyBattleResults();
             _me.Sync();
             return results;
+        }
+
+        /// <summary>
+        /// The squad window's instant hire, for premium.
+        /// </summary>
+        private void HireASwordsman()
+        {
+            var camp = Mine.GetArmyComponent<RaidArmyComponent>();
+            var army = (ArmySquad)camp.ArmyContainer.Clone();
+            army.SetCellData(6, new BuildQueueElem { Item = new Unit("swordsman_1"), Count = 1 });
+            _me.Connection.Protocol.ExecuteSharedOperation(new HireArmyRequest { ArmyComponent = camp.NetObject.NetId, NewArmy = army, Instant = true });
+        }
+
+        [Fact]
+        public void TakeAMapObjectByWinningAgainstItsArmy()
+        {
+            HireASwordsman();
+            var village = Mine.MapManager.TerritoryMap.NetManager.NetObjects.Single(o => o.GetComponent<PredefinedArmyComponent>() != null);
+            _me.Connection.Protocol.ExecuteSharedOperation(new TakeMapObjectRequest { Id = village.NetId });
+            var battle = Fight();
+            bool won = battle.WinnerPlayerId == battle.Attacker.PlayerId;
+            Assert.Equal(won, village.GetComponent<OwnerComponent>().IsMine);
+            Assert.Equal(won, _me.OnServer.Profile.MapManager.TerritoryMap.NetManager.NetObjects.Single(o => o.GetComponent<PredefinedArmyComponent>() != null).GetComponent<OwnerComponent>().IsMine);
+            Assert.Equal(Mine.GetArmy<RaidArmyComponent>().GetUnitsCount(), _me.OnServer.Profile.GetArmy<RaidArmyComponent>().GetUnitsCount());
+        }
+
+        private readonly System.Collections.Generic.List<int> _sequenceChanges = new System.Collections.Generic.List<int>();
+
+        private void OnSequenceChanged(int level)
+        {
+            _sequenceChanges.Add(level);
+        }
+
+        [Fact]
+        public void FightTheBattlesOfASequence()
+        {
+            var beacon = Mine.MapManager.CastleMap.NetManager.NetObjects.Single(o => o.GetComponent<BattleSequenceComponent>() != null);
+            var sequence = beacon.GetComponent<BattleSequenceComponent>();
+            sequence.BattleSequenceChanged += OnSequenceChanged;
+            HireASwordsman();
+            int gold = Mine.Items.GetItemCount(CurrencyItem.Gold);
+            BattleResults battle;
+            int fought = 0;
+            do
+            {
+                fought++;
+                // the battle window's attack button
+                _me.Connection.Protocol.ExecuteSharedOperation(new StartBattleRequest { Id = beacon.NetId, Level = 0 });
+                battle = Fight();
+                gold += battle.RewardLoot.GetItemCount(CurrencyItem.Gold);
+                var onServer = _me.OnServer.Profile.GetArmyComponent<BattleSequenceComponent>();
+                Assert.Equal(sequence.CurrentBattleId, onServer.CurrentBattleId);
+                Assert.Equal(sequence.GetBattleState(0, 0).IsCompleted, onServer.GetBattleState(0, 0).IsCompleted);
+            }
+            while (battle.WinnerPlayerId == battle.Attacker.PlayerId && sequence.CurrentBattleId != 0);
+
+            Assert.Equal(Enumerable.Repeat(0, fought), _sequenceChanges);
+            Assert.Equal(gold, Mine.Items.GetItemCount(CurrencyItem.Gold));
+            Assert.Equal(gold, _me.OnServer.Profile.Items.GetItemCount(CurrencyItem.Gold));
+            if (battle.WinnerPlayerId == battle.Attacker.PlayerId)
+            {
+                // the last battle won: the sequence is over and the army is back in the raid slot
+                Assert.Equal(2, fought);
+                Assert.True(sequence.GetBattleState(0, 1).IsCompleted);
+                Assert.Null(sequence.StoredArmy);
+                Assert.False(Mine.GetArmy<RaidArmyComponent>().IsEmpty());
+            }
+            else
+                Assert.Equal(ArmyHelper.GetAvailableUnitsForBattle(battle.Attacker.ArmyAfter), ArmyHelper.GetAvailableUnitsForBattle(sequence.StoredArmy));
         }
 
         [Fact]

@@ -256,14 +256,10 @@ namespace Heroes.Tests
         }
 
         [Fact]
-        public void SetTheArenaBetAndTakeAMapObject()
+        public void SetTheArenaBet()
         {
             _me.Execute(new SetOnlineBattlesBetRequest { BetTier = 1 }, server => server.Profile.OnlineBattlesBetTier == 1);
             Assert.Equal(1, Mine.OnlineBattlesBetTier);
-
-            var village = Mine.MapManager.TerritoryMap.NetManager.NetObjects.Single(o => o.GetComponent<PredefinedArmyComponent>() != null);
-            Assert.Equal(ErrorCode.Ok, _me.Execute(new TakeMapObjectRequest { Id = village.NetId }, server => true).Code);
-            _me.Sync();
         }
 
         [Fact]

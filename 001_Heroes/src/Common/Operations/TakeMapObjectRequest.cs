@@ -60,6 +60,16 @@ namespace Heroes.Common.Operations
                 throw new Exception("army is null");
             }
 
+            // The raid army fights the object's army; a win takes the object.
+            IArmy raid = profile.GetArmyComponent<RaidArmyComponent>();
+            context.StartPveBattle(-1, army.Army.GetId(), raid, army.Army.GenerateSquad(), new ItemStorage(), new ItemStorage(), 0,
+                results =>
+                {
+                    ArmyHelper.ApplyLosses(profile, raid, results.Attacker.ArmyAfter);
+                    if (results.WinnerPlayerId == results.Attacker.PlayerId)
+                        ownerComponent.Take();
+                });
+
             return new OperationResult() { Code = ErrorCode.Ok };
         }
     }

@@ -126,6 +126,25 @@ namespace Heroes.Common.Game.Map
 			ItemStorage reward = new ItemStorage();
 			reward.Add( battle.Reward );
 			reward.Subtract( battleState.RewardStolen );
+
+			// The stored army (held by an army component of its own) fights the battle's army; a win
+			// completes the battle and moves on to the next, and the last one ends the sequence.
+			RaidArmyComponent army = new RaidArmyComponent { ArmyContainer = StoredArmy };
+			context.StartPveBattle( -1, CurrentBattleId, army, new ArmySquad( battle.Army ), new ItemStorage(), reward, 0,
+				results =>
+				{
+					ArmyHelper.ApplyLosses( context.GetPrivateProfile(), army, results.Attacker.ArmyAfter );
+					StoredArmy = army.ArmyContainer;
+					if( results.WinnerPlayerId == results.Attacker.PlayerId )
+					{
+						battleState.IsCompleted = true;
+						if( ++_battleId == GetTotalBattles( level ) )
+							ExitFromSequence();
+					}
+					if( _battleSequenceChanged != null )
+						_battleSequenceChanged.Raise( level );
+					onResults( results );
+				} );
 		}
 
 		public void ExitFromSequence()
