@@ -199,6 +199,7 @@ namespace Heroes.Tests
             var battle = Fight();
             bool won = battle.WinnerPlayerId == battle.Attacker.PlayerId;
             Assert.Equal(won, village.GetComponent<OwnerComponent>().IsMine);
+            Assert.True(_me.Pump(() => won == (Balance.QuestBalance.GetData("tutorial_conquer_archers").GetState(_me.Connection.QuestExecutionContext) == Heroes.Common.Balance.Quests.QuestState.Finished)));
             Assert.Equal(won, _me.OnServer.Profile.MapManager.TerritoryMap.NetManager.NetObjects.Single(o => o.GetComponent<PredefinedArmyComponent>() != null).GetComponent<OwnerComponent>().IsMine);
             Assert.Equal(Mine.GetArmy<RaidArmyComponent>().GetUnitsCount(), _me.OnServer.Profile.GetArmy<RaidArmyComponent>().GetUnitsCount());
         }

@@ -49,5 +49,31 @@ namespace Heroes.Tests
             Assert.NotNull(p.MapManager.TerritoryMap.NetManager.NetObjects.Single(o => o.GetComponent<PredefinedArmyComponent>() != null)
                 .GetComponent<PredefinedArmyComponent>().Army);
         }
+
+        [Fact]
+        public void TheBarracksUnlockTheirUnitsForResearch()
+        {
+            var p = new Heroes.GameServer.Player(1, "p", Time.FromSeconds(1700000000)).Profile;
+            var barracks = Balance.MapObjectsCommonBalance.GetData("barracks", 1);
+
+            // TypeLevelVisualizer shows the research button only for level 1 unlocks without "_1"
+            Assert.DoesNotContain(barracks.UnitsUnlock, u => u.Contains("_1"));
+            var upgrades = p.GetAvailableUnitsUpgrades();
+            foreach (string type in new[] { "swordsman", "archer", "fireball" })
+            {
+                Assert.True(upgrades[type].Unlocked);
+                Assert.Equal(2, upgrades[type].MaxLevel);
+                Assert.Equal(1, upgrades[type].UnitBalanceData.Level);
+            }
+        }
+
+        [Fact]
+        public void ARandomBattleWithWeaponsIsFought()
+        {
+            // with this seed a Big slot draws a weapon
+            var log = new Heroes.Common.Game.Battle.BattleTester(new Random(1)).RandomBattle(true, true);
+
+            Assert.True(log.CurrentTurnNumber > 0);
+        }
     }
 }

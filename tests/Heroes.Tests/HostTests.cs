@@ -60,5 +60,23 @@ namespace Heroes.Tests
             Assert.Null(GameManager.NetworkConnection);
             Assert.Same(GameEngine.Instance(), UnityEngine.Object.FindObjectOfType(typeof(GameEngine)));
         }
+
+        [Fact]
+        public void TheShopsInAppItemIsOfferedByTheStoreAndStaysUnpaid()
+        {
+            Heroes.Host.Host.Start("ws://127.0.0.1:7000/");
+            Game.LoadData();
+            var item = Heroes.Common.Balance.Balance.ShopBalance.GetData("premium_pack");
+            Assert.True(item.IsInAppPurchase);
+
+            // GameModeSwitcher registers the billing; the shop item's button buys
+            bool? paid = null;
+            GameEngine.PurchaseManager.Register();
+            GameEngine.PurchaseManager.Purchase(item, ok => paid = ok);
+
+            Assert.False(paid);
+            Assert.Contains("Log: Purchasing product asychronously: 'premium_pack'", _log);
+            Assert.Contains(_log, line => line.StartsWith("Log: OnPurchaseFailed: FAIL.") && line.EndsWith("PaymentDeclined"));
+        }
     }
 }

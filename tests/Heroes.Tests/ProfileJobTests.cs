@@ -72,6 +72,10 @@ namespace Heroes.Tests
         [Fact]
         public void BuildAndUpgradeABuilding()
         {
+            // the create building window's row: the unbuilt level's price, checked as its click checks it
+            var price = Building(Mine, "gold_storage").GetComponent<TypeLevelComponent>().BalanceData.UpgradePrice;
+            Assert.True(Mine.Items.IsEnough(price));
+            Assert.Equal(100, price.GetItemCount(CurrencyItem.Gold));
             int gold = Gold(Mine);
             _me.Execute(new StartUpgradeRequest { Id = Building(Mine, "gold_storage").NetId },
                 server => Building(server.Profile, "gold_storage").GetComponent<UpgradeBuildingComponent>() != null);
@@ -253,6 +257,22 @@ namespace Heroes.Tests
             _me.Sync();
             Assert.Equal(Heroes.Common.Balance.Quests.QuestState.Closed, quest.GetState(_me.OnServer.GetQuestExecutionContext()));
             Assert.Equal(Gold(Mine), Gold(_me.OnServer.Profile));
+        }
+
+        [Fact]
+        public void TheTutorialQuestsOpenAndOneClosesAsItsHintIsShown()
+        {
+            var context = _me.Connection.QuestExecutionContext;
+            var daily = Balance.QuestBalance.GetData("tutorial_daily_quests");
+            var tutor = Balance.QuestBalance.GetData("tutorial_tutor_button");
+            Assert.True(_me.Pump(() => daily.GetState(context) == Heroes.Common.Balance.Quests.QuestState.Finished
+                && tutor.GetState(context) == Heroes.Common.Balance.Quests.QuestState.Finished));
+            Assert.Equal(Heroes.Common.Balance.Quests.QuestTag.Tutorial, tutor.Tag);
+
+            // TutorialManager.SetQuestTutorialShowed
+            tutor.Close(context);
+            _me.Sync();
+            Assert.Equal(Heroes.Common.Balance.Quests.QuestState.Closed, tutor.GetState(_me.OnServer.GetQuestExecutionContext()));
         }
 
         [Fact]
