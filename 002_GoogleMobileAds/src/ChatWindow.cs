@@ -1,14 +1,21 @@
 using System.Collections.Generic;
+using Heroes.Common.Balance;
 using Heroes.Common.Operations;
 using UnityEngine;
 
 /// <summary>
-/// The chat: the player's private rooms, newest message first ("RoomPrefab" entries under "Rooms"),
-/// and the messages of the open room, oldest first ("MessagePrefab" entries under "Messages").
-/// Messages that reach the open room are shown as they come.
+/// The chat: the global room and the clan room ("GlobalChatButton", "ClanChatButton"), the player's
+/// private rooms, newest message first ("RoomPrefab" entries under "Rooms"), and the messages of
+/// the open room, oldest first ("MessagePrefab" entries under "Messages"; a shared battle replay
+/// shows as a BattleReplayChatElement). Messages that reach the open room are shown as they come.
 /// </summary>
 public class ChatWindow : Window
 {
+    /// <summary>
+    /// The room BattleLogElement shares replays to as the global chat.
+    /// </summary>
+    private const string GlobalRoomId = "Global";
+
     private ChatRoom _room;
 
     /// <summary>
@@ -31,10 +38,29 @@ public class ChatWindow : Window
     }
 
     /// <summary>
-    /// Lists the private rooms that hold messages; a deleted room leaves the list at once.
+    /// Joins the global room, opened when no other room is, and the clan room of a clan member;
+    /// lists the private rooms that hold messages; a deleted room leaves the list at once.
     /// </summary>
     public void Init()
     {
+        ChatLogic chat = GameManager.NetworkConnection.ChatLogic;
+        chat.JoinChatRoom(GlobalRoomId, room =>
+        {
+            if (_room == null && this.IsAlive())
+            {
+                OpenRoom(room);
+            }
+        });
+        gameObject.ApplyClickAction("GlobalChatButton", () => chat.JoinChatRoom(GlobalRoomId, OpenRoom));
+        long clanId = GameManager.NetworkConnection.ClanLogic.ClanData.Id;
+        gameObject.SetInteractable("ClanChatButton", clanId != 0);
+        if (clanId != 0)
+        {
+            string clanRoomId = Balance.CommonBalance.GetClanChatRoomId(clanId);
+            chat.JoinChatRoom(clanRoomId, room => { });
+            gameObject.ApplyClickAction("ClanChatButton", () => chat.JoinChatRoom(clanRoomId, OpenRoom));
+        }
+
         var rooms = new List<ChatRoom>();
         foreach (ChatRoom room in GameManager.NetworkConnection.ChatLogic.Rooms.Values)
         {
@@ -77,7 +103,8 @@ public class ChatWindow : Window
         List<ChatMessage> messages = _room.Messages;
         gameObject.InstantiateFromPrefab("Messages", "MessagePrefab", messages.Count, (i, obj) =>
         {
-            obj.RequireComponent<ChatElement>().Init(this, messages[i]);
+            ChatElement element = messages[i].Data.BattleReplayId != 0 ? obj.RequireComponent<BattleReplayChatElement>() : obj.RequireComponent<ChatElement>();
+            element.Init(this, messages[i]);
         });
     }
 }

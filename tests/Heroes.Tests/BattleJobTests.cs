@@ -336,6 +336,31 @@ namespace Heroes.Tests
         }
 
         [Fact]
+        public void AReplaySharedInTheGlobalChatReachesAnotherPlayerThere()
+        {
+            var other = _game.SignIn("other");
+            ChatRoom global = null;
+            // the chat window joins the global room
+            other.Connection.ChatLogic.JoinChatRoom("Global", room => global = room);
+            Assert.True(other.Pump(() => global != null));
+
+            var state = Mine.PveMapsStates.GetPveMapState(0);
+            _me.Connection.StartPveMapBattle(PveZone().NetId, state.BalanceData.Data.First(p => state.GetPointState(p.GetId()) == PointState.Available).GetId(), results => { });
+            var battle = Fight();
+            System.Collections.Generic.List<BattleLogEntry> log = null;
+            _me.Connection.CommonLogic.RequestBattleLogs(BattleLogListRequest.ListType.Attack, 0, 10, list => log = list);
+            Assert.True(_me.Pump(() => log != null));
+
+            // the battle log's share button, then the replay button of the message
+            _me.Connection.Protocol.SendBsonOperation(new ShareBattleReplayRequest { ChatRoomId = "Global", ReplayId = log[0].Id, Text = "look" }, response => response.Extract());
+            Assert.True(other.Pump(() => global.Messages.Count == 1));
+            BattleLogDataResponse data = null;
+            other.Connection.Protocol.SendBsonOperation(new BattleLogDataRequest { BattleId = global.Messages[0].Data.BattleReplayId }, response => data = response.Extract<BattleLogDataResponse>());
+            Assert.True(other.Pump(() => data != null));
+            Assert.Equal(battle.WinnerPlayerId, data.LogEntry.WinningPlayerId);
+        }
+
+        [Fact]
         public void ALockedPointCannotBeAttacked()
         {
             var state = Mine.PveMapsStates.GetPveMapState(0);
