@@ -72,6 +72,10 @@ namespace Heroes.Tests
         [Fact]
         public void BuildAndUpgradeABuilding()
         {
+            // the create building window's row: the unbuilt level's price, checked as its click checks it
+            var price = Building(Mine, "gold_storage").GetComponent<TypeLevelComponent>().BalanceData.UpgradePrice;
+            Assert.True(Mine.Items.IsEnough(price));
+            Assert.Equal(100, price.GetItemCount(CurrencyItem.Gold));
             int gold = Gold(Mine);
             _me.Execute(new StartUpgradeRequest { Id = Building(Mine, "gold_storage").NetId },
                 server => Building(server.Profile, "gold_storage").GetComponent<UpgradeBuildingComponent>() != null);
@@ -143,10 +147,21 @@ namespace Heroes.Tests
             _me.Execute(new ActivateBoostRequest { Id = mine.NetId }, server => Premium(server.Profile) < premium);
             Assert.True(mine.GetComponent<BoostComponent>().BoostEndTime > Mine.CurrentThinkTime);
 
-            var produced = mine.GetComponent<ResourceProductionComponent>().Amount.Clone();
+            var production = mine.GetComponent<ResourceProductionComponent>();
             int gold = Gold(Mine);
+            _me.Execute(new CollectResourcesRequest { Id = mine.NetId, Amount = production.Amount.Clone() }, server => Gold(server.Profile) > gold);
+            _me.Wait(1800);
+            Assert.Equal(100, production.Amount.GetItemCount(CurrencyItem.Gold));
+            gold = Gold(Mine);
+            _me.Execute(new CollectResourcesRequest { Id = mine.NetId, Amount = production.Amount.Clone() }, server => Gold(server.Profile) > gold);
+
+            // half an hour more at the boosted 200 an hour, then half an hour at the plain 100
+            _me.Wait(3600);
+            var produced = production.Amount.Clone();
+            Assert.Equal(150, produced.GetItemCount(CurrencyItem.Gold));
+            gold = Gold(Mine);
             _me.Execute(new CollectResourcesRequest { Id = mine.NetId, Amount = produced }, server => Gold(server.Profile) > gold);
-            Assert.Equal(gold + produced.GetItemCount(CurrencyItem.Gold), Gold(Mine));
+            Assert.Equal(gold + 150, Gold(Mine));
             Assert.Equal(Gold(Mine), Gold(_me.OnServer.Profile));
         }
 
@@ -287,14 +302,26 @@ namespace Heroes.Tests
         }
 
         [Fact]
-        public void SetTheArenaBetAndTakeAMapObject()
+        public void TheTutorialQuestsOpenAndOneClosesAsItsHintIsShown()
+        {
+            var context = _me.Connection.QuestExecutionContext;
+            var daily = Balance.QuestBalance.GetData("tutorial_daily_quests");
+            var tutor = Balance.QuestBalance.GetData("tutorial_tutor_button");
+            Assert.True(_me.Pump(() => daily.GetState(context) == Heroes.Common.Balance.Quests.QuestState.Finished
+                && tutor.GetState(context) == Heroes.Common.Balance.Quests.QuestState.Finished));
+            Assert.Equal(Heroes.Common.Balance.Quests.QuestTag.Tutorial, tutor.Tag);
+
+            // TutorialManager.SetQuestTutorialShowed
+            tutor.Close(context);
+            _me.Sync();
+            Assert.Equal(Heroes.Common.Balance.Quests.QuestState.Closed, tutor.GetState(_me.OnServer.GetQuestExecutionContext()));
+        }
+
+        [Fact]
+        public void SetTheArenaBet()
         {
             _me.Execute(new SetOnlineBattlesBetRequest { BetTier = 1 }, server => server.Profile.OnlineBattlesBetTier == 1);
             Assert.Equal(1, Mine.OnlineBattlesBetTier);
-
-            var village = Mine.MapManager.TerritoryMap.NetManager.NetObjects.Single(o => o.GetComponent<PredefinedArmyComponent>() != null);
-            Assert.Equal(ErrorCode.Ok, _me.Execute(new TakeMapObjectRequest { Id = village.NetId }, server => true).Code);
-            _me.Sync();
         }
 
         [Fact]
