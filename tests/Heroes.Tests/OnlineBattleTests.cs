@@ -178,7 +178,8 @@ namespace Heroes.Tests
             _a.Connection.OnlineBattleLogic.TrainingWaitForEnemy(_aStates.Add);
             Assert.True(_a.Pump(() => _aStates.Count == 1));
             _b.Connection.OnlineBattleLogic.TrainingSearchForEnemyWithId(Id(_a), _bStates.Add);
-            Assert.True(_a.Pump(() => _b.Pump(() => true) && _aHandler.Ready & _bHandler.Ready));
+            // both battle windows are made in their frames and report the battle loaded
+            Assert.True(_a.Pump(() => { _b.Pump(() => true); _aHandler.Frame(); _bHandler.Frame(); return _aHandler.Ready && _bHandler.Ready; }));
             var enemy = _a.Connection.BattleLogic.BattleController.FindPlayer(Id(_b));
             enemy.PlayerNetworkStateEvent += OnEnemyState;
             _b.Connection.Disconnect();
