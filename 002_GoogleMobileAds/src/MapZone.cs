@@ -355,8 +355,23 @@ public class MapZone : MapObjectComponent, ISelectable
         }
     }
 
+    /// <summary>
+    /// Does nothing without a contour prefab; the outline follows the zone's first polygon, the one
+    /// DrawPolygon keeps.
+    /// </summary>
     private void BuildContour(Color color)
     {
+        if (ZoneManager.ContourPrefab != null)
+        {
+            var go = UnityEngine.Object.Instantiate(ZoneManager.ContourPrefab);
+            go.transform.SetParent(transform, false);
+            go.transform.localPosition = Vector3.zero;
+            go.transform.localScale = Vector3.one;
+            _contourRenderer = go.GetComponent<MapZoneContour>();
+            _contourRenderer.Create(_zoneData.Value.Polygons[0]);
+            _contourRenderer.Color = color;
+            _contourRenderer.Texture = ZoneManager._contourDefaultTexture;
+        }
     }
 
     private void BuildClouds()

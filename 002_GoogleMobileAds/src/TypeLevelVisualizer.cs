@@ -329,6 +329,12 @@ public class TypeLevelVisualizer : MapObjectComponent, ISelectable {
   }
 
   private void Reselect( ContractBase contract ) {
+    // Select skips the object already selected, so the selection is dropped first; selecting
+    // again rebuilds the panel for the state the contract left.
+    ObjectSelector selector = GetComponent<MapObject>().Map.GetComponent<ObjectSelector>();
+    bool selectedByUser = selector.IsSelectedByUser;
+    selector.Select( null );
+    selector.Select( SelectReciever, selectedByUser );
   }
 
   public static void ShowUpgradeWindow( TypeLevelComponent typeLevelComponent, ContractBase activeContract, Action<Window> onWndShowed, Action<ContractBase> onUpgradeStarted ) {

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
@@ -24,6 +25,7 @@ namespace Heroes.GameServer
         private readonly List<Player> _humans = new List<Player>();
         private readonly Dictionary<long, BattleResultsDelegate> _onResults = new Dictionary<long, BattleResultsDelegate>();
         private Player _absentDefender;
+        private readonly Dictionary<long, CancellationTokenSource> _reconnectTimers = new Dictionary<long, CancellationTokenSource>();
 
         public ServerBattle(GameServer server, Heroes.Common.Game.Battle.BattleType.BattleType type)
         {
@@ -96,12 +98,16 @@ namespace Heroes.GameServer
                 _absentDefender = null;
                 _humans.Add(player);
             }
+            CancellationTokenSource timer;
+            if (_reconnectTimers.TryGetValue(player.Public.Id, out timer))
+                timer.Cancel();
             Simulator.EnableAi(player.Public.Id, false);
         }
 
         /// <summary>
         /// The player's connection dropped: the other side is told, and the player withdraws by
-        /// disconnect unless attached again within the battle type's reconnect timeout.
+        /// disconnect unless attached again within the battle type's reconnect timeout; a return ends
+        /// the timer of the drop before it.
         /// </summary>
         public void OnDisconnected(Player player)
         {
@@ -109,11 +115,12 @@ namespace Heroes.GameServer
             if (Finished || !_humans.Contains(player))
                 return;
             Simulator.OnBattleCmd(id, BattleCmdNetworkState.CreateDisconnectedState(id));
-            Task.Delay(Type.GetReconnectTimeout(id).Seconds * 1000).ContinueWith(t =>
+            var timer = _reconnectTimers[id] = new CancellationTokenSource();
+            Task.Delay(Type.GetReconnectTimeout(id).Seconds * 1000, timer.Token).ContinueWith(t =>
             {
                 lock (_server.SyncRoot)
                 {
-                    if (!Finished && IsAway(player))
+                    if (!timer.IsCancellationRequested && !Finished && IsAway(player))
                         Simulator.OnBattleCmd(id, new BattleCmdWithdrawBattle { PlayerId = id });
                 }
             });

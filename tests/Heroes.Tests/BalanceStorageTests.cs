@@ -71,8 +71,8 @@ namespace Heroes.Tests
             Assert.Equal("The first zone", GameEngine.Localization.GetText("pve_map_0_title"));
             Assert.Equal(2, Balance.GetPveMapBalance(0).Data.Count);
             // the scan of the maps ends at the first number the bundle lacks
-            Assert.Null(storage.Load("PveMaps/PveMap_1", typeof(PveMap)));
-            Assert.Equal(1, Balance.GetPveMapBalanceCount());
+            Assert.Null(storage.Load("PveMaps/PveMap_2", typeof(PveMap)));
+            Assert.Equal(2, Balance.GetPveMapBalanceCount());
 
             var me = _game.SignIn("me");
             Assert.NotNull(me.Connection.PrivateProfile.PveMapsStates.GetPveMapState(0));

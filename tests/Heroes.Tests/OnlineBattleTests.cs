@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
+using Heroes.Client.NetworkClient;
 using Heroes.Common.Game;
 using Heroes.Common.Game.Battle;
 using Heroes.Common.Game.Map;
@@ -167,6 +169,19 @@ namespace Heroes.Tests
         }
 
         /// <summary>
+        /// A training battle whose both battle windows are made in their frames and report the
+        /// battle loaded; a's copy of b's side.
+        /// </summary>
+        private PlayerLogic StartTraining()
+        {
+            _a.Connection.OnlineBattleLogic.TrainingWaitForEnemy(_aStates.Add);
+            Assert.True(_a.Pump(() => _aStates.Count == 1));
+            _b.Connection.OnlineBattleLogic.TrainingSearchForEnemyWithId(Id(_a), _bStates.Add);
+            Assert.True(_a.Pump(() => { _b.Pump(() => true); _aHandler.Frame(); _bHandler.Frame(); return _aHandler.Ready && _bHandler.Ready; }));
+            return _a.Connection.BattleLogic.BattleController.FindPlayer(Id(_b));
+        }
+
+        /// <summary>
         /// One side drops: the other is told (the state that opens the battle window's
         /// EnemyDisconnectedWindow), and once the reconnect timeout (a second here) is over the
         /// dropped side has withdrawn by disconnect and gets the results offline.
@@ -175,12 +190,7 @@ namespace Heroes.Tests
         public void AnEnemyWhoDropsWithdrawsAfterTheReconnectTimeout()
         {
             Heroes.Common.Balance.Balance.CommonBalance.OnlineBattleReconnectTimeout = Heroes.Common.NetworkFramework.Time.FromSeconds(1);
-            _a.Connection.OnlineBattleLogic.TrainingWaitForEnemy(_aStates.Add);
-            Assert.True(_a.Pump(() => _aStates.Count == 1));
-            _b.Connection.OnlineBattleLogic.TrainingSearchForEnemyWithId(Id(_a), _bStates.Add);
-            // both battle windows are made in their frames and report the battle loaded
-            Assert.True(_a.Pump(() => { _b.Pump(() => true); _aHandler.Frame(); _bHandler.Frame(); return _aHandler.Ready && _bHandler.Ready; }));
-            var enemy = _a.Connection.BattleLogic.BattleController.FindPlayer(Id(_b));
+            var enemy = StartTraining();
             enemy.PlayerNetworkStateEvent += OnEnemyState;
             _b.Connection.Disconnect();
 
@@ -190,6 +200,33 @@ namespace Heroes.Tests
             Assert.Equal(Id(_a), Apply(_a).WinnerPlayerId);
             Assert.Null(_b.OnServer.Battle);
             Assert.Equal(1, _b.OnServer.Profile.Counters.TrainingBattleCount);
+        }
+
+        /// <summary>
+        /// A side that drops, signs in, attaches and drops again withdraws a whole reconnect
+        /// timeout (two seconds here) after its second drop: its return ended the first drop's timer.
+        /// </summary>
+        [Fact]
+        public void AnEnemyWhoReturnsAndDropsAgainHasTheWholeTimeout()
+        {
+            Heroes.Common.Balance.Balance.CommonBalance.OnlineBattleReconnectTimeout = Heroes.Common.NetworkFramework.Time.FromSeconds(2);
+            var enemy = StartTraining();
+            _b.Connection.Disconnect();
+            var firstDrop = Stopwatch.StartNew();
+            Assert.True(_a.Pump(() => { lock (_game.Server.SyncRoot) return _b.OnServer.Session == null; }));
+
+            var again = new Game.Client(_game, "b");
+            Assert.True(again.Pump(() => again.Connection.GetState() == NetworkConnectionState.Connected));
+            var handler = new BattleJobTests.Handler(again);
+            again.Connection.BattleStateHandler = handler;
+            again.Connection.AttachToActiveBattleAtStart();
+            Assert.True(again.Pump(() => handler.Ready));
+            Assert.True(_a.Pump(() => { _aHandler.Frame(); return firstDrop.ElapsedMilliseconds > 1000; }));
+            again.Connection.Disconnect();
+            var secondDrop = Stopwatch.StartNew();
+
+            Assert.True(_a.Pump(() => { _aHandler.Frame(); return enemy.State == GameState.WithdrawByDisconnect; }));
+            Assert.True(secondDrop.ElapsedMilliseconds > 1900);
         }
     }
 }

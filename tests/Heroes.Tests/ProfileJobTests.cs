@@ -309,7 +309,11 @@ namespace Heroes.Tests
             var tutor = Balance.QuestBalance.GetData("tutorial_tutor_button");
             Assert.True(_me.Pump(() => daily.GetState(context) == Heroes.Common.Balance.Quests.QuestState.Finished
                 && tutor.GetState(context) == Heroes.Common.Balance.Quests.QuestState.Finished));
-            Assert.Equal(Heroes.Common.Balance.Quests.QuestTag.Tutorial, tutor.Tag);
+            // GamePanel's Tutorial button opens QuestsWindow on QuestTag.Tutorial, whose list
+            // (UpdateQuestList) and daily panel are the ordinary quests'.
+            var listed = Balance.QuestBalance.Data.Where(q => q.Tag == Heroes.Common.Balance.Quests.QuestTag.Tutorial).Select(q => q.GetEdid()).ToList();
+            Assert.Contains("tutorial_tutor_button", listed);
+            Assert.Contains("upgrade_gold_mine", listed);
 
             // TutorialManager.SetQuestTutorialShowed
             tutor.Close(context);

@@ -2,7 +2,8 @@ namespace Heroes.Common.Balance.Quests
 {
 	/// <summary>
 	/// Kind of quest. Balance data names it ("tag": "Daily"), so the names must stay as they are;
-	/// Quest and Achievements are the client windows' names for Default and Achievement.
+	/// Quest and Tutorial (the quests window's tab, listing the tutorial's quests with the ordinary ones)
+	/// and Achievements are the client windows' names for Default and Achievement.
 	/// </summary>
 	public enum QuestTag
 	{
@@ -23,14 +24,11 @@ namespace Heroes.Common.Balance.Quests
 		/// </summary>
 		Daily = 3,
 		/// <summary>
-		/// a quest of the tutorial (the client shows these apart)
-		/// </summary>
-		Tutorial = 4,
-		/// <summary>
 		/// a quest of a game event (the client shows these apart)
 		/// </summary>
 		Event = 5,
 		Quest = Default,
+		Tutorial = Default,
 		Achievements = Achievement
 	}
 }

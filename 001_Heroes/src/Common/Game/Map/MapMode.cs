@@ -4,8 +4,9 @@ namespace Heroes.Common.Game.Map
 	{
 		MyMap,
 		/// <summary>
-		/// the shared world map, whose zones players take from each other
+		/// the client's name for the player's own territory map, whose zones not yet the player's
+		/// offer the attack that opens their PvE map
 		/// </summary>
-		Global
+		Global = MyMap
 	}
 }
