@@ -204,12 +204,12 @@ namespace Heroes.Tests
 
         /// <summary>
         /// A side that drops, signs in, attaches and drops again withdraws a whole reconnect
-        /// timeout (two seconds here) after its second drop: its return ended the first drop's timer.
+        /// timeout (three seconds here) after its second drop: its return ended the first drop's timer.
         /// </summary>
         [Fact]
         public void AnEnemyWhoReturnsAndDropsAgainHasTheWholeTimeout()
         {
-            Heroes.Common.Balance.Balance.CommonBalance.OnlineBattleReconnectTimeout = Heroes.Common.NetworkFramework.Time.FromSeconds(2);
+            Heroes.Common.Balance.Balance.CommonBalance.OnlineBattleReconnectTimeout = Heroes.Common.NetworkFramework.Time.FromSeconds(3);
             var enemy = StartTraining();
             _b.Connection.Disconnect();
             var firstDrop = Stopwatch.StartNew();
@@ -221,12 +221,12 @@ namespace Heroes.Tests
             again.Connection.BattleStateHandler = handler;
             again.Connection.AttachToActiveBattleAtStart();
             Assert.True(again.Pump(() => handler.Ready));
-            Assert.True(_a.Pump(() => { _aHandler.Frame(); return firstDrop.ElapsedMilliseconds > 1000; }));
+            Assert.True(_a.Pump(() => { _aHandler.Frame(); return firstDrop.ElapsedMilliseconds > 1500; }));
             again.Connection.Disconnect();
             var secondDrop = Stopwatch.StartNew();
 
             Assert.True(_a.Pump(() => { _aHandler.Frame(); return enemy.State == GameState.WithdrawByDisconnect; }));
-            Assert.True(secondDrop.ElapsedMilliseconds > 1900);
+            Assert.True(secondDrop.ElapsedMilliseconds > 2900);
         }
     }
 }
