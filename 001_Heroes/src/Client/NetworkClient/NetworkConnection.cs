@@ -746,6 +746,7 @@ namespace Heroes.Client.NetworkClient
             {
                 log.Info("_attachToBattleOnEnter=true, preparing");
 
+                DisposeBattleLogic();
                 _battleLogic = new BattleLogic(this);
                 _battleLogic.Init((ArmySquad)null, (BattleResults result) => {
                     DisposeBattleLogic();
@@ -828,6 +829,8 @@ namespace Heroes.Client.NetworkClient
                     // level and its callbacks list reference.
                     _playerNameRequests.RemoveAll((x) => _playerNameRequestsSent.Contains(x));
                     Protocol.SendBsonOperation(request, (OperationResponse response) => {
+                      try
+                      {
                         var info_response = response.Extract<GetPlayerInfoResponse>();
                         // Responses are matched to queued requests by position, so the server must
                         // return Infos in the same order as PlayerIds and no more entries than
@@ -853,8 +856,12 @@ namespace Heroes.Client.NetworkClient
                                 }
                             }
                         }
+                      }
+                      finally
+                      {
                         // New batches stay blocked until this reply has been handled.
                         _playerNameRequestsSent.Clear();
+                      }
                     });
                 }
             }
