@@ -91,6 +91,9 @@ namespace Heroes.Common.Balance
 			if (balanceData.GetId() == 0)
 				balanceData.SetId(++_lastId);
 
+			if (balanceData.GetId() > _lastId)
+				_lastId = balanceData.GetId();
+
 			_idIndex.Remove(balanceData.GetId());
 			_idIndex.Add(balanceData.GetId(), balanceData);
 
