@@ -30,12 +30,12 @@ namespace Heroes.Common.Balance
 
 			// This is a flag test: the unit matches if it shares any bit with the filter. Any
 			// turns the check off.
-			if (AttackType != AttackType.Any && (AttackType & unit.AttackType) == 0)
+			if (AttackType != AttackType.Any && AttackType != AttackType.None && (AttackType & unit.AttackType) == 0)
 			{
 				return false;
 			}
 
-			if (UnitType != UnitType.Any && (UnitType & unit.UnitType) == 0)
+			if (UnitType != UnitType.Any && UnitType != UnitType.None && (UnitType & unit.UnitType) == 0)
 			{
 				return false;
 			}
