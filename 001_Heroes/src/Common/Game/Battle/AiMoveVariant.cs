@@ -44,7 +44,7 @@ namespace Heroes.Common.Game.Battle
                 // Modifier types are tried in enum order, and the first non-zero impact is used.
                 foreach (var type in Enum.GetValues(typeof(SpecialModifer)).Cast<SpecialModifer>())
                 {
-                    power = SrcCell.Unit.BalanceData.Skills[0].ComputeImpact(SrcCell, TargetCell, type);
+                    power = SrcSkill.ComputeImpact(SrcCell, TargetCell, type);
                     if (type == SpecialModifer.Heal)
                     {
                         var maxHp = TargetCell.OriginalHp;
