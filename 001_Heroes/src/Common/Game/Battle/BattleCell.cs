@@ -365,8 +365,11 @@ namespace Heroes.Common.Game.Battle
                 // Rage turns a share of max HP into a damage bonus, capped at hp-1 so it can never
                 // kill. For example, max 100, impact 0.3 and hp 20 give min(30, 19) = 19, leaving
                 // hp at 1.
-                RageDamageBoost = Math.Min((int)(_originalHp * rageImpact), _hp - 1);
-                ChangeHp(-RageDamageBoost);
+                if (rageImpact != 0m)
+                {
+                    RageDamageBoost = Math.Min((int)(_originalHp * rageImpact), _hp - 1);
+                    ChangeHp(-RageDamageBoost);
+                }
             }
 
 			if (OnBuffsChanged != null)
