@@ -229,7 +229,7 @@ namespace Heroes.Common.Game.Battle
         var e = skill.Effects [i];
         if (e.SpecialModifer == SpecialModifer.Resurrection)
         {
-          if (srcCell.ResurrectUsedCount == 0)
+          if (srcCell.ResurrectUsedCount == 0 && destCell.Hp == 0 && destCell.Unit != null)
           {
             hasResurrect = true;
             canTarget = true;
