@@ -267,6 +267,7 @@ namespace Heroes.Common.Game.Battle
 		{
 			// The player to move at the root is the maximizer for the whole search.
 			_maximizePlayerId = ctrl.ActivePlayer.Player.PlayerId;
+			_bestMove = null;
 			
 			// Weapon control flags are saved here because the search overwrites them. They are
 			// restored once the search ends.
