@@ -107,8 +107,9 @@ namespace Heroes.Common.Game.Map
 		protected override void OnFinish()
 		{
 			OnItemBuilt( _queue[ 0 ].Item );
-			ChangeQueue( _queue[ 0 ].Item, -1 );
-			if( _queue.Count > 0 )
+			Item builtItem = _queue[ 0 ].Item;
+			ChangeQueue( builtItem, -1 );
+			if( _queue.Count > 0 && _queue[ 0 ].Item == builtItem )
 			{
 				Reset();
 				Activate();
