@@ -144,6 +144,7 @@ namespace Heroes.Common.Game.Map
 			// The contract restarts now. Any VIP or boost that is still active speeds up the part
 			// of the contract it overlaps.
 			_startTime = CurrentThinkTime;
+			_acceleratedTime = Time.FromSeconds( 0 );
 
 			Map map = NetObject.Manager.UserData as Map;
 			if ( map.UserProfile != null )
@@ -187,7 +188,7 @@ namespace Heroes.Common.Game.Map
 			if( UseBoostAcceleration() )
 			{
 				decimal accelPercent = BoostComponent.ConvertBoostToPercent( boostComponent.BoostMultiplier );
-				AccelerateTime( boostEndBefore, boostEndNow, accelPercent, false );
+				AccelerateTime( boostEndBefore, boostEndNow, accelPercent, true );
 			}
 		}
 
@@ -226,7 +227,8 @@ namespace Heroes.Common.Game.Map
 			if( map.UserProfile != null && IsEnabled() )
 				AddToThink( _startTime + GetFinalLength() );
 			// The map manager is told on every activation, even when the contract is disabled.
-			map.UserProfile.MapManager.SpawnOnContractActivated( this );
+			if( map.UserProfile != null )
+				map.UserProfile.MapManager.SpawnOnContractActivated( this );
 		}
 
 		public override void Think( Time time )
