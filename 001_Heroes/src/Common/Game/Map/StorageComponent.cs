@@ -82,7 +82,7 @@ namespace Heroes.Common.Game.Map
 	            Map map = NetObject.Manager.UserData as Map;
 		        TypeLevelComponent type = NetObject.GetComponent<TypeLevelComponent>();
 
-		        if( type.BalanceData.Level > 0 )
+		        if( type.BalanceData != null && type.BalanceData.Level > 0 )
 				{
 					MapObjectData data = type.BalanceData;
 					if( data != null )
