@@ -59,13 +59,13 @@ namespace Heroes.Common.Game
 		}
 
 		/// <summary>
-		/// Reads the balance entry rather than _edid, so it needs balance data to have been found.
+		/// Reads the balance entry when one was found, and falls back to _edid otherwise.
 		/// </summary>
 		public string Edid
 		{
 			get
 			{
-				return _balanceData.Edid;
+				return _balanceData != null ? _balanceData.Edid : _edid;
 			}
 		}
 
