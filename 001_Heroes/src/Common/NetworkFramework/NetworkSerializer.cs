@@ -262,6 +262,10 @@ namespace Heroes.Common.NetworkFramework
 
 		public bool DeleteObject(ObjectId id)
 		{
+			NetworkObject obj;
+			if (_objects.TryGetValue(id, out obj))
+				foreach (var component in obj.Components)
+					component.Deinitialize();
 			return _objects.Remove(id);
 		}
 
