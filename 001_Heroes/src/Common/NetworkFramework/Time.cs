@@ -12,7 +12,7 @@ namespace Heroes.Common.NetworkFramework
     {
         public DateTime ToDateTime()
         {
-            return new DateTime(Seconds_ * TimeSpan.TicksPerSecond);
+            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(Seconds_);
         }
 
         public TimeSpan ToTimeSpan()
