@@ -161,7 +161,7 @@ namespace Heroes.Common.Operations
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return Name.GetHashCode() ^ ClanName.GetHashCode() ^ VipDeactivationTime.GetHashCode() ^ HeroLevel.GetHashCode() ^ TownhallLevel.GetHashCode() ^ Score.GetHashCode() ^
+			return (Name == null ? 0 : Name.GetHashCode()) ^ (ClanName == null ? 0 : ClanName.GetHashCode()) ^ VipDeactivationTime.GetHashCode() ^ HeroLevel.GetHashCode() ^ TownhallLevel.GetHashCode() ^ Score.GetHashCode() ^
 				IsOnline.GetHashCode() ^ LastTimeInGame.GetHashCode() ^ VkUserId.GetHashCode() ^ ExcludeFromRaidSearch.GetHashCode();
 		}
 
