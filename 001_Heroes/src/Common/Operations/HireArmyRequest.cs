@@ -104,7 +104,7 @@ namespace Heroes.Common.Operations
                             armyToHire.SetCellData(i, new BuildQueueElem() { Item = cell.Item, Count = countDiff });
                             unitsToRemove.Subtract(cell.Item, countDiff);
                         }
-                        newCurrentArmy.SetCellData(i, new BuildQueueElem() { Item = cell.Item, Count = presentCell.Count});
+                        newCurrentArmy.SetCellData(i, new BuildQueueElem() { Item = cell.Item, Count = Math.Min(presentCell.Count, cell.Count)});
                     }
                 }
             }
