@@ -108,7 +108,7 @@ public class AnimationAutoLayers : MonoBehaviour
 
     /// <summary>
     /// Returns an existing state first, otherwise creates one for a matching clip and appends it.
-    /// The flag is not read, so a state is created whenever a clip matches. Returns null for an
+    /// A state is created only when the flag is set and a clip matches. Returns null for an
     /// unknown name.
     /// </summary>
     private State GetState(string animName, bool createIfNotExist)
@@ -119,6 +119,11 @@ public class AnimationAutoLayers : MonoBehaviour
             {
                 return state;
             }
+        }
+
+        if (!createIfNotExist)
+        {
+            return null;
         }
 
         foreach (AnimationClip clip in _clips)
@@ -263,10 +268,17 @@ public class AnimationAutoLayers : MonoBehaviour
     public float GetAnimationLength(string animName)
     {
         Awake();
-        State state = GetState(animName, true);
+        State state = GetState(animName, false);
         if (state != null)
         {
             return state.CustomLength;
+        }
+        foreach (AnimationClip clip in _clips)
+        {
+            if (clip.name == animName)
+            {
+                return clip.length;
+            }
         }
         return 0;
     }
