@@ -65,10 +65,9 @@ public class ArmyCell : MonoBehaviour
             _cachedCellData = cell;
 
             // A cell with an item and a count of zero is drawn as empty.
-            if(cell.Item != null && cell.Count > 0)
+            if(cell.Item is Unit && cell.Count > 0)
             {
-                // The as cast yields null for non-Unit items, and unit.BalanceData would then
-                // throw.
+                // Only Unit items reach this branch, so the as cast below never yields null.
                 var unit = cell.Item as Unit;
                 gameObject.SetText("UnitIconText", CountToText(cell.Count));
                 gameObject.SetTextId("Name", cell.Item.GetName());
