@@ -28,9 +28,8 @@ public class ColorRecursive : MonoBehaviour
         var spriteRenderer = tr.GetComponent<SpriteRenderer>();
         if (spriteRenderer != null)
         {
-            // Sprites take the colour from this object's own SpriteRenderer, not from the
-            // CanvasRenderer.
-            spriteRenderer.color = GetComponent<SpriteRenderer>().color;
+            // Sprites take the colour from this object's CanvasRenderer.
+            spriteRenderer.color = GetComponent<CanvasRenderer>().GetColor();
         }
 
         var canvasRenderer = tr.GetComponent<CanvasRenderer>();
