@@ -118,6 +118,14 @@ public class DownloadManager : MonoBehaviour
     public void Init(List<string> primaryDownloadAddresses, List<string> secondaryDownloadAddresses, bool enabled)
     {
         StopAllCoroutines();
+        var stoppedImages = new List<string>();
+        foreach (var pair in _imageCache)
+        {
+            if (pair.Value.Downloading)
+                stoppedImages.Add(pair.Key);
+        }
+        foreach (var key in stoppedImages)
+            _imageCache.Remove(key);
         Reset();
         _enabled = enabled;
         if (_enabled)
