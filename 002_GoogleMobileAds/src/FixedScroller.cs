@@ -41,11 +41,11 @@ internal class FixedScroller : MonoBehaviour
         {
             // Moving forward shifts content left by one viewport width; there is no clamp, so the
             // button states in Update are what stop overscrolling.
-            _contentTr.position -= new Vector3(_scrollRectTr.rect.size.x, 0, 0);
+            _contentTr.position -= _scrollRectTr.TransformVector(new Vector3(_scrollRectTr.rect.size.x, 0, 0));
         }
         else if (dir < 0)
         {
-            _contentTr.position += new Vector3(_scrollRectTr.rect.size.x, 0, 0);
+            _contentTr.position += _scrollRectTr.TransformVector(new Vector3(_scrollRectTr.rect.size.x, 0, 0));
         }
     }
 
