@@ -385,11 +385,11 @@ public class GameManager : MonoBehaviour
 		{
 			UnityEngine.Profiling.Profiler.enabled = false;
 
-			// On the Windows player, screen-width and screen-height must both be given. int.Parse
-			// throws if either is missing or not a number.
-			int width = int.Parse(arguments["screen-width"]);
-			int height = int.Parse(arguments["screen-height"]);
-			Screen.SetResolution(width, height, false);
+			// On the Windows player, the resolution is set only when screen-width and screen-height
+			// are both given as numbers.
+			int width, height;
+			if (int.TryParse(arguments["screen-width"], out width) && int.TryParse(arguments["screen-height"], out height))
+				Screen.SetResolution(width, height, false);
 		}
 
 		_windowManager = gameObject.AddComponent<WindowManager>();
