@@ -14,9 +14,11 @@ public class GuiTransitionState
 		if ( animated )
 		{
 			// Animation starts only on real change; State keeps its old value until the animation
-			// ends.
+			// ends, unless the animation in progress is reversed.
 			if ( State != newState ) //if newState != State than start animation
 				Animating = true; 
+			else if ( Animating ) //reverse the animation in progress
+				State = !State;
 		}
 		else 
 		{ 
