@@ -108,8 +108,8 @@ public class MapZoneManager : MonoBehaviour
         co.Execute(ref visible, offset);
 
         List<Polygon2d> polygons = new List<Polygon2d>();
-        // The result is built from the plain union, not from the expanded outline.
-        foreach(ClipperPath poly in solution)
+        // The result is built from the expanded outline.
+        foreach(ClipperPath poly in visible)
         {
             Polygon2d p = new Polygon2d();
             polygons.Add(p);
