@@ -64,6 +64,7 @@ public class OnlineRatingsWindow : Window
             Utils.SetVisible(_onlineRatingTopPlayersContent, false);
             Utils.SetVisible(_onlineBattlePanel, false);
             Utils.SetVisible(_welcomeContent, false);
+            Utils.SetVisible(_trainingBattlePanel, false);
 
             // A response with null Data means the player has no league yet, so the welcome content
             // is shown instead of a table.
@@ -119,6 +120,7 @@ public class OnlineRatingsWindow : Window
             Utils.SetVisible(_onlineRatingTopPlayersContent, false);
             Utils.SetVisible(_onlineBattlePanel, false);
             Utils.SetVisible(_welcomeContent, false);
+            Utils.SetVisible(_trainingBattlePanel, false);
 
             Utils.SetVisible(_onlineRatingTopPlayersContent, true);
 
