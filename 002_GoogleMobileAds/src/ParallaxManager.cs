@@ -73,7 +73,7 @@ public class ParallaxManager : MonoBehaviour
 
             // The highest layer gets zero shift and lower layers get more. With layers 0..4 and
             // scale 0.1, layer 0 moves 0.1 per unit and layer 2 moves 0.05.
-            Vector2 layerScale = _effectScale * (float)(maxLayer - obj.Layer) / maxLayer;
+            Vector2 layerScale = maxLayer != 0 ? _effectScale * (float)(maxLayer - obj.Layer) / maxLayer : Vector2.zero;
             Vector3 offset = new Vector3(xVal, yVal, 0.0f);
             offset.Scale(new Vector3(layerScale.x, layerScale.y, 0.0f));
 
