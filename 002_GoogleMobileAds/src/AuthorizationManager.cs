@@ -92,23 +92,29 @@ public class AuthorizationManager
         }
         else if (_vk.IsLoggedIn)
         {
-            _vk.GetAuthData(onAuthData);
+            // A default AuthData means the network lost its session and signed out: sign in anonymously.
+            _vk.GetAuthData(data => onAuthData(data.userId != null ? data : DeviceAuthData()));
         }
         else if (_googlePlay.IsLoggedIn)
         {
-            _googlePlay.GetAuthData(onAuthData);
+            _googlePlay.GetAuthData(data => onAuthData(data.userId != null ? data : DeviceAuthData()));
         }
         else
         {
-            var generatedGuid = PlayerPrefs.GetString(GeneratedGuid);
-            if (string.IsNullOrEmpty(generatedGuid))
-            {
-                generatedGuid = Guid.NewGuid().ToString();
-                PlayerPrefs.SetString(GeneratedGuid, generatedGuid);
-                PlayerPrefs.Save();
-            }
-            onAuthData(new AuthData { userId = generatedGuid, authProvider = AuthServiceProvider.Local });
+            onAuthData(DeviceAuthData());
         }
+    }
+
+    private static AuthData DeviceAuthData()
+    {
+        var generatedGuid = PlayerPrefs.GetString(GeneratedGuid);
+        if (string.IsNullOrEmpty(generatedGuid))
+        {
+            generatedGuid = Guid.NewGuid().ToString();
+            PlayerPrefs.SetString(GeneratedGuid, generatedGuid);
+            PlayerPrefs.Save();
+        }
+        return new AuthData { userId = generatedGuid, authProvider = AuthServiceProvider.Local };
     }
 
     /// <summary>

@@ -131,6 +131,12 @@ public class SocialNetwork
         {
             FetchServerAuthCode((string authCode) =>
             {
+                if (authCode == null)
+                {
+                    onAuthData(default(AuthorizationManager.AuthData));
+                    return;
+                }
+
                 var authData = new AuthorizationManager.AuthData();
                 authData.userId = authCode;
                 authData.authProvider = _provider;
@@ -254,9 +260,9 @@ public class SocialNetwork
 			}
 			else
 			{
-				// A missing token counts as a lost session and signs out, and onAuthCode is never
-				// called, so callers waiting on it get no answer.
+				// A missing token counts as a lost session and signs out, and onAuthCode gets null.
 				DoSignOut(true);
+				onAuthCode(null);
 			}
 		});
 	}
@@ -280,6 +286,9 @@ public class SocialNetwork
 
         FetchServerAuthCode((string serverAuthCode) =>
         {
+            if (serverAuthCode == null)
+                return;
+
             var syncSocialProfile = new LinkProfileRequest();
             syncSocialProfile.AuthServiceProvider = _provider;
             syncSocialProfile.AuthToken = serverAuthCode;
