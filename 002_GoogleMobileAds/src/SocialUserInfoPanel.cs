@@ -107,6 +107,9 @@ public class SocialUserInfoPanel : MonoBehaviour {
         Init();
 
         _userInfo = userInfo;
+        if (_avatar != null) {
+            _avatar.sprite = null;
+        }
         // A null user keeps the placeholders but still clears the stored info, which stops avatar
         // requests.
         if (userInfo != null) {
