@@ -306,11 +306,12 @@ public class SquadWindow : Window
 
         #region Начальные установки
         //создаем панель слота
-        _squadPanel = Extensions.FindRec(this.transform, "SquadPanel").gameObject.AddComponent<ArmySquadPanel>();
+        _squadPanel = Extensions.FindRec(this.transform, "SquadPanel").gameObject.RequireComponent<ArmySquadPanel>();
         _squadPanel.Init(_newArmy);
         // Drag and drop goes through a replaced interface that wraps the real army and the
         // editable copy, so drops change only the copy.
         _squadPanel.InitDragAndDrop(new ReplacedArmyInterface(army, _newArmy));
+        _squadPanel.OnArmyChanged -= _squadPanel_OnArmyChanged;
         _squadPanel.OnArmyChanged += _squadPanel_OnArmyChanged;
 
         foreach (ArmyCell cell in _squadPanel.Cells)
