@@ -225,6 +225,15 @@ public class TutorialManager
 
             GameManager.WindowManager.Create<Window>(tutorDesc.Scene, (wnd) =>
             {
+                if (_currentTutor != tutorDesc)
+                {
+                    // The tutorial ended while its window was loading.
+                    wnd.IsDeleteOnStop = true;
+                    wnd.Run();
+                    wnd.Stop();
+                    return;
+                }
+
                 wnd.Layer = 20;
                 
                 if(tutorDesc.ClickType == TutorClickType.FinishOnAnyClick)
@@ -257,11 +266,11 @@ public class TutorialManager
 
                 wnd.gameObject.SetVisible("Arrows", false);
 
-                // Reads _currentTutor here, not tutorDesc.
-                if (_currentTutor.Obj != null )
+                // Reads tutorDesc here, the tutorial this window belongs to.
+                if (tutorDesc.Obj != null )
                 {
                     wnd.gameObject.SetVisible("Arrows", true);
-                    ToolTipWindow.AutoPlace(wnd, _currentTutor.Obj.transform, tutorDesc.Arrow, string.Empty, tutorDesc.DistScale);
+                    ToolTipWindow.AutoPlace(wnd, tutorDesc.Obj.transform, tutorDesc.Arrow, string.Empty, tutorDesc.DistScale);
                 }
 
                 _tutorialWnd = wnd;
