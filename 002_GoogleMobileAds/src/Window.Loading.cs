@@ -13,6 +13,7 @@ public class LoadingScreen : Window
   public void SetFinished()
   {
     this._finished = true;
+    this._targetProgressValue = 1f;
     this._progressValue = 1f;
   }
 
@@ -53,7 +54,7 @@ public class LoadingScreen : Window
     // Fills at one full bar per second: going from 0.2 to 0.7 takes half a second.
     this._progressValue += Time.deltaTime;
     // The clamp caps the bar at the target, so the window stops only once the target itself
-    // reaches 1, whatever SetFinished set.
+    // reaches 1, which SetFinished also sets.
     this._progressValue = Mathf.Clamp(this._progressValue, 0.0f, this._targetProgressValue);
     Utils.SetProgress(this.gameObject, "Progress", this._progressValue);
     if (!this._finished || (double) this._progressValue < 1.0)
