@@ -41,8 +41,14 @@ namespace Heroes.Tests
             {'edid':'fireball_1','id':6,'unitType':'Spell','size':2,
              'skills':[{'name':'fireball','targets':'CastOnEnemies','effects':[{'specialModifier':'MagicDamage','impact':50}]}]},
             {'edid':'slow_1','id':11,'unitType':'Spell'},{'edid':'speed_1','id':12,'unitType':'Spell'},{'edid':'blind_1','id':13,'unitType':'Spell'},
-            {'edid':'bless_1','id':14,'unitType':'Spell'},{'edid':'rage_1','id':15,'unitType':'Spell'},{'edid':'sight_1','id':16,'unitType':'Spell'},
-            {'edid':'obstacle_1','id':17,'unitType':'Spell'},{'edid':'magicshield_1','id':18,'unitType':'Spell'},{'edid':'antimagic_1','id':19,'unitType':'Spell'}]}";
+            {'edid':'bless_1','id':14,'unitType':'Spell'},
+            {'edid':'rage_1','id':15,'unitType':'Spell','size':1,
+             'skills':[{'name':'rage','targets':'CastOnAllies','rounds':2,'effects':[{'specialModifier':'Rage','impact':0.3}]}]},
+            {'edid':'sight_1','id':16,'unitType':'Spell'},
+            {'edid':'obstacle_1','id':17,'unitType':'Spell'},{'edid':'magicshield_1','id':18,'unitType':'Spell'},{'edid':'antimagic_1','id':19,'unitType':'Spell'},
+            {'edid':'priest_1','id':7,'unitType':'Unit','attackType':'Ranged','hp':50,'size':1,'stats':{'damageMin':5,'damageMax':5},
+             'skills':[{'name':'resurrect','targets':'CastOnAllies','effects':[{'specialModifier':'Resurrection','impact':1}]},
+                       {'name':'bless','targets':'CastOnAllies','rounds':2,'effects':[{'statsModifier':{'damageMin':5,'damageMax':5}}]}]}]}";
 
         public BattleBalance()
         {
@@ -244,6 +250,36 @@ namespace Heroes.Tests
             // One spell a turn, and only with enough points.
             Assert.Throws<BattleLogicException>(() => Execute(ctrl, Attacker,
                 new BattleCmdSpellCast { Spell = fireball, DestPlayerId = Defender, DestCell = 12 }));
+        }
+
+        [Fact]
+        public void AResurrectionIsRefusedOnALivingAllyAndOnAnEmptyCell()
+        {
+            var ctrl = StartServerBattle(Player(Attacker, "5:priest_1", "6:swordsman_1"), Player(Defender, "5:swordsman_1"));
+
+            Assert.Throws<BattleLogicException>(() => Execute(ctrl, Attacker,
+                new BattleCmdAbilityUsage { SrcCell = 5, DestPlayerId = Attacker, DestCell = 6, AbilityId = 0 }));
+            Assert.Throws<BattleLogicException>(() => Execute(ctrl, Attacker,
+                new BattleCmdAbilityUsage { SrcCell = 5, DestPlayerId = Attacker, DestCell = 7, AbilityId = 0 }));
+        }
+
+        [Fact]
+        public void ARagedUnitKeepsItsRageBonusWhenBlessedAfter()
+        {
+            var attacker = Player(Attacker, "5:priest_1", "6:swordsman_1");
+            var rage = new Unit("rage_1");
+            attacker.AvailableUnits.Add(rage);
+            var ctrl = StartServerBattle(attacker, Player(Defender, "5:swordsman_1"));
+            ctrl.FindPlayer(Attacker).SpellPoints = 1;
+            BattleCell raged = ctrl.FindPlayer(Attacker).GetCell(6);
+
+            Execute(ctrl, Attacker, new BattleCmdSpellCast { Spell = rage, DestPlayerId = Attacker, DestCell = 6 });
+            Assert.Equal(70, raged.Hp);   // 30 % of 100 paid for 30 more damage
+            Execute(ctrl, Attacker, new BattleCmdAbilityUsage { SrcCell = 5, DestPlayerId = Attacker, DestCell = 6, AbilityId = 1 });
+
+            Assert.Equal(70, raged.Hp);
+            Assert.Equal(30, raged.RageDamageBoost);
+            Assert.Equal(55, raged.CurrentStats.DamageMin);   // 20 + 30 rage + 5 bless
         }
 
         [Fact]

@@ -96,6 +96,27 @@ namespace Heroes.Tests
         }
 
         [Fact]
+        public void TheWindowsPlayerStartsWithoutAScreenSizeOnItsCommandLine()
+        {
+            // Host.Start's scene on the Windows player; the test's command line has no -screen-width
+            Resources.RootFolder = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources");
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            Application.isPlaying = true;
+            var engine = new GameObject("GameEngine");
+            engine.SetActive(false);
+            engine.AddComponent<GameEngine>();
+            var manager = new GameObject("GameManager");
+            manager.SetActive(false);
+            manager.AddComponent<CachedPrefabs>().Prefabs = new List<GameObject>();
+            manager.AddComponent<GameManager>();
+
+            FrameLoop.OpenScene(engine, manager);
+
+            Assert.NotNull(GameManager.WindowManager);
+            Assert.NotNull(GameManager.DownloadManager);
+        }
+
+        [Fact]
         public void TheShopsInAppItemIsOfferedByTheStoreAndStaysUnpaid()
         {
             Heroes.Host.Host.Start("ws://127.0.0.1:7000/");

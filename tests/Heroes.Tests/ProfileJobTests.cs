@@ -187,6 +187,24 @@ namespace Heroes.Tests
         }
 
         [Fact]
+        public void AHireThatShrinksACellKeepsOnlyTheNewCountAndRefundsTheRest()
+        {
+            // the hire's own split of old and new layout (the camps hold one unit a cell; a reserve many)
+            var before = new ArmySquad();
+            before.SetCellData(5, new BuildQueueElem { Item = new Unit("swordsman_1"), Count = 10 });
+            var after = new ArmySquad();
+            after.SetCellData(5, new BuildQueueElem { Item = new Unit("swordsman_1"), Count = 6 });
+            ArmySquad kept;
+            ArmySquad toHire;
+            ItemStorage refund;
+            HireArmyRequest.ComputeArmyToHire(before, after, out kept, out toHire, out refund);
+
+            Assert.Equal(6, kept.GetCellData(5).Count);
+            Assert.True(toHire.IsEmpty());
+            Assert.Equal(20, refund.GetItemCount(CurrencyItem.Gold));   // half the price of the 4 dismissed
+        }
+
+        [Fact]
         public void ResearchAUnit()
         {
             _me.Execute(new StartUnitUpgradeRequest { Id = Building(Mine, "barracks").NetId, UnitType = "swordsman" },

@@ -104,6 +104,22 @@ namespace Heroes.Tests
         }
 
         [Fact]
+        public void AKillCounterCountsOnlyTheUnitsItsFiltersName()
+        {
+            // as the counter's JSON leaves them: the attack and unit types not given stay None
+            var counter = new KillUnits { SrcUnitFilter = new UnitFilter { UnitType = UnitType.Unit }, DestUnitFilter = new UnitFilter { Edid = "archer_1" } };
+            counter.Activate(this);
+
+            var swordsman = new UnitBalanceData { Edid = "swordsman_1", Type = "swordsman", UnitType = UnitType.Unit, AttackType = AttackType.Melee };
+            var archer = new UnitBalanceData { Edid = "archer_1", Type = "archer", UnitType = UnitType.Unit, AttackType = AttackType.Ranged };
+            Publish(new HpChanged { SrcPlayerId = Me, DestPlayerId = Enemy, SrcUnit = swordsman, DestUnit = archer, HpBefore = 5, HpAfter = 0 });
+            Publish(new HpChanged { SrcPlayerId = Me, DestPlayerId = Enemy, SrcUnit = archer, DestUnit = swordsman, HpBefore = 5, HpAfter = 0 });
+            counter.Deactivate();
+
+            Assert.Equal(new[] { 1 }, _scores);
+        }
+
+        [Fact]
         public void ExperienceScoresOnlyWhenEarned()
         {
             var counter = new EarnExp();
