@@ -1,152 +1,240 @@
-using System.Collections.Generic;
+using System;
+using System.Linq;
+using Heroes.Common.Game;
+using Heroes.Common.Balance.Skills;
+using Heroes.Common.NetworkFramework;
 using Newtonsoft.Json;
 
 namespace Heroes.Common.Balance
 {
-	/// <summary>
-	/// A unit matches only if it passes every criterion that is set. Unset criteria are ignored.
-	/// </summary>
-	public class UnitFilter
-	{
-		[JsonProperty("edid")]
-		public string Edid { get; set; }
+    /// <summary>
+    /// Balance entry for one unit type at one level. Json.NET creates it with the default
+    /// constructor, fills it, then runs OnDeserialized.
+    /// </summary>
+    public class UnitBalanceData : IGenericBalanceDataWithLevel
+    {
+        [JsonProperty("edid")]
+        public string Edid { get; set; }
 
-		[JsonProperty("edidList")]
-		public List<string> EdidList { get; set; }
+        [JsonProperty("id")]
+        public int Id { get; set; }
 
-		[JsonProperty("attackType")]
-		public AttackType AttackType { get; set; }
+        [JsonProperty("disabled")]
+        public bool Disabled { get; set;}
+        
+        [JsonIgnore]
+        public string Type { get; set; }
 
-		[JsonProperty("unitType")]
-		public UnitType UnitType { get; set; }
+        [JsonIgnore]
+        public int Level { get; set; }
 
-		public bool IsMatches(UnitBalanceData unit)
-		{
-			// Edid may name either the unit's Type or its Edid.
-			if (!string.IsNullOrEmpty(Edid) && Edid != unit.Type && Edid != unit.Edid)
-			{
-				return false;
-			}
+        [JsonProperty("damageAnim")]
+        public string DamageAnim { get; set; }
 
-			// This is a flag test: the unit matches if it shares any bit with the filter. Any
-			// turns the check off.
-			if (AttackType != AttackType.Any && AttackType != AttackType.None && (AttackType & unit.AttackType) == 0)
-			{
-				return false;
-			}
+        [JsonProperty("damageSound")]
+        public string DamageSound { get; set; }
 
-			if (UnitType != UnitType.Any && UnitType != UnitType.None && (UnitType & unit.UnitType) == 0)
-			{
-				return false;
-			}
+        [JsonProperty("buildTime")]
+        public Time BuildTime { get; set; }
 
-			// A null list places no restriction, but an empty list rejects every unit.
-			if (EdidList != null && EdidList.Find(x => x == unit.Type || x == unit.Edid) == null)
-			{
-				return false;
-			}
+        [JsonProperty("buildPrice")]
+        public ItemStorage BuildPrice { get; set; }
 
-			return true;
-		}
-	}
+        [JsonProperty("upgradeTime")]
+        public Time UpgradeTime { get; set; }
 
-	public class UnitStats
-	{
-		[JsonProperty("damageMin")]
-		public int DamageMin { get; set; }
+        [JsonProperty("upgradePrice")]
+        public ItemStorage UpgradePrice { get; set; }
 
-		[JsonProperty("damageMax")]
-		public int DamageMax { get; set; }
+        [JsonProperty("upgradeExp")]
+        public int UpgradeExp { get; set; }
 
-		[JsonProperty("cooldown")]
-		public int Cooldown { get; set; }
+        /// <summary>
+        /// Computed from UnitType on every read. It has no setter, so JSON input cannot set it. Any
+        /// unit type not listed maps to ArmySlotType.Unknown.
+        /// </summary>
+        public ArmySlotType SlotType
+        {
+            get
+            {
+                switch (UnitType)
+                {
+                    case UnitType.Unit: return ArmySlotType.Small;
+                    case UnitType.Weapon: return ArmySlotType.Big;
+                    case UnitType.Spell: return ArmySlotType.Spell;
+                    case UnitType.Fortification: return ArmySlotType.Fortification;
+                    default: return ArmySlotType.Unknown;
+                }
+            }
+        }
 
-		[JsonProperty("criticalStrikeAmount")]
-		public decimal CriticalStrikeAmount { get; set; }
+        [JsonProperty("unitType")]
+        public UnitType UnitType { get; set; }
 
-		[JsonProperty("criticalStrikeProbability")]
-		public decimal CriticalStrikeProbability { get; set; }
+        [JsonProperty("magicSchool")]
+        public MagicSchool MagicSchool { get; set; }
 
-		[JsonProperty("counterStrikeAmount")]
-		public decimal CounterStrikeAmount { get; set; }
+        [JsonIgnore]
+        public Skill MagicSchoolHeroSkill { get; set; }
 
-		public UnitStats()
-		{
-		}
+        [JsonProperty("magicSchoolLevel")]
+        public int MagicSchoolLevel { get; set; }
 
-		public UnitStats(UnitStats other)
-		{
-			LoadFrom(other);
-		}
+        [JsonProperty("attackType")]
+        public AttackType AttackType { get; set; }
 
-		public void LoadFrom(UnitStats other)
-		{
-			DamageMin = other.DamageMin;
-			DamageMax = other.DamageMax;
-			Cooldown = other.Cooldown;
-			CriticalStrikeAmount = other.CriticalStrikeAmount;
-			CriticalStrikeProbability = other.CriticalStrikeProbability;
-			CounterStrikeAmount = other.CounterStrikeAmount;
-		}
+        [JsonProperty("allowedTargets")]
+        public UnitPriorityGroup[] AllowedTargets { get; set; }
 
-		/// <summary>
-		/// Adds the modifier's values. Positive damage never drops below 1 and zero damage stays
-		/// zero, so DamageMin 5 with -10 gives 1. Other stats are not clamped and may go negative.
-		/// </summary>
-		public void Apply(UnitStats stats)
-		{
-			DamageMin = ModifyNonZeroPositiveStat(DamageMin, stats.DamageMin);
-			DamageMax = ModifyNonZeroPositiveStat(DamageMax, stats.DamageMax);
-			Cooldown = ModifyStat(Cooldown, stats.Cooldown);
-			CriticalStrikeAmount = ModifyStat(CriticalStrikeAmount, stats.CriticalStrikeAmount);
-			CriticalStrikeProbability = ModifyStat(CriticalStrikeProbability, stats.CriticalStrikeProbability);
-			CounterStrikeAmount = ModifyStat(CounterStrikeAmount, stats.CounterStrikeAmount);
-		}
-		
-		int ModifyNonZeroPositiveStat(int oldValue, int modifier)
-		{
-			if (oldValue > 0)
-			{
-				return System.Math.Max(oldValue + modifier, 1);
-			}
+        [JsonProperty("priorityTargets")]
+        public UnitPriorityGroup[] PriorityTargets { get; set; }
 
-			return 0;
-		}
+        [JsonProperty("stats")]
+        public UnitStats Stats { get; set; }
 
-		/// <summary>
-		/// Positive values floor at 1 after scaling, and zero stays zero.
-		/// </summary>
-		int ModifyNonZeroPositiveStat(int oldValue, int modifier, decimal multiplier)
-		{
-			if (oldValue > 0)
-			{
-				return (int)System.Math.Max((decimal)oldValue * multiplier + modifier, 1m);
-			}
+        [JsonProperty("hp")]
+        public int Hp { get; set; }
 
-			return 0;
-		}
+        [JsonProperty("cooldownAtStart")]
+        public int CooldownAtStart { get; set; }
 
-		/// <summary>
-		/// The cast truncates toward zero: 3 * 1.5 + 0 gives 4.
-		/// </summary>
-		int ModifyPositiveStat(int oldValue, int modifier, decimal multiplier)
-		{
-			return (int)System.Math.Max((decimal)oldValue * multiplier + modifier, 0m);
-		}
+        [JsonProperty("size")]
+        public int Size { get; set; }
 
-		int ModifyStat(int oldValue, int modifier, decimal multiplier)
-		{
-			return (int)((decimal)oldValue * multiplier + modifier);
-		}
+        [JsonProperty("loot")]
+        public int Loot { get; set; }
 
-		int ModifyStat(int oldValue, int modifier)
-		{
-			return oldValue + modifier;
-		}
+        [JsonProperty("energyAtStart")]
+        public int EnergyAtStart { get; set; }
 
-		decimal ModifyStat(decimal oldValue, decimal modifier)
-		{
-			return oldValue + modifier;
-		}
-	}
+        [JsonProperty("energyCapacity")]
+        public int EnergyCapacity { get; set; }
+
+        [JsonProperty("energyRestorePerTurn")]
+        public int EnergyRestorePerTurn { get; set; }
+
+        [JsonProperty("skills")]
+        public UnitSkill[] Skills { get; set; }
+
+        [JsonProperty("doubleStrike")]
+        public bool DoubleStrike { get; set; }
+
+        [JsonProperty("targetsCount")]
+        public int TargetsCount { get; set; }
+
+        [JsonProperty("damageAbsorberAuraPercent")]
+        public decimal DamageAbsorberAuraPercent { get; set; }
+
+        [JsonProperty("damageAbsorberAuraMaxDamage")]
+        public int DamageAbsorberAuraMaxDamage { get; set; }
+
+        [JsonProperty("splashDamageAmount")]
+        public decimal SplashDamageAmount { get; set; }
+
+        [JsonProperty("splashDamageType")]
+        public SplashDamageType SplashDamageType { get; set; }
+
+        [JsonProperty("ranging")]
+        public bool Ranging { get; set; }
+
+        [JsonProperty("hero_defence_skill")]
+        public string HeroDefenceSkill { get; set; }
+
+        [JsonProperty("hero_attack_skill")]
+        public string HeroAttackSkill { get; set; }
+
+        [JsonProperty("estimatedPower")]
+        public int EstimatedPower { get; set; }
+
+        [JsonProperty("battleExp")]
+        public int BattleExp { get; set; }
+
+        /// <summary>
+        /// These defaults apply when a JSON key is absent: one target per attack, and empty arrays
+        /// so Skills, AllowedTargets and PriorityTargets can be looped without null checks.
+        /// </summary>
+        public UnitBalanceData()
+        {
+            TargetsCount = 1;
+            Stats = new UnitStats();
+            Skills = new UnitSkill[0];
+            AllowedTargets = new UnitPriorityGroup[0];
+            PriorityTargets = new UnitPriorityGroup[0];
+        }
+
+        /// <summary>
+        /// Spells have no primary attack; every other unit type does.
+        /// </summary>
+        [JsonIgnore]
+        public bool PrimaryAttackEnabled
+        {
+            get
+            {
+                return (UnitType != UnitType.Spell);
+            }
+        }
+
+        /// <summary>
+        /// An empty AllowedTargets list allows every target. Otherwise a target passes if any entry
+        /// matches its UnitType or its Type, so one entry can admit a whole category or a single
+        /// unit type.
+        /// </summary>
+        public bool IsTargetAllowed(UnitBalanceData target)
+        {
+            if (AllowedTargets.Length == 0)
+            {
+                return true;
+            }
+
+            return AllowedTargets.Where(x => x.UnitType == target.UnitType).Count() > 0 ||
+                AllowedTargets.Where(x => x.Type == target.Type).Count() > 0;
+        }
+
+        public string GetEdid()
+        {
+            return Edid;
+        }
+
+        public int GetId()
+        {
+            return Id;
+        }
+
+        public void SetId(int id)
+        {
+            Id = id;
+        }
+
+        public void SetEdid(string edid)
+        {
+            Edid = edid;
+        }
+
+        /// <summary>
+        /// Sets only edid, a build price of 5 gold and a build time of 10 seconds. Everything else
+        /// keeps the constructor defaults.
+        /// </summary>
+        public void FillSampleData()
+        {
+            Edid = "unit_1";
+
+            BuildPrice = new ItemStorage();
+            BuildPrice.Add(CurrencyItem.Gold, 5);
+            BuildTime = Time.FromSeconds(10);
+        }
+
+        /// <summary>
+        /// Runs after all JSON properties are set, so each skill is initialized with a fully
+        /// populated owner. With no "skills" key the loop sees the constructor's empty array and
+        /// does nothing.
+        /// </summary>
+        [System.Runtime.Serialization.OnDeserialized]
+        public void OnDeserialized(System.Runtime.Serialization.StreamingContext context)
+        {
+            foreach (var x in this.Skills)
+            {
+                x.Initialize(this);
+            }
+        }
+    }
 }
