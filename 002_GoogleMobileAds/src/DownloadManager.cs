@@ -262,10 +262,10 @@ public class DownloadManager : MonoBehaviour
         else if (_loadingBundles.Count > 0)
         {
             var value = 1.0f;
-            foreach (var wrWwww in _loadingBundles.Values)
+            foreach (var request in _loadingBundles.Values)
             {
-                if (wrWwww != null)
-                    value = Mathf.Min(value, wrWwww.downloadProgress);
+                if (request != null)
+                    value = Mathf.Min(value, request.downloadProgress);
             }
             progress = value;
             progressText = GameEngine.Localization.GetTextForce("load_progress_downloading_data");

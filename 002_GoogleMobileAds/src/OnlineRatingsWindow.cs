@@ -156,10 +156,10 @@ public class OnlineRatingsWindow : Window
         foreach (var queueEntry in entries)
         {
             GameObject go = CreateQueueElement();
-            OnlineRatingEntry enregyPanel = go.AddComponent<OnlineRatingEntry>();
+            OnlineRatingEntry ratingEntry = go.AddComponent<OnlineRatingEntry>();
 
             Utils.SetText(go, "Place", place.ToString());
-            enregyPanel.Init(queueEntry);
+            ratingEntry.Init(queueEntry);
             ++place;
         }
     }

@@ -82,8 +82,8 @@ public class ResourceCartManager : MapObjectComponent
                     // The gold popup and sound only play when gold was actually sent.
                     if (gold > 0)
                     {
-                        GameObject effectsContanier = MapObject.Map.Effects.FindChild("AddResourcesEffect").gameObject;
-                        GameObject effect = Instantiate(effectsContanier) as GameObject;
+                        GameObject effectTemplate = MapObject.Map.Effects.FindChild("AddResourcesEffect").gameObject;
+                        GameObject effect = Instantiate(effectTemplate) as GameObject;
                         effect.transform.SetParent(this.transform, false);
                         effect.SetActive(true);
                         Vector3 oldPosition = cart.position;

@@ -44,8 +44,8 @@ public class ResourceStorage : MapObjectComponent, ISelectable
     private void UpdateVisual()
     {
         // The fill indicator shows how full the player's gold storage is.
-        var rri = gameObject.RequireComponent<ResourceMineVisual>();
-        rri.Init(() =>
+        var mineVisual = gameObject.RequireComponent<ResourceMineVisual>();
+        mineVisual.Init(() =>
         {
             ItemStorage amount = GameManager.NetworkConnection.PrivateProfile.Items;
             ItemStorage capacity = GameManager.NetworkConnection.PrivateProfile.Capacity;

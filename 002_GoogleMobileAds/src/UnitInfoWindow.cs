@@ -268,10 +268,10 @@ internal class UnitInfoWindow : StartContractBaseWindow
                 UnitBalanceData levelData = Heroes.Common.Balance.Balance.UnitsBalance.GetData(maxLevelUnit.Type, i);
                 UnitBalanceData prevLevelData = Heroes.Common.Balance.Balance.UnitsBalance.GetData(maxLevelUnit.Type, i - 1);
                 var skillsHandler_i = GetSkills(levelData, false);
-                var skillsHandler_i_minus_1 = GetSkills(prevLevelData, false);
+                var prevLevelSkills = GetSkills(prevLevelData, false);
                 foreach (var nextSkill in skillsHandler_i)
                 {
-                    if (skillsHandler_i_minus_1.Find(u => u.SkillName == nextSkill.SkillName) == null)
+                    if (prevLevelSkills.Find(u => u.SkillName == nextSkill.SkillName) == null)
                     {
                         nextSkill.SkillType = "Mastery";
                         // Add throws on a duplicate key, but each pass creates fresh handler

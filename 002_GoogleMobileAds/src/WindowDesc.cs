@@ -16,9 +16,9 @@ public struct WindowDesc
         {
             // The path must contain '/'. Only the first two segments are used, so "A/B/C" gives
             // scene A and object B.
-            string[] array = value.Split('/');
-            SceneName = array[0];
-            ObjName = array[1];
+            string[] parts = value.Split('/');
+            SceneName = parts[0];
+            ObjName = parts[1];
         }
     }
 

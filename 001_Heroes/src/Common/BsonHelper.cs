@@ -106,7 +106,7 @@ namespace Heroes.Common {
                 NullValueHandling = NullValueHandling.Ignore,
                 TypeNameHandling = TypeNameHandling.Auto,
                 TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
-                ContractResolver = new CustomContractReslover(),
+                ContractResolver = new CustomContractResolver(),
                 Converters = converters
             };
         }

@@ -26,7 +26,7 @@ namespace Heroes.Library {
 			_socket.OnOpen += (sender, e) => OnOpened();
 			_socket.OnClose += (sender, e) => OnClosed();
 			_socket.OnMessage += (sender, e) => OnMessage(e.RawData);
-			_socket.OnError += (serner, e) => OnError(e.Message);
+			_socket.OnError += (sender, e) => OnError(e.Message);
 			// Routes library log output into log4net. TRACE goes to Debug, since ILog has no trace
 			// level.
 			_socket.Log.Output = (logData, path) =>

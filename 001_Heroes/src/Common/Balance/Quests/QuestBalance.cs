@@ -23,28 +23,28 @@ namespace Heroes.Common.Balance.Quests
 
 		public void Process(IQuestExecutionContext context)
 		{
-			string s = "";
+			string lastChangedEdid = "";
 			// Passes repeat until no quest reports a change, since one quest changing can let
-			// another close or activate. Capped at 1000 passes. s keeps the Edid of the last quest
-			// that changed, for the error log.
+			// another close or activate. Capped at 1000 passes. lastChangedEdid keeps the Edid of the last
+			// quest that changed, for the error log.
 			for (int i = 0; i < 1000; ++i)
 			{
-				bool flag = false;
+				bool anyChanged = false;
 				foreach (var quest in Data)
 				{
 					if (quest.Process(context))
 					{
-						s = quest.GetEdid();
-						flag = true;
+						lastChangedEdid = quest.GetEdid();
+						anyChanged = true;
 					}
 				}
 
 				//closed some quest - try again to close or activate other quests
-				if (!flag)
+				if (!anyChanged)
 					return;
 			}
 
-			log.Error(string.Format("too much quest processing iterations, may be dead loop? check quest: {0}", s));
+			log.Error(string.Format("too much quest processing iterations, may be dead loop? check quest: {0}", lastChangedEdid));
 		}
 	}
 }

@@ -7,7 +7,7 @@ using System.Reflection;
 using Heroes.Common.NetworkFramework;
 
 namespace Heroes.Common {
-    public class CustomContractReslover : DefaultContractResolver {
+    public class CustomContractResolver : DefaultContractResolver {
         protected override List<MemberInfo> GetSerializableMembers(Type objectType) {
             var derMembers = base.GetSerializableMembers(objectType);
             var result = new List<MemberInfo>();
