@@ -40,7 +40,7 @@ public class LoadingScreen : Window
   public bool IsAnimating()
   {
     // Exact equality is reachable because OnUpdate clamps the value onto the target.
-    return (double) this._progressValue != (double) this._targetProgressValue;
+    return this._progressValue != this._targetProgressValue;
   }
 
   protected override void OnInitialize()
@@ -57,7 +57,7 @@ public class LoadingScreen : Window
     // reaches 1, which SetFinished also sets.
     this._progressValue = Mathf.Clamp(this._progressValue, 0.0f, this._targetProgressValue);
     Utils.SetProgress(this.gameObject, "Progress", this._progressValue);
-    if (!this._finished || (double) this._progressValue < 1.0)
+    if (!this._finished || this._progressValue < 1.0)
       return;
     this.Stop();
   }
