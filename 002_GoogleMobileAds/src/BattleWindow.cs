@@ -192,11 +192,11 @@ public class BattleWindow : Window, IBattleCallback
 	public PlayerLogic FindEnemyFor(PlayerLogic player)
 	{
 		PlayerLogic displayedPlayer = player;
-		foreach (PlayerLogic player2 in _battleLogic.BattleController.Players)
+		foreach (PlayerLogic otherPlayer in _battleLogic.BattleController.Players)
 		{
-			if (player2 != player)
+			if (otherPlayer != player)
 			{
-				displayedPlayer = player2;
+				displayedPlayer = otherPlayer;
 				break;
 			}
 		}
@@ -235,11 +235,11 @@ public class BattleWindow : Window, IBattleCallback
 		_serverBattleCallback = new ServerBattleCallback(_battleLogic.BattleController);
 		PlayerLogic my = _battleLogic.MyPlayerLogic;
 		PlayerLogic enemy = my;
-		foreach (PlayerLogic player2 in _battleLogic.BattleController.Players)
+		foreach (PlayerLogic player in _battleLogic.BattleController.Players)
 		{
-			if (player2 != my)
+			if (player != my)
 			{
-				enemy = player2;
+				enemy = player;
 				break;
 			}
 		}
@@ -278,11 +278,11 @@ public class BattleWindow : Window, IBattleCallback
 		}
 		foreach (KeyValuePair<PlayerLogic, ArmySquadPanel> armyPanel in _armyPanels)
 		{
-			using (IEnumerator<ArmyCell> enumerator3 = armyPanel.Value.Cells.GetEnumerator())
+			using (IEnumerator<ArmyCell> cellEnumerator = armyPanel.Value.Cells.GetEnumerator())
 			{
-				while (enumerator3.MoveNext())
+				while (cellEnumerator.MoveNext())
 				{
-					ArmyCell cell = enumerator3.Current;
+					ArmyCell cell = cellEnumerator.Current;
 					BattleCellState battleCellState = cell.gameObject.AddComponent<BattleCellState>();
 					battleCellState.Init(this, armyPanel.Key, cell.CellId);
 					if (_battleLogic.IsReplayMode)
@@ -330,12 +330,12 @@ public class BattleWindow : Window, IBattleCallback
 										RegisterChild(wnd);
 										PrivateProfile profile = GameManager.NetworkConnection.PrivateProfile;
 										ArmyReserve army = new ArmyReserve();
-										int num = 0;
-										using (List<Unit>.Enumerator enumerator22 = sortedUnits.GetEnumerator())
+										int cellId = 0;
+										using (List<Unit>.Enumerator unitEnumerator = sortedUnits.GetEnumerator())
 										{
-											while (enumerator22.MoveNext())
+											while (unitEnumerator.MoveNext())
 											{
-												Unit unit = enumerator22.Current;
+												Unit unit = unitEnumerator.Current;
 												GameObject go = wnd.AddButton(unit.ToString(), delegate
 												{
 													wnd.Stop();
@@ -348,9 +348,9 @@ public class BattleWindow : Window, IBattleCallback
 												// the reserve; the reserve only feeds the button
 												// graphics.
 												army.AddUnitToArmy(unit, int.MaxValue);
-												ArmyCell component2 = go.RequireComponent<ArmyCell>();
-												component2.Init(null, army, num);
-												num++;
+												ArmyCell slot = go.RequireComponent<ArmyCell>();
+												slot.Init(null, army, cellId);
+												cellId++;
 												go.SetVisible("DonatePanel", false);
 											}
 										}
@@ -381,13 +381,13 @@ public class BattleWindow : Window, IBattleCallback
 								{
 									RegisterChild(wnd);
 									ArmyReserve armyReserve = new ArmyReserve();
-									int num2 = 0;
-									using (List<Unit>.Enumerator enumerator23 = sortedUnits.GetEnumerator())
+									int cellId = 0;
+									using (List<Unit>.Enumerator unitEnumerator = sortedUnits.GetEnumerator())
 									{
-										while (enumerator23.MoveNext())
+										while (unitEnumerator.MoveNext())
 										{
-											Unit unit = enumerator23.Current;
-											GameObject gameObject = wnd.AddButton(unit.ToString(), delegate
+											Unit unit = unitEnumerator.Current;
+											GameObject button = wnd.AddButton(unit.ToString(), delegate
 											{
 												wnd.Stop();
 												BattleCmdUseDonatedUnit battleCmdUseDonatedUnit = new BattleCmdUseDonatedUnit();
@@ -400,10 +400,10 @@ public class BattleWindow : Window, IBattleCallback
 												_battleLogic.ExecuteCmd(battleCmdUseDonatedUnit);
 											});
 											armyReserve.AddUnitToArmy(unit, int.MaxValue);
-											ArmyCell slot = gameObject.RequireComponent<ArmyCell>();
-											slot.Init(null, armyReserve, num2);
-											num2++;
-											gameObject.SetVisible("DonatePanel", false);
+											ArmyCell slot = button.RequireComponent<ArmyCell>();
+											slot.Init(null, armyReserve, cellId);
+											cellId++;
+											button.SetVisible("DonatePanel", false);
 										}
 									}
 								});
@@ -472,33 +472,33 @@ public class BattleWindow : Window, IBattleCallback
 		{
 			SelectCell(null);
 		});
-		GameObject gameObject3 = base.transform.ForceFindRec("EnemyInfoPanel").gameObject;
-		GameObject gameObject4 = base.transform.ForceFindRec("MyInfoPanel").gameObject;
+		GameObject enemyInfoPanel = base.transform.ForceFindRec("EnemyInfoPanel").gameObject;
+		GameObject myInfoPanel = base.transform.ForceFindRec("MyInfoPanel").gameObject;
 		if (_battleLogic.BattleController.BattleType is BattleType.PveBattle)
 		{
-			gameObject3.SetTextId("PlayerName", "battle_window/pve_enemy");
+			enemyInfoPanel.SetTextId("PlayerName", "battle_window/pve_enemy");
 		}
 		else
 		{
-			GameUtils.SetPlayerInfo(GameManager.NetworkConnection, gameObject3, enemy.Player.PlayerId, null);
+			GameUtils.SetPlayerInfo(GameManager.NetworkConnection, enemyInfoPanel, enemy.Player.PlayerId, null);
 		}
-		GameUtils.SetPlayerInfo(GameManager.NetworkConnection, gameObject4, my.Player.PlayerId, null);
-		gameObject4.SetVisible("HeroTentIcon", false);
-		gameObject4.SetVisible("CastleIcon", false);
-		gameObject3.SetVisible("HeroTentIcon", false);
-		gameObject3.SetVisible("CastleIcon", false);
-		gameObject4.SetVisible("LootPanel", false);
-		gameObject3.SetVisible("LootPanel", false);
-		gameObject4.SetVisible("RewardPanel", false);
-		gameObject3.SetVisible("RewardPanel", false);
-		gameObject4.SetVisible("ArmySizePanel", false);
-		gameObject3.SetVisible("ArmySizePanel", false);
-		gameObject4.SetVisible("SupportSizePanel", false);
-		gameObject3.SetVisible("SupportSizePanel", false);
+		GameUtils.SetPlayerInfo(GameManager.NetworkConnection, myInfoPanel, my.Player.PlayerId, null);
+		myInfoPanel.SetVisible("HeroTentIcon", false);
+		myInfoPanel.SetVisible("CastleIcon", false);
+		enemyInfoPanel.SetVisible("HeroTentIcon", false);
+		enemyInfoPanel.SetVisible("CastleIcon", false);
+		myInfoPanel.SetVisible("LootPanel", false);
+		enemyInfoPanel.SetVisible("LootPanel", false);
+		myInfoPanel.SetVisible("RewardPanel", false);
+		enemyInfoPanel.SetVisible("RewardPanel", false);
+		myInfoPanel.SetVisible("ArmySizePanel", false);
+		enemyInfoPanel.SetVisible("ArmySizePanel", false);
+		myInfoPanel.SetVisible("SupportSizePanel", false);
+		enemyInfoPanel.SetVisible("SupportSizePanel", false);
 		_attacker = my;
 		_defender = enemy;
-		_attackerInfoPanel = gameObject4;
-		_defenderInfoPanel = gameObject3;
+		_attackerInfoPanel = myInfoPanel;
+		_defenderInfoPanel = enemyInfoPanel;
 		// In raids the attacker panel must belong to the priority player, so the players and info
 		// panels are swapped when the local player is not it.
 		if (_battleLogic.BattleController.BattleType is BattleType.RaidBattle)
@@ -516,19 +516,19 @@ public class BattleWindow : Window, IBattleCallback
 		}
 		else if (_battleLogic.BattleController.BattleType is BattleType.PveBattle)
 		{
-			gameObject4.SetVisible("HeroTentIcon", true);
-			gameObject3.SetVisible("HeroTentIcon", true);
-			gameObject3.SetVisible("RewardPanel", true);
+			myInfoPanel.SetVisible("HeroTentIcon", true);
+			enemyInfoPanel.SetVisible("HeroTentIcon", true);
+			enemyInfoPanel.SetVisible("RewardPanel", true);
 		}
 		else if (_battleLogic.BattleController.BattleType is BattleType.OnlineBattle)
 		{
-			gameObject4.SetVisible("HeroTentIcon", true);
-			gameObject3.SetVisible("HeroTentIcon", true);
+			myInfoPanel.SetVisible("HeroTentIcon", true);
+			enemyInfoPanel.SetVisible("HeroTentIcon", true);
 		}
 		else
 		{
-			gameObject4.SetVisible("HeroTentIcon", true);
-			gameObject3.SetVisible("HeroTentIcon", true);
+			myInfoPanel.SetVisible("HeroTentIcon", true);
+			enemyInfoPanel.SetVisible("HeroTentIcon", true);
 		}
 		if (_attacker != null && _defender != null && _battleLogic.BattleController.BattleType is BattleType.RaidBattle)
 		{
@@ -665,8 +665,8 @@ public class BattleWindow : Window, IBattleCallback
 			SelectCell(null);
 		});
 		_autoMoveActive = false;
-		Toggle componentImpl = base.transform.ForceFindRec("AutoMove").GetComponent<Toggle>();
-		if (componentImpl != null)
+		Toggle autoMoveToggle = base.transform.ForceFindRec("AutoMove").GetComponent<Toggle>();
+		if (autoMoveToggle != null)
 		{
 			bool showToggle = false;
 			Quest data = Balance.QuestBalance.GetData("tutorial_automove");
@@ -676,9 +676,9 @@ public class BattleWindow : Window, IBattleCallback
 			}
 			// The toggle appears only after the auto-move quest is done, outside replays, and in
 			// online or adventure map battles or with cheats.
-			componentImpl.gameObject.SetVisible(!_battleLogic.IsReplayMode && showToggle && (_battleLogic.BattleController.BattleType.Type == BattleTypeId.Online || _battleLogic.BattleController.BattleType.Type == BattleTypeId.Pve || Cheats.Enabled));
-			componentImpl.gameObject.SetToggleActive(false);
-			componentImpl.gameObject.ApplyClickAction(delegate(bool isOn)
+			autoMoveToggle.gameObject.SetVisible(!_battleLogic.IsReplayMode && showToggle && (_battleLogic.BattleController.BattleType.Type == BattleTypeId.Online || _battleLogic.BattleController.BattleType.Type == BattleTypeId.Pve || Cheats.Enabled));
+			autoMoveToggle.gameObject.SetToggleActive(false);
+			autoMoveToggle.gameObject.ApplyClickAction(delegate(bool isOn)
 			{
 				// Auto-move needs VIP; for non-VIP players the toggle is switched back off.
 				if (_battleLogic.MyPlayerLogic.Player.VipActivated)
@@ -688,7 +688,7 @@ public class BattleWindow : Window, IBattleCallback
 				}
 				else if (isOn)
 				{
-					componentImpl.isOn = false;
+					autoMoveToggle.isOn = false;
 					GameManager.PopupMessages.ShowMessage(PopupMessageType.Error, GameEngine.Localization.GetTextForce("popup_message_automove_vip_required"), 2f);
 				}
 			});
@@ -701,7 +701,7 @@ public class BattleWindow : Window, IBattleCallback
 	private IEnumerator PlayIntroAnim()
 	{
 		_battleState = BattleState.Intro;
-		float starTime = Time.time;
+		float startTime = Time.time;
 		base.gameObject.PlayAnimation("Intro");
 		foreach (KeyValuePair<PlayerLogic, ArmySquadPanel> armyPanel in _armyPanels)
 		{
@@ -710,24 +710,24 @@ public class BattleWindow : Window, IBattleCallback
 				while (enumerator.MoveNext())
 				{
 					ArmyCell current = enumerator.Current;
-					BattleCellState component = current.gameObject.GetComponent<BattleCellState>();
+					BattleCellState cellState = current.gameObject.GetComponent<BattleCellState>();
 					// Playing and stopping "Intro" straight away sets every cell to the clip's
 					// start pose before the staggered start below.
-					component.gameObject.PlayAnimation("Intro");
-					component.gameObject.StopAnimation("Intro");
+					cellState.gameObject.PlayAnimation("Intro");
+					cellState.gameObject.StopAnimation("Intro");
 				}
 			}
 		}
 		bool hasWalls = false;
-		foreach (KeyValuePair<PlayerLogic, ArmySquadPanel> armyPanel2 in _armyPanels)
+		foreach (KeyValuePair<PlayerLogic, ArmySquadPanel> armyPanel in _armyPanels)
 		{
-			using (IEnumerator<ArmyCell> enumerator = armyPanel2.Value.Cells.GetEnumerator())
+			using (IEnumerator<ArmyCell> enumerator = armyPanel.Value.Cells.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					ArmyCell current = enumerator.Current;
-					BattleCellState component = current.gameObject.GetComponent<BattleCellState>();
-					if (component.BattleCell.SlotBalance.Type == ArmySlotType.Fortification && component.BattleCell.Hp > 0)
+					BattleCellState cellState = current.gameObject.GetComponent<BattleCellState>();
+					if (cellState.BattleCell.SlotBalance.Type == ArmySlotType.Fortification && cellState.BattleCell.Hp > 0)
 					{
 						hasWalls = true;
 					}
@@ -741,52 +741,52 @@ public class BattleWindow : Window, IBattleCallback
 		while (!allStarted)
 		{
 			allStarted = true;
-			foreach (KeyValuePair<PlayerLogic, ArmySquadPanel> armyPanel3 in _armyPanels)
+			foreach (KeyValuePair<PlayerLogic, ArmySquadPanel> armyPanel in _armyPanels)
 			{
-				using (IEnumerator<ArmyCell> enumerator = armyPanel3.Value.Cells.GetEnumerator())
+				using (IEnumerator<ArmyCell> enumerator = armyPanel.Value.Cells.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
 						ArmyCell current = enumerator.Current;
-						BattleCellState component3 = current.gameObject.GetComponent<BattleCellState>();
-						if (startedSlots.Contains(component3))
+						BattleCellState cellState = current.gameObject.GetComponent<BattleCellState>();
+						if (startedSlots.Contains(cellState))
 						{
 							continue;
 						}
 						// Intro start delay per cell: weapons start at 0 (slot "left_0") or 0.02
 						// s; other slots use (X + Y*5) * 0.05 s, so for X=2, Y=1 the delay is 7 *
 						// 0.05 = 0.35 s.
-						float num = Time.time - starTime;
-						float num2 = 0f;
-						if (component3.BattleCell.SlotBalance.Type == ArmySlotType.Big)
+						float elapsed = Time.time - startTime;
+						float delay = 0f;
+						if (cellState.BattleCell.SlotBalance.Type == ArmySlotType.Big)
 						{
-							num2 = ((!(component3.BattleCell.SlotBalance.Edid == "left_0")) ? 0.02f : 0f);
+							delay = ((!(cellState.BattleCell.SlotBalance.Edid == "left_0")) ? 0.02f : 0f);
 						}
 						else
 						{
-							float num3 = 0.05f;
-							int num4 = component3.BattleCell.SlotBalance.X + component3.BattleCell.SlotBalance.Y * 5;
+							float stepDelay = 0.05f;
+							int staggerIndex = cellState.BattleCell.SlotBalance.X + cellState.BattleCell.SlotBalance.Y * 5;
 							// Without standing walls the first row of five is skipped in the
 							// stagger, so the next row starts one row earlier; a cell at X=2, Y=1
 							// then waits (7 - 5) * 0.05 = 0.1 s.
 							if (!hasWalls)
 							{
-								num4 -= 5;
+								staggerIndex -= 5;
 							}
-							num2 = (float)num4 * num3;
+							delay = (float)staggerIndex * stepDelay;
 						}
-						if (num > num2)
+						if (elapsed > delay)
 						{
-							component3.gameObject.PlayAnimation("Intro");
+							cellState.gameObject.PlayAnimation("Intro");
 							// The clip is advanced by the time already past its delay, so a cell
 							// picked up a frame late still lines up with its neighbours.
-							component3.gameObject.SetAnimationTime("Intro", num - num2);
-							startedSlots.Add(component3);
+							cellState.gameObject.SetAnimationTime("Intro", elapsed - delay);
+							startedSlots.Add(cellState);
 							// Enemy cells are kept hidden while their intro plays; only the
 							// player's own cells are shown again once all intros end.
-							if (component3.BattleCell.PlayerLogic != _battleLogic.MyPlayerLogic)
+							if (cellState.BattleCell.PlayerLogic != _battleLogic.MyPlayerLogic)
 							{
-								component3.UpdateInvisible(true);
+								cellState.UpdateInvisible(true);
 							}
 						}
 						else
@@ -806,11 +806,11 @@ public class BattleWindow : Window, IBattleCallback
 				yield return new WaitForEndOfFrame();
 			}
 		}
-		foreach (BattleCellState c2 in startedSlots)
+		foreach (BattleCellState c in startedSlots)
 		{
-			if (c2.BattleCell.PlayerLogic == _battleLogic.MyPlayerLogic)
+			if (c.BattleCell.PlayerLogic == _battleLogic.MyPlayerLogic)
 			{
-				c2.UpdateInvisible(false);
+				c.UpdateInvisible(false);
 			}
 		}
 		// During army setup the phase banner must finish before input is allowed; the flag makes
@@ -862,8 +862,8 @@ public class BattleWindow : Window, IBattleCallback
 	{
 		if (GameManager.TutorialManager.ShouldShowTutorial(TutorialId.Initial) && !GameManager.TutorialManager.IsTutorialVisible)
 		{
-			float num = Time.time - _turnStartTime;
-			if (!(num < 6f))
+			float idleTime = Time.time - _turnStartTime;
+			if (!(idleTime < 6f))
 			{
 				AiController aiController = new AiController(_battleLogic.MyPlayerLogic.Player, _battleLogic.BattleController, new MathLib.Random());
 				// The tutorial hint is the AI's suggested move after six seconds idle; only
@@ -1250,9 +1250,9 @@ public class BattleWindow : Window, IBattleCallback
 						{
 							if (_battleLogic.BattleController.NeedChooseArmy)
 							{
-								List<BattleCmdSetUnit> list = new List<BattleCmdSetUnit>();
-								List<Unit> list2 = new List<Unit>(_battleLogic.MyPlayerLogic.Player.AvailableUnits);
-								list2.Shuffle();
+								List<BattleCmdSetUnit> setUnitCmds = new List<BattleCmdSetUnit>();
+								List<Unit> shuffledUnits = new List<Unit>(_battleLogic.MyPlayerLogic.Player.AvailableUnits);
+								shuffledUnits.Shuffle();
 								for (int j = 0; j < _battleLogic.BattleController.ActivePlayer.Cells.Length; j++)
 								{
 									BattleCell battleCell = _battleLogic.BattleController.ActivePlayer.Cells[j];
@@ -1260,12 +1260,12 @@ public class BattleWindow : Window, IBattleCallback
 									{
 										continue;
 									}
-									foreach (Unit item in list2)
+									foreach (Unit item in shuffledUnits)
 									{
 										try
 										{
 											battleCell.PlayerLogic.BattleController.Grid.ValidateSetUnitInCell(battleCell, item);
-											list.Add(new BattleCmdSetUnit
+											setUnitCmds.Add(new BattleCmdSetUnit
 											{
 												DestCell = battleCell.CellId,
 												Unit = item
@@ -1276,9 +1276,9 @@ public class BattleWindow : Window, IBattleCallback
 										}
 									}
 								}
-								// This assumes at least one valid placement; with none, list is
+								// This assumes at least one valid placement; with none, setUnitCmds is
 								// empty and Next(0) cannot choose a command.
-								_battleLogic.ExecuteCmd(list[MathLib.Random.Global.Next(list.Count)]);
+								_battleLogic.ExecuteCmd(setUnitCmds[MathLib.Random.Global.Next(setUnitCmds.Count)]);
 							}
 						}
 						else if (_battleLogic.BattleController.Grid.CanHoldTurn())
@@ -1325,12 +1325,12 @@ public class BattleWindow : Window, IBattleCallback
 		}
 		// Remaining time, clamped at 0 and scaled to 0..1 for the timer fill; with 30 s per turn
 		// and 12 s left the fill is 0.4.
-		float num = _turnStartTime + (float)Balance.UnitsBalance.TimePerTurn.Seconds - Time.time;
-		if (num < 0f)
+		float timeLeft = _turnStartTime + (float)Balance.UnitsBalance.TimePerTurn.Seconds - Time.time;
+		if (timeLeft < 0f)
 		{
-			num = 0f;
+			timeLeft = 0f;
 		}
-		float normalized = num / (float)Balance.UnitsBalance.TimePerTurn.Seconds;
+		float normalized = timeLeft / (float)Balance.UnitsBalance.TimePerTurn.Seconds;
 		_timer.SetProgress("Fill", normalized);
 		foreach (GameObject manaObject in _manaObjects)
 		{
@@ -1355,10 +1355,10 @@ public class BattleWindow : Window, IBattleCallback
 			{
 				if (_battleLogic.BattleController.NeedChooseArmy)
 				{
-					GameObject armySizePanel = _attackerInfoPanel.SetVisible("ArmySizePanel", true);
-					GameObject armySizePanel2 = _defenderInfoPanel.SetVisible("ArmySizePanel", true);
-					SetArmySizeTexts(armySizePanel, _attacker);
-					SetArmySizeTexts(armySizePanel2, _defender);
+					GameObject attackerArmySizePanel = _attackerInfoPanel.SetVisible("ArmySizePanel", true);
+					GameObject defenderArmySizePanel = _defenderInfoPanel.SetVisible("ArmySizePanel", true);
+					SetArmySizeTexts(attackerArmySizePanel, _attacker);
+					SetArmySizeTexts(defenderArmySizePanel, _defender);
 				}
 				SetSupportSizeTexts(_attackerInfoPanel, _attacker);
 				SetSupportSizeTexts(_defenderInfoPanel, _defender);
@@ -1376,10 +1376,10 @@ public class BattleWindow : Window, IBattleCallback
 				while (enumerator.MoveNext())
 				{
 					ArmyCell current = enumerator.Current;
-					BattleCellState component = current.gameObject.GetComponent<BattleCellState>();
-					if ((bool)component)
+					BattleCellState cellState = current.gameObject.GetComponent<BattleCellState>();
+					if ((bool)cellState)
 					{
-						component.UpdateAddUnitsIcons();
+						cellState.UpdateAddUnitsIcons();
 					}
 				}
 			}
@@ -1396,12 +1396,12 @@ public class BattleWindow : Window, IBattleCallback
 		int availableSupportUnitsSize = _battleLogic.BattleController.BattleType.GetAvailableSupportUnitsSize(playerLogic);
 		if (availableSupportUnitsSize > 0)
 		{
-			GameObject gameObject = panel.SetVisible("SupportSizePanel", true);
-			int num = playerLogic.ComputeDonateUsedSize();
+			GameObject supportSizePanel = panel.SetVisible("SupportSizePanel", true);
+			int usedSize = playerLogic.ComputeDonateUsedSize();
 			// Support left is the available size minus the donate size used; a size of 10 with 4
 			// used shows 4 used, 6 left.
-			int num2 = availableSupportUnitsSize - num;
-			gameObject.SetText("Text", GameEngine.Localization.GetTextForce("battle_window/support_size").Replace("%left%", num2.ToString()));
+			int sizeLeft = availableSupportUnitsSize - usedSize;
+			supportSizePanel.SetText("Text", GameEngine.Localization.GetTextForce("battle_window/support_size").Replace("%left%", sizeLeft.ToString()));
 		}
 		else
 		{
@@ -1416,7 +1416,7 @@ public class BattleWindow : Window, IBattleCallback
 		// some cell is preselected.
 		if (_battleLogic.BattleController.ActivePlayer == _battleLogic.MyPlayerLogic && _battleLogic.BattleController.ActivePlayer.CanControlWeapons && !_battleLogic.BattleController.ActivePlayer.IsWeaponsUsedThisTurn)
 		{
-			List<BattleCell> list = new List<BattleCell>();
+			List<BattleCell> candidates = new List<BattleCell>();
 			BattleCell[] cells = _battleLogic.MyPlayerLogic.Cells;
 			foreach (BattleCell battleCell in cells)
 			{
@@ -1424,32 +1424,32 @@ public class BattleWindow : Window, IBattleCallback
 				{
 					continue;
 				}
-				bool flag = false;
+				bool canAct = false;
 				foreach (PlayerLogic player in _battleLogic.BattleController.Players)
 				{
-					BattleCell[] cells2 = player.Cells;
-					foreach (BattleCell battleCell2 in cells2)
+					BattleCell[] playerCells = player.Cells;
+					foreach (BattleCell targetCell in playerCells)
 					{
-						if (BattleCellState.CanPerformAction(battleCell, battleCell2))
+						if (BattleCellState.CanPerformAction(battleCell, targetCell))
 						{
-							flag = true;
+							canAct = true;
 							break;
 						}
 					}
-					if (flag)
+					if (canAct)
 					{
 						break;
 					}
 				}
-				if (flag)
+				if (canAct)
 				{
-					list.Add(battleCell);
+					candidates.Add(battleCell);
 				}
 			}
-			if (list.Count > 0)
+			if (candidates.Count > 0)
 			{
-				list.Shuffle();
-				SelectCell(FindArmyCell(list[0]).GetComponent<BattleCellState>());
+				candidates.Shuffle();
+				SelectCell(FindArmyCell(candidates[0]).GetComponent<BattleCellState>());
 			}
 		}
 		_animController.ActivateCurrentCell();
@@ -1546,18 +1546,18 @@ public class BattleWindow : Window, IBattleCallback
 	{
 		// The info panel of the active player gets the show animation and the other gets the hide
 		// animation.
-		GameObject gameObject = _attackerInfoPanel;
-		GameObject gameObject2 = _defenderInfoPanel;
+		GameObject activePanel = _attackerInfoPanel;
+		GameObject inactivePanel = _defenderInfoPanel;
 		if (_battleLogic.BattleController.ActivePlayer != _attacker)
 		{
-			Utils.Swap(ref gameObject, ref gameObject2);
+			Utils.Swap(ref activePanel, ref inactivePanel);
 		}
-		gameObject.gameObject.PlayAnimation("ShowPlayerTurn");
-		gameObject2.gameObject.PlayAnimation("HidePlayerTurn");
+		activePanel.gameObject.PlayAnimation("ShowPlayerTurn");
+		inactivePanel.gameObject.PlayAnimation("HidePlayerTurn");
 		if (instant)
 		{
-			gameObject.gameObject.SetAnimationTime("ShowPlayerTurn", gameObject.gameObject.GetAnimationLength("ShowPlayerTurn"));
-			gameObject2.gameObject.SetAnimationTime("HidePlayerTurn", gameObject2.gameObject.GetAnimationLength("HidePlayerTurn"));
+			activePanel.gameObject.SetAnimationTime("ShowPlayerTurn", activePanel.gameObject.GetAnimationLength("ShowPlayerTurn"));
+			inactivePanel.gameObject.SetAnimationTime("HidePlayerTurn", inactivePanel.gameObject.GetAnimationLength("HidePlayerTurn"));
 		}
 	}
 
@@ -1567,8 +1567,8 @@ public class BattleWindow : Window, IBattleCallback
 		{
 			if (damageData.PlayRessurectAnim)
 			{
-				BattleCellState component = FindArmyCell(damageData.DestCell).GetComponent<BattleCellState>();
-				component.PrepareToResurrect();
+				BattleCellState cellState = FindArmyCell(damageData.DestCell).GetComponent<BattleCellState>();
+				cellState.PrepareToResurrect();
 			}
 		}
 		if (_activeCellState == null)
@@ -1665,15 +1665,15 @@ public class BattleWindow : Window, IBattleCallback
 
 	private GameObject ShowTextEffect(ArmyCell cell, string parent, string effect, string anim, string text)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate(_effects.FindChild(effect).gameObject);
-		gameObject.transform.SetParent(transform, false);
-		gameObject.transform.position = cell.transform.FindRec(parent).position;
-		gameObject.SetActive(false);
-		gameObject.SetActive(true);
-		gameObject.PlayAnimation(anim);
-		gameObject.AddComponent<DestroyOnFinish>();
-		gameObject.SetText("Text", text);
-		return gameObject;
+		GameObject textEffect = UnityEngine.Object.Instantiate(_effects.FindChild(effect).gameObject);
+		textEffect.transform.SetParent(transform, false);
+		textEffect.transform.position = cell.transform.FindRec(parent).position;
+		textEffect.SetActive(false);
+		textEffect.SetActive(true);
+		textEffect.PlayAnimation(anim);
+		textEffect.AddComponent<DestroyOnFinish>();
+		textEffect.SetText("Text", text);
+		return textEffect;
 	}
 
 	private void ShowChangeHpEffect(ArmyCell cell, int value)
@@ -1785,8 +1785,8 @@ public class BattleWindow : Window, IBattleCallback
 		float timeStamp = Time.time;
 		while (true)
 		{
-			float num = Time.time - timeStamp;
-			if (num >= timeToWait)
+			float elapsed = Time.time - timeStamp;
+			if (elapsed >= timeToWait)
 			{
 				break;
 			}
