@@ -154,8 +154,7 @@ public class BattleWindow : Window, IBattleCallback
 	{
 		get
 		{
-			bool flag = _battleState == BattleState.WaitingForMove && _battleLogic.BattleController.ActivePlayer == _battleLogic.MyPlayerLogic;
-			return flag;
+			return _battleState == BattleState.WaitingForMove && _battleLogic.BattleController.ActivePlayer == _battleLogic.MyPlayerLogic;
 		}
 	}
 
@@ -1318,7 +1317,6 @@ public class BattleWindow : Window, IBattleCallback
 		}
 		if (!_battleLogic.IsReplayMode)
 		{
-			bool flag = _battleState == BattleState.WaitingForMove && _battleLogic.BattleController.ActivePlayer == _battleLogic.MyPlayerLogic;
 			_timer.SetVisible("Shield", IsReadyToMove);
 			_timer.SetVisible("Hourglass", !IsReadyToMove);
 			_withdrawButton.SetInteractable(!GameManager.TutorialManager.ShouldShowTutorial(TutorialId.Initial));
@@ -1552,12 +1550,12 @@ public class BattleWindow : Window, IBattleCallback
 		{
 			Utils.Swap(ref activePanel, ref inactivePanel);
 		}
-		activePanel.gameObject.PlayAnimation("ShowPlayerTurn");
-		inactivePanel.gameObject.PlayAnimation("HidePlayerTurn");
+		activePanel.PlayAnimation("ShowPlayerTurn");
+		inactivePanel.PlayAnimation("HidePlayerTurn");
 		if (instant)
 		{
-			activePanel.gameObject.SetAnimationTime("ShowPlayerTurn", activePanel.gameObject.GetAnimationLength("ShowPlayerTurn"));
-			inactivePanel.gameObject.SetAnimationTime("HidePlayerTurn", inactivePanel.gameObject.GetAnimationLength("HidePlayerTurn"));
+			activePanel.SetAnimationTime("ShowPlayerTurn", activePanel.GetAnimationLength("ShowPlayerTurn"));
+			inactivePanel.SetAnimationTime("HidePlayerTurn", inactivePanel.GetAnimationLength("HidePlayerTurn"));
 		}
 	}
 
@@ -1635,8 +1633,7 @@ public class BattleWindow : Window, IBattleCallback
 		List<DamageData> damageList = new List<DamageData>(damageGroup.DamageList);
 		damageList.Sort(delegate(DamageData x, DamageData y)
 		{
-			int num = x.Order.CompareTo(y.Order);
-			return (num != 0) ? num : 0;
+			return x.Order.CompareTo(y.Order);
 		});
 		float timeScale = damageList[damageList.Count - 1].Order;
 		foreach (DamageData item in damageList)
