@@ -572,7 +572,7 @@ public class BattleWindow : Window, IBattleCallback
 						msgBox.IsModal = true;
 						msgBox.IsDeleteOnStop = true;
 						msgBox.Run();
-						msgBox.Layer = 50;
+						msgBox.Layer = WindowLayers.SystemMessages;
 						msgBox.Text = GameEngine.Localization.GetTextForce("battle_window/withdraw_free");
 						msgBox.OnCloseEvent += delegate(bool yes)
 						{
