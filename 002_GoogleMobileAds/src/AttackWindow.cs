@@ -30,7 +30,7 @@ public class AttackWindow : Window
 					msgBox.IsModal = true;
 					msgBox.IsDeleteOnStop = true;
 					msgBox.Run();
-					msgBox.Layer = 50;
+					msgBox.Layer = WindowLayers.SystemMessages;
 					msgBox.Text = GameEngine.Localization.GetTextForce("ask_shield_still_active");
 					msgBox.OnCloseEvent += delegate(bool yes)
 					{

@@ -84,7 +84,7 @@ public class DailyQuestElement : MonoBehaviour
                             msgBox.IsModal = true;
                             msgBox.IsDeleteOnStop = true;
                             msgBox.Run();
-                            msgBox.Layer = 50;
+                            msgBox.Layer = WindowLayers.SystemMessages;
                             msgBox.Title = GameEngine.Localization.GetTextForce("quests_window/daily_ask_skip_title");
                             msgBox.Text = GameEngine.Localization.GetTextForce("quests_window/daily_ask_skip_free_text");
                             msgBox.OkButtonText = GameEngine.Localization.GetTextForce("quests_window/daily_ask_skip_free_ok_button");

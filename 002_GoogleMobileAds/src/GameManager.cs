@@ -541,7 +541,7 @@ public class GameManager : MonoBehaviour
         {
             _screenLocker = wnd;
 	        _screenLocker.IsModal = true;
-			_screenLocker.Layer = 100;
+			_screenLocker.Layer = WindowLayers.ScreenLocker;
         });
 
 		// Both windows are created by callbacks, so this waits until those callbacks have assigned
@@ -761,7 +761,7 @@ public class GameManager : MonoBehaviour
 				{
 					systemMessage.IsDeleteOnStop = true;
 					systemMessage.Run();
-					systemMessage.Layer = 50;
+					systemMessage.Layer = WindowLayers.SystemMessages;
 					systemMessage.Text = "Enable cheats?";
 					systemMessage.OnCloseEvent += yes =>
 					{
@@ -1044,7 +1044,7 @@ public class GameManager : MonoBehaviour
                 _systemMessage.Stop();
                 _systemMessage = null;
             }
-            wnd.Layer = 50;
+            wnd.Layer = WindowLayers.SystemMessages;
             wnd.Text = text;
             wnd.OnCloseEvent += delegate(bool ok)
             {
@@ -1268,7 +1268,7 @@ public class GameManager : MonoBehaviour
         {
             StopLoadingScreen();
             wnd.IsDeleteOnStop = true;
-            wnd.Layer = 45;
+            wnd.Layer = WindowLayers.LoadingScreen;
             wnd.Run();
 
 			TopMostWindowManager.Create<Window>(new WindowDesc()

@@ -222,7 +222,7 @@ public class GamePanel : Window
         IgnoreGoBack = true;
 
         // Negative layer keeps this panel below the windows it opens.
-        Layer = -2;
+        Layer = WindowLayers.GamePanel;
 
         _rightPanel = base.transform.ForceFindRec("RightPanel").gameObject;
 

@@ -32,6 +32,6 @@ public class MapSelectionGamePanel : Window
         IgnoreGoBack = true;
 
         // Layer -1 orders this panel relative to other windows; the map window uses -3.
-        Layer = -1;
+        Layer = WindowLayers.MapSelectionGamePanel;
     }
 }

@@ -18,7 +18,7 @@ public class MapWindow : Window
 
 		_map = GetComponent<Map>();
 
-		Layer = -3;
+		Layer = WindowLayers.Map;
 	}
 
     public override void GoBack()

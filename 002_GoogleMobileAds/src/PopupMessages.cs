@@ -72,7 +72,7 @@ public class PopupMessages : Window
     {
         base.OnInitialize();
         // Layer 40 keeps toasts above other windows, and back navigation skips them.
-        Layer = 40;
+        Layer = WindowLayers.GameMessages;
         IgnoreGoBack = true;
     }
 }

@@ -314,7 +314,7 @@ public class SocialNetwork
                         msgBox.IsDeleteOnStop = true;
 
                         msgBox.Run();
-                        msgBox.Layer = 50; // resize calls here
+                        msgBox.Layer = WindowLayers.SystemMessages; // resize calls here
                         msgBox.Text = GameEngine.Localization.GetTextForce("progress_lost_text");
 
                         msgBox.OnCloseEvent += (bool yes) =>

@@ -19,7 +19,7 @@ public class TopGamePanel : Window
         base.OnInitialize();
         // The top bar stays on screen, so the back action must never close it.
         IgnoreGoBack = true;
-        Layer = 5;
+        Layer = WindowLayers.TopGamePanel;
         _shieldParent = Extensions.FindRec(transform, "ShieldParent").gameObject;
         _vipParent = Extensions.FindRec(transform, "VipParent").gameObject;
 

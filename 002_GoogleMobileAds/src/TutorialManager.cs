@@ -234,7 +234,7 @@ public class TutorialManager
                     return;
                 }
 
-                wnd.Layer = 20;
+                wnd.Layer = WindowLayers.TutorialManager;
                 
                 if(tutorDesc.ClickType == TutorClickType.FinishOnAnyClick)
                 {
