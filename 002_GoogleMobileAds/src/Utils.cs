@@ -758,7 +758,7 @@ public static class Utils
     {
         int seconds = Math.Max(0, time.Seconds);
         int days = seconds / 86400;
-        int hours = seconds / 3600 % 24;
+        int hours = seconds / Time.SecondsInHour % 24;
         int minutes = seconds / 60 % 60;
         if (days > 0)
         {
@@ -785,9 +785,9 @@ public static class Utils
         {
             return seconds / 86400 + "d";
         }
-        if (seconds >= 3600)
+        if (seconds >= Time.SecondsInHour)
         {
-            return seconds / 3600 + "h";
+            return seconds / Time.SecondsInHour + "h";
         }
         if (seconds >= 60)
         {

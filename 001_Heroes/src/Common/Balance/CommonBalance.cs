@@ -211,7 +211,7 @@ namespace Heroes.Common.Balance
             Economics.TimeToPremium = new List<KeyValuePair<int, int>>();
             Economics.TimeToPremium.Add(new KeyValuePair<int, int>(1, 1));
             Economics.TimeToPremium.Add(new KeyValuePair<int, int>(60, 1));
-            Economics.TimeToPremium.Add(new KeyValuePair<int, int>(60 * 60, 20));
+            Economics.TimeToPremium.Add(new KeyValuePair<int, int>(Time.SecondsInHour, 20));
             Economics.TimeToPremium.Add(new KeyValuePair<int, int>(60 * 60 * 24, 260));
             Economics.TimeToPremium.Add(new KeyValuePair<int, int>(60 * 60 * 24 * 7, 1000));
 

@@ -44,7 +44,7 @@ namespace Heroes.Common.Game.Map
         		_storage.SetItemCount (pair.Key, _storage.GetItemCount(pair.Key) + pair.Value * timeDelta.Hours);
         	}
 
-        	_lastGenerationTime = Time.FromSeconds (_lastGenerationTime.Seconds + timeDelta.Hours * 3600);
+        	_lastGenerationTime = Time.FromSeconds (_lastGenerationTime.Seconds + timeDelta.Hours * Time.SecondsInHour);
         }
         #endregion
 
@@ -149,7 +149,7 @@ namespace Heroes.Common.Game.Map
             		value += timeDelta.Hours * pair.Value;
             		// Multiply before dividing so low rates still accrue. The division truncates.
             		// Large rates can overflow int here.
-            		value += timeDelta.Seconds % 3600 * pair.Value / 3600;
+            		value += timeDelta.Seconds % Time.SecondsInHour * pair.Value / Time.SecondsInHour;
 
             		int overCount = value - data.ProductionCapacity.GetItemCount(pair.Key);
             		if ( overCount > 0 )
