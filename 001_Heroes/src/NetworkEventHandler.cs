@@ -57,7 +57,7 @@ public class NetworkEventHandler
         OpCreator = delegate(OperationEvent operationEvent)
         {
           // The first type subscribed under a code fixes how that code's payload is deserialized.
-          return (IOperation)BsonHelper.FromBson<TEvent>(operationEvent.Data);
+          return BsonHelper.FromBson<TEvent>(operationEvent.Data);
         }
       };
       _handlers.Add(typeValueObject.Code, data);
@@ -71,7 +71,7 @@ public class NetworkEventHandler
   public bool OnEvent(OperationEvent operationEvent)
   {
     Data data = default(Data);
-    if (_handlers.TryGetValue((int)operationEvent.OperationCode, out data))
+    if (_handlers.TryGetValue(operationEvent.OperationCode, out data))
     {
       data.Event.Raise(data.OpCreator(operationEvent));
       // Returns false when nothing has ever subscribed to the code.

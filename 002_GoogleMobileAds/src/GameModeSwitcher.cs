@@ -529,7 +529,7 @@ public class GameModeSwitcher
                             if (GameManager.TutorialManager.IsClickable(camp.gameObject))
                             {
                                 GameManager.TutorialManager.ShowTutorial(new TutorDesc {
-                                    Obj = camp.gameObject as GameObject,
+                                    Obj = camp.gameObject,
                                     ClickType = TutorClickType.Default,
                                     Message = GameEngine.Localization.GetTextForce("tutorial_hire_army_1"),
                                     OnFinish = () => { }
@@ -543,7 +543,7 @@ public class GameModeSwitcher
                             if (GameManager.TutorialManager.IsClickable(button))
                             {
                                 GameManager.TutorialManager.ShowTutorial(new TutorDesc {
-                                    Obj = button as GameObject,
+                                    Obj = button,
                                     ClickType = TutorClickType.Default,
                                     Message = GameEngine.Localization.GetTextForce("tutorial_hire_army_2"),
                                     OnFinish = () => { }
@@ -623,7 +623,7 @@ public class GameModeSwitcher
                                     if (GameManager.TutorialManager.IsClickable(button))
                                     {
                                         GameManager.TutorialManager.ShowTutorial(new TutorDesc {
-                                            Obj = button as GameObject,
+                                            Obj = button,
                                             ClickType = TutorClickType.Default,
                                             Message = GameEngine.Localization.GetTextForce("tutorial_conquer_archers_3"),
                                             OnFinish = () => { }

@@ -64,7 +64,7 @@ public class ItemAmountPanel : AmountPanel
 			Amount = val;
 			if (ItemCapacity != null)
 			{
-				Capacity = (int)ItemCapacity.GetItemCount(_item);
+				Capacity = ItemCapacity.GetItemCount(_item);
 			}
 		}
 	}

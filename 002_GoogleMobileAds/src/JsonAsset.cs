@@ -53,7 +53,7 @@ public class JsonAsset
 
             using (var reader = new JsonTextReader(new StringReader(jsonText)))
             {
-                return (object)serializer.Deserialize(reader, type);
+                return serializer.Deserialize(reader, type);
             }
         }
         catch (JsonReaderException ex)

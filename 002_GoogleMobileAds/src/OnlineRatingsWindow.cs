@@ -177,7 +177,7 @@ public class OnlineRatingsWindow : Window
     {
         // The template row sits inside OnlineRatingContent and is inactive, so every clone has to
         // be activated by hand.
-        GameObject go = GameObject.Instantiate(_queueElementPrefab) as GameObject;
+        GameObject go = GameObject.Instantiate(_queueElementPrefab);
         go.SetActive(true);
         // Passing false keeps the prefab's local layout rather than its world position under the
         // new parent.

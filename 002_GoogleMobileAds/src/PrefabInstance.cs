@@ -51,7 +51,7 @@ public class PrefabInstance : MonoBehaviour
 
             if (prefab != null)
             {
-                _instantiated = Instantiate(prefab) as GameObject;
+                _instantiated = Instantiate(prefab);
                 _instantiated.transform.SetParent(transform, false);
                 _instantiated.transform.localPosition = Vector3.zero;
             }

@@ -83,7 +83,7 @@ public class ResourceCartManager : MapObjectComponent
                     if (gold > 0)
                     {
                         GameObject effectTemplate = MapObject.Map.Effects.FindChild("AddResourcesEffect").gameObject;
-                        GameObject effect = Instantiate(effectTemplate) as GameObject;
+                        GameObject effect = Instantiate(effectTemplate);
                         effect.transform.SetParent(this.transform, false);
                         effect.SetActive(true);
                         Vector3 oldPosition = cart.position;

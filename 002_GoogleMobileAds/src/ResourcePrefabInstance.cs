@@ -49,7 +49,7 @@ public class ResourcePrefabInstance : MonoBehaviour
             var loadedObject = AssetLoader.LoadAsset<GameObject>(Resource);
             if (loadedObject != null)
             {
-                _instantiated = Instantiate(loadedObject) as GameObject;
+                _instantiated = Instantiate(loadedObject);
                 _instantiated.name = Resource; // we want to use it as name, so object could be checked to be recreated. It renames when it instantiatd. Don't do it twice.
                 _instantiated.transform.parent = transform;
                 _instantiated.transform.localPosition = Vector3.zero;

@@ -87,7 +87,7 @@ public class SkillPanel : MonoBehaviour
         string skillDescText = GameEngine.Localization.GetTextForce("skill_" + _skill.Edid + "_desc");
         // At level 0 the description shows the level 1 effect; a fraction such as 0.15 appears as
         // 15 after truncation.
-        decimal effect = _skill.GetEffect<decimal>((int)Mathf.Max(1, _hero.GetSkillLevel(_skill)));
+        decimal effect = _skill.GetEffect<decimal>(Mathf.Max(1, _hero.GetSkillLevel(_skill)));
         skillDescText = skillDescText.Replace("%value%", ((int)(effect * 100)).ToString());
         Utils.SetText(gameObject, "SkillDescText", skillDescText);
 

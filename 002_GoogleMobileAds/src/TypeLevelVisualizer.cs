@@ -325,7 +325,7 @@ public class TypeLevelVisualizer : MapObjectComponent, ISelectable {
   }
 
   private void OnUpgrade( ContractBase activeContract ) {
-    ShowUpgradeWindow( _typeLevelNetComponent, activeContract, wnd => { GetComponent<MapObject>().Map.AutoHideSelectionGamePanel( ( Window )wnd ); }, contract => { Reselect( contract ); } );
+    ShowUpgradeWindow( _typeLevelNetComponent, activeContract, wnd => { GetComponent<MapObject>().Map.AutoHideSelectionGamePanel( wnd ); }, contract => { Reselect( contract ); } );
   }
 
   private void Reselect( ContractBase contract ) {
@@ -345,7 +345,7 @@ public class TypeLevelVisualizer : MapObjectComponent, ISelectable {
         wnd.IsDeleteOnStop = true;
         wnd.IsModal = true;
         wnd.Run();
-        onWndShowed( ( Window )wnd );
+        onWndShowed( wnd );
         wnd.InitUpgradePanel( typeLevelComponent, onUpgradeStarted );
       } );
     } else if ( activeContract is Heroes.Common.Game.Map.UpgradeUnitComponent ) {

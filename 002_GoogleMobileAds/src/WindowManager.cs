@@ -230,7 +230,7 @@ public class WindowManager : MonoBehaviour
         T result = obj.GetComponent<T>();
         if (result == null)
         {
-            result = (T)obj.AddComponent<T>();
+            result = obj.AddComponent<T>();
         }
         // The root is the canvas, so Sort moves and shows or hides the canvas, not the window
         // object.

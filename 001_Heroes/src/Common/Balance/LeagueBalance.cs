@@ -145,7 +145,7 @@ namespace Heroes.Common.Balance
 
             // Equal adjacent keys make the divisor zero and throw. Math.Round on decimal rounds
             // halves to the even integer.
-            return (int)Math.Round(((decimal)((int)(time.Seconds) - TimeToPremium[dictIdx - 1].Key) * (TimeToPremium[dictIdx].Value - TimeToPremium[dictIdx - 1].Value) / ((decimal)TimeToPremium[dictIdx].Key - TimeToPremium[dictIdx - 1].Key) + (decimal)TimeToPremium[dictIdx - 1].Value));
+            return (int)Math.Round(((decimal)(time.Seconds - TimeToPremium[dictIdx - 1].Key) * (TimeToPremium[dictIdx].Value - TimeToPremium[dictIdx - 1].Value) / ((decimal)TimeToPremium[dictIdx].Key - TimeToPremium[dictIdx - 1].Key) + (decimal)TimeToPremium[dictIdx - 1].Value));
         }
 
         /// <summary>

@@ -119,7 +119,7 @@ namespace Heroes.Common.Game
                 {
                     // Percent first, then the cap: 5000 gold at 20% with a maximum of 800 gives
                     // 800.
-                    int lootAmount = (int) System.Math.Min((int) (itemPair.Value * lootLimits.Percent), lootLimits.Maximum);
+                    int lootAmount = System.Math.Min((int) (itemPair.Value * lootLimits.Percent), lootLimits.Maximum);
                     _rewardLoot.Add(itemPair.Key, lootAmount);
                 }
             }

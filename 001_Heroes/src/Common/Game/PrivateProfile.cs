@@ -319,7 +319,7 @@ namespace Heroes.Common.Game
 		public ArmySquad GetArmy<T>() where T : class, IComponent, IArmy
 		{
 			var component = GetArmyComponent<T>();
-			return component != null ? ((IArmy)component).GetArmyContainer() as ArmySquad : null;
+			return component != null ? component.GetArmyContainer() as ArmySquad : null;
 		}
 
 		/// <summary>

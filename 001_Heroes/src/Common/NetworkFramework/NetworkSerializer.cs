@@ -466,7 +466,7 @@ namespace Heroes.Common.NetworkFramework
 			int netId = Convert.ToInt32(reader.Value, CultureInfo.InvariantCulture);
 			// Moves onto the closing brace so the outer reader continues after this object.
 			reader.Read();
-			return new NetworkId((int)managerId, (int)netId);
+			return new NetworkId(managerId, netId);
 		}
 
 		public override bool CanConvert(Type objectType)

@@ -139,10 +139,10 @@ namespace Heroes.Common.Operations
             foreach (var item in delta.Items)
             {
                 // Army items are treated as Unit. Units without a build price give nothing back.
-                if (item.Value < 0 && ((Item)item.Key as Unit).BalanceData.BuildPrice != null)
+                if (item.Value < 0 && (item.Key as Unit).BalanceData.BuildPrice != null)
                 {
                     // 50% first
-                    removedArmyReward.Add(((Item)item.Key as Unit).BalanceData.BuildPrice, -item.Value * 50, 100);
+                    removedArmyReward.Add((item.Key as Unit).BalanceData.BuildPrice, -item.Value * 50, 100);
                 }
             }
         }

@@ -36,7 +36,7 @@ namespace Heroes.Common.Operations
             {
                 var unitUpgrade = activeContract as UpgradeUnitComponent;
                 if (unitUpgrade != null && unitUpgrade.TargetUnitLevel.BalanceData.Type == UnitType)
-                    return (ContractBase)unitUpgrade;
+                    return unitUpgrade;
             }
             return null;
         }

@@ -237,7 +237,7 @@ namespace Heroes.Common.Game.Battle
     {
       foreach (var op in _battleController.ServerSideGeneratedCmds)
       {
-        _log.ServerSideCmds.Add (op as BattleCmdServerSideCmd);
+        _log.ServerSideCmds.Add (op);
         NotifyPlayersInBattle (-1, op);
       }
 

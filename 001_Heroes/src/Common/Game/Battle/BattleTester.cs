@@ -35,13 +35,13 @@ namespace Heroes.Common.Game.Battle {
 
             _battleSimulator = new BattleSimulator(new PveBattle(), maxIter, null);
 
-            var attacker = new BattlePlayer((long)1, false, 0);
+            var attacker = new BattlePlayer(1, false, 0);
             attacker.OriginalArmy = genattackerArmy.Squad;
             attacker.AvailableUnits = genattackerArmy.Magic;
             _battleSimulator.RegisterPlayer(attacker);
             _battleSimulator.EnableAi(attacker.PlayerId, true);
 
-            var defender = new BattlePlayer((long)2, false, 0);
+            var defender = new BattlePlayer(2, false, 0);
             defender.OriginalArmy = genDefenderArmy.Squad;
             defender.AvailableUnits = genDefenderArmy.Magic;
             defender.GrabbableLoot = lootStorage;

@@ -721,7 +721,7 @@ namespace Heroes.Common.Game.Battle
 			if (difTurns > 1)
 				turnChangeImportanceWeight /= (float)difTurns;
 
-			var battleProgress = (float)currentArmyDesc.BattleProgressInHp;
+			var battleProgress = currentArmyDesc.BattleProgressInHp;
 			// Each weight is 1 - progress^degree. It stays near 1 early in the battle and falls to
 			// 0 as progress nears 1.
 			double energyAdvantageWeight = 1f - MathLib.Math.FastPow(battleProgress, strategy.EnergyAdvantageWeightDecreaseDegree);
