@@ -4,7 +4,6 @@ using log4net.Layout;
 using log4net.Config;
 using log4net;
 using log4net.Core;
-using LayoutAppender = log4net.Appender.AppenderSkeleton;
 
 using UnityEngine;
 
