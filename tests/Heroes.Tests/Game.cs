@@ -24,7 +24,7 @@ namespace Heroes.Tests
                 string dir = AppContext.BaseDirectory;
                 while (!File.Exists(Path.Combine(dir, "Heroes.sln")))
                     dir = Path.GetDirectoryName(dir);
-                return Path.Combine(dir, "001_Heroes", "data");
+                return Path.Combine(dir, "Heroes.Common", "data");
             }
         }
 

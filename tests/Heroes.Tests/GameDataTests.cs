@@ -11,7 +11,7 @@ using Xunit;
 namespace Heroes.Tests
 {
     /// <summary>
-    /// The shipped game data (001_Heroes/data), loaded as the server loads it, makes a new
+    /// The shipped game data (Heroes.Common/data), loaded as the server loads it, makes a new
     /// player's profile.
     /// </summary>
     public class GameDataTests
