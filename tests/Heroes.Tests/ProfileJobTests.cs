@@ -121,6 +121,25 @@ namespace Heroes.Tests
         }
 
         [Fact]
+        public void AnExtraSlotIsRefusedWhenThePremiumPaysForTheSlotAndThePriceOnlyApart()
+        {
+            // the gold mine's next level asks for all the premium the player has, on top of its gold
+            Balance.MapObjectsCommonBalance.GetData("gold_mine", 2).UpgradePrice.Add(CurrencyItem.Premium, Premium(Mine));
+            _me.Execute(new StartUpgradeRequest { Id = Building(Mine, "gold_storage").NetId }, server => true);
+            var second = new StartUpgradeRequest { Id = Building(Mine, "gold_mine").NetId };
+            ItemStorage price;
+            ItemStorage extraSlot;
+            System.Collections.Generic.List<ContractBase> active;
+            second.ComputePrices(_me.Connection, out price, out extraSlot, out active);
+            second.ExtraSlotPrice = extraSlot;
+            int premium = Premium(Mine);
+
+            Assert.Throws<Exception>(() => _me.Connection.Protocol.ExecuteSharedOperation(second));
+            Assert.Null(Building(Mine, "gold_mine").GetComponent<UpgradeBuildingComponent>());
+            Assert.Equal(premium, Premium(Mine));
+        }
+
+        [Fact]
         public void FinishATimerNowAndCancelAnother()
         {
             _me.Execute(new StartUpgradeRequest { Id = Building(Mine, "gold_storage").NetId }, server => true);

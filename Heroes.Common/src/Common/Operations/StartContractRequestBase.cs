@@ -140,7 +140,7 @@ namespace Heroes.Common.Operations
                     // check for available premium for extra slot
                     if(!context.GetPrivateProfile().Items.IsEnough(contract.GetOriginalPrice()))
                         throw new NotEnoughResources();
-                    if (ExtraSlotPrice != null && !context.GetPrivateProfile().Items.IsEnough(ExtraSlotPrice))
+                    if (ExtraSlotPrice != null && !context.GetPrivateProfile().Items.IsEnough(contract.GetOriginalPrice().Clone().Add(ExtraSlotPrice)))
                         throw new Exception("not enough premium for extra slot");
                     if(!context.GetPrivateProfile().Items.IsEnough(contract.GetOriginalPrice()))
                     {
