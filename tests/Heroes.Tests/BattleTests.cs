@@ -283,6 +283,31 @@ namespace Heroes.Tests
         }
 
         [Fact]
+        public void TheAiRanksALostBattleBelowTheSamePositionStillInPlay()
+        {
+            var attacker = Player(Attacker, "5:swordsman_1");
+            var fireball = new Unit("fireball_1");
+            attacker.AvailableUnits.Add(fireball);
+            var ctrl = StartServerBattle(attacker, Player(Defender, "5:swordsman_1", "12:priest_1"));
+            PlayerLogic me = ctrl.FindPlayer(Attacker);
+            PlayerLogic enemy = ctrl.FindPlayer(Defender);
+            me.SpellPoints = 3;
+            var myStrategy = new Strategy(true);
+            var enemyStrategy = new Strategy(false);
+            var myStart = ArmyDesc.DescribeArmy(me, myStrategy, enemy);
+            var enemyStart = ArmyDesc.DescribeArmy(enemy, enemyStrategy, me);
+
+            Execute(ctrl, Attacker, new BattleCmdSpellCast { Spell = fireball, DestPlayerId = Defender, DestCell = 12 });
+            Assert.Equal(0, enemy.GetCell(12).Hp);
+            double inPlay = MinimaxSolver.EstimateRank(ctrl, me, myStrategy, myStart, enemy, enemyStrategy, enemyStart, null).EstimatedValue;
+            // a paid withdrawal loses the battle and leaves both armies as they stand
+            Execute(ctrl, Attacker, new BattleCmdWithdrawBattle { PlayerId = Attacker, PaidPrice = new ItemStorage(CurrencyItem.Premium, 5) });
+            Assert.Equal(Defender, ctrl.GetWinnerPlayerId());
+
+            Assert.True(MinimaxSolver.EstimateRank(ctrl, me, myStrategy, myStart, enemy, enemyStrategy, enemyStart, null).EstimatedValue < inPlay);
+        }
+
+        [Fact]
         public void AFreeWithdrawalLosesTheBattleAndTheArmyAPaidOneKeepsTheArmy()
         {
             var free = StartServerBattle(Player(Attacker, "5:swordsman_1"), Player(Defender, "5:swordsman_1"));

@@ -624,8 +624,8 @@ namespace Heroes.Common.Game.Battle
 			bool raiseUpUnitsCountWeight = false;
 			bool disableUnitsCount = false;
 
-			// A won battle multiplies my unit count term by 10. Any other finish passes true for
-			// the enemy side, which multiplies the enemy's unit count term by 10.
+			// A won battle multiplies my unit count term by 10. Any other finish leaves the enemy's
+			// unit count term out.
 			if (ctrlForMove.State == BattleControllerState.FINISHED)
 			{
 				if (ctrlForMove.GetWinnerPlayerId() == myPlayerLogic.Player.PlayerId)
@@ -640,7 +640,7 @@ namespace Heroes.Common.Game.Battle
 			}
 
 			var myBalanceDiff = GetPowerChangeFor(myInitialArmyDesc, myCurrentArmyDesc, myStrategy, raiseUpUnitsCountWeight);
-			var enemyBalanceDiff = GetPowerChangeFor(enemyInitialArmyDesc, enemyCurrentArmyDesc, enemyStrategy, disableUnitsCount);
+			var enemyBalanceDiff = GetPowerChangeFor(enemyInitialArmyDesc, enemyCurrentArmyDesc, enemyStrategy, false, disableUnitsCount);
 
 			// Losses give negative changes, so enemy losses raise the score and my losses lower
 			// it.
@@ -712,7 +712,7 @@ namespace Heroes.Common.Game.Battle
 		/// Сравнивает две армии (определены стратегиями) и возвращает, на сколько изменилась мощность флоты относительно стратегии
 		/// </summary>
 		/// <returns></returns>
-		public static double GetPowerChangeFor(ArmyDesc initialArmyDesc, ArmyDesc currentArmyDesc, Strategy strategy, bool raiseUpUnitsCountWeight)
+		public static double GetPowerChangeFor(ArmyDesc initialArmyDesc, ArmyDesc currentArmyDesc, Strategy strategy, bool raiseUpUnitsCountWeight, bool disableUnitsCount = false)
 		{
 			var turnChangeImportanceWeight = 1d;
 			var difTurns = currentArmyDesc.BattleTurnsCount - initialArmyDesc.BattleTurnsCount;
@@ -773,6 +773,8 @@ namespace Heroes.Common.Game.Battle
 
 			if (raiseUpUnitsCountWeight)
 				unitsCountWeight *= 10d;
+			if (disableUnitsCount)
+				unitsCountWeight = 0d;
 
 			return unitsHpWeight
 				+ unitsCountWeight
