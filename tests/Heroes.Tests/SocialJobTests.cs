@@ -436,6 +436,25 @@ namespace Heroes.Tests
         }
 
         [Fact]
+        public void AGameEventReplacedInTheBalanceCountsTheScoreOnce()
+        {
+            // the event read once more from its file takes the place of the loaded one
+            using (var file = System.IO.File.OpenText(System.IO.Path.Combine(Game.DataFolder, "balance", "GameEventsBalance.json")))
+                Balance.GameEventsBalance.AddReplaceData(Newtonsoft.Json.JsonSerializer.Create(BsonHelper.DefaultBalanceJsonSerializerSettings)
+                    .Deserialize<Heroes.Common.Balance.GameEvents.GameEventsBalance>(new Newtonsoft.Json.JsonTextReader(file)).Data.Single());
+            var run = _me.Connection.GameEventsLogic.EventList;
+            Assert.True(_me.Pump(() => run.Count == 1));
+
+            var mine = _me.Connection.PrivateProfile.MapManager.CastleMap.NetManager.NetObjects
+                .Single(o => o.GetComponent<TypeLevelComponent>().BalanceData.Type == "gold_mine");
+            _me.Execute(new StartUpgradeRequest { Id = mine.NetId }, server => true);
+            _me.Wait(121);
+            _me.Sync();
+            Assert.True(_me.Pump(() => _me.Connection.GameEventsLogic.GetScoreData(run[0].Id).Score > 0));
+            Assert.Equal(10, _me.Connection.GameEventsLogic.GetScoreData(run[0].Id).Score);
+        }
+
+        [Fact]
         public void LinkAndUnlinkAnotherLogin()
         {
             var link = Ask<LinkProfileResponse>(_me, new LinkProfileRequest { AuthServiceProvider = AuthServiceProvider.GooglePlay, AuthToken = "g-1" });

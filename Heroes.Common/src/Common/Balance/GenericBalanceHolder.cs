@@ -44,6 +44,7 @@ namespace Heroes.Common.Balance
 				if(_data[i].GetId() == data.GetId())
 				{
 					_dataIndex.Remove(_data[i]);
+					OnDataRemoved(_data[i]);
 					_data.RemoveAt(i);
 					break;
 				}
@@ -76,6 +77,13 @@ namespace Heroes.Common.Balance
         public virtual void BuildSelfIndex()
 		{
 			
+		}
+
+		/// <summary>
+		/// Called for the entry that AddReplaceData replaces, before it leaves the list.
+		/// </summary>
+		protected virtual void OnDataRemoved(TData data)
+		{
 		}
     }
 

@@ -66,5 +66,16 @@ namespace Heroes.Common.Balance.GameEvents
 				}
 			}
 		}
+
+		/// <summary>
+		/// A replaced event's counter stops feeding it score.
+		/// </summary>
+		protected override void OnDataRemoved(GameEventData data)
+		{
+			if (data.ScoreCounter != null)
+			{
+				data.ScoreCounter.Deactivate();
+			}
+		}
 	}
 }
