@@ -442,16 +442,16 @@ namespace Heroes.Tests
             using (var file = System.IO.File.OpenText(System.IO.Path.Combine(Game.DataFolder, "balance", "GameEventsBalance.json")))
                 Balance.GameEventsBalance.AddReplaceData(Newtonsoft.Json.JsonSerializer.Create(BsonHelper.DefaultBalanceJsonSerializerSettings)
                     .Deserialize<Heroes.Common.Balance.GameEvents.GameEventsBalance>(new Newtonsoft.Json.JsonTextReader(file)).Data.Single());
-            var run = _me.Connection.GameEventsLogic.EventList;
-            Assert.True(_me.Pump(() => run.Count == 1));
+            var events = _me.Connection.GameEventsLogic.EventList;
+            Assert.True(_me.Pump(() => events.Count == 1));
 
             var mine = _me.Connection.PrivateProfile.MapManager.CastleMap.NetManager.NetObjects
                 .Single(o => o.GetComponent<TypeLevelComponent>().BalanceData.Type == "gold_mine");
             _me.Execute(new StartUpgradeRequest { Id = mine.NetId }, server => true);
             _me.Wait(121);
             _me.Sync();
-            Assert.True(_me.Pump(() => _me.Connection.GameEventsLogic.GetScoreData(run[0].Id).Score > 0));
-            Assert.Equal(10, _me.Connection.GameEventsLogic.GetScoreData(run[0].Id).Score);
+            Assert.True(_me.Pump(() => _me.Connection.GameEventsLogic.GetScoreData(events[0].Id).Score > 0));
+            Assert.Equal(10, _me.Connection.GameEventsLogic.GetScoreData(events[0].Id).Score);
         }
 
         [Fact]
